@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace MinoVan.Client.App.Resources.Templates
+{
+    public partial class ListViewTemplates : ResourceDictionary
+    {
+    }
+}

@@ -1,0 +1,33 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace MinoVan.Client.App.Utilities
+{
+    public class JsonSerializer
+    {
+        public static string Serialize<T>(T obj)
+        {
+            // Property names are camelCased both ways. Dates use a fixed format with a literal Z
+            // and no fraction of seconds.
+            JsonSerializerSettings jsonSerializerSettings = new JsonSerializerSettings();
+            jsonSerializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
+            jsonSerializerSettings.DateFormatString = "yyyy-MM-ddTHH:mm:ssZ";
+
+            // Serializes by the runtime type, so a null obj throws here.
+            var json = JsonConvert.SerializeObject(obj, obj.GetType(), Formatting.None, jsonSerializerSettings);
+
+            return json;
+        }
+
+        public static T Deserialize<T>(string json)
+        {
+            JsonSerializerSettings jsonSerializerSettings = new JsonSerializerSettings();
+            jsonSerializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
+            jsonSerializerSettings.DateFormatString = "yyyy-MM-ddTHH:mm:ssZ";
+
+            var obj = JsonConvert.DeserializeObject<T>(json, jsonSerializerSettings);
+
+            return obj;
+        }
+    }
+}

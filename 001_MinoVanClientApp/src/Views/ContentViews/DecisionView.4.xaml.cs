@@ -1,0 +1,11 @@
+using MinoVan.Models.Shared;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MinoVan.Client.App.Views.ContentViews
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DecisionView : ContentView
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using MinoVan.Models.Shared;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MinoVan.Client.App.Views.ContentViews
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MeetingListView : ContentView
+    {
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using MinoVan.Client.App.Helpers;
+using MinoVan.Client.App.ViewModels;
+using MinoVan.Client.App.Views.BottomSheet.Tasks;
+using Syncfusion.DataSource.Extensions;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MinoVan.Client.App.Views.ContentViews
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TaskView : ContentView
+    {
+        public TaskView()
+        {
+            InitializeComponent();
+            // Clears any "LoadAllTask" subscription this instance already holds, so the handler
+            // below is registered only once and runs only once per message.
+            UnSubscribeMessagCenter();
+            SubscribeMessagCenter();
+        }
+
+        private void SubscribeMessagCenter()
+        {
+            MessagingCenter.Subscribe<ContainerViewModel>(this, "LoadAllTask", async (sender) =>
+            {
+                var _taskViewModel = BindingContext as TaskViewModel;
+                // Fetches only when nothing is loaded and the view is shown, so repeated messages
+                // don't reload tasks already present.
+                if (_taskViewModel.AllTasks.Count == 0 && IsVisible)
+                {
+                    await _taskViewModel.GetAllTasks();
+                }
+            });
+        }
+
+        private void UnSubscribeMessagCenter() => MessagingCenter.Unsubscribe<ContainerViewModel>(this, "LoadAllTask");
+
+    }
+}

@@ -1,0 +1,110 @@
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Media;
+
+namespace pdftron.PDF.Tools.Controls.Resources
+{
+    public class AppBarTabButton : ExtendedAppBarButton
+    {	
+        /// <summary>
+        /// The four brush properties are registered as attached with a null default.
+        /// </summary>
+        public static readonly DependencyProperty PointerOverBackgroundBrushProperty =
+            DependencyProperty.RegisterAttached("PointerOverBackgroundBrush", typeof(Brush), typeof(AppBarTabButton), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty PointerOverForegroundBrushProperty =
+            DependencyProperty.RegisterAttached("PointerOverForegroundBrush", typeof(Brush), typeof(AppBarTabButton), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty PointerPressedBackgroundBrushProperty =
+            DependencyProperty.RegisterAttached("PointerPressedBackgroundBrush", typeof(Brush), typeof(AppBarTabButton), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty PointerPressedForegroundBrushProperty =
+            DependencyProperty.RegisterAttached("PointerPressedForegroundBrush", typeof(Brush), typeof(AppBarTabButton), new PropertyMetadata(null));
+
+        /// <summary>
+        /// Typed as Visibility so it can bind straight to an element's Visibility without a
+        /// converter. The default Collapsed keeps the indicator hidden until set.
+        /// </summary>
+        public static readonly DependencyProperty PropertiesIndicatorProperty =
+            DependencyProperty.RegisterAttached("PropertiesIndicator", typeof(Visibility), typeof(AppBarTabButton), new PropertyMetadata(Visibility.Collapsed));
+		
+        /// <summary>
+        /// The CLR brush properties below read and write these instance fields, not the registered
+        /// properties above.
+        /// </summary>
+        private Brush _PointerOverBackgroundBrush;
+
+        private Brush _PointerOverForegroundBrush;
+
+        private Brush _PointerPressedBackgroundBrush;
+
+        private Brush _PointerPressedForegroundBrush;
+
+        public AppBarTabButton()
+        {
+        }
+
+        public Brush PointerOverBackgroundBrush
+        {
+            get
+            {
+                return _PointerOverBackgroundBrush;
+            }
+            set
+            {
+                _PointerOverBackgroundBrush = value;
+            }
+        }
+		
+        public Brush PointerOverForegroundBrush
+        {
+            get
+            {
+                return _PointerOverForegroundBrush;
+            }
+            set
+            {
+                _PointerOverForegroundBrush = value;
+            }
+        }
+		
+        public Brush PointerPressedBackgroundBrush
+        {
+            get
+            {
+                return _PointerPressedBackgroundBrush;
+            }
+            set
+            {
+                _PointerPressedBackgroundBrush = value;
+            }
+        }
+		
+        public Brush PointerPressedForegroundBrush
+        {
+            get
+            {
+                return _PointerPressedForegroundBrush;
+            }
+            set
+            {
+                _PointerPressedForegroundBrush = value;
+            }
+        }
+
+        /// <summary>
+        /// Unlike the brush properties, this goes through GetValue and SetValue, so styles and
+        /// bindings see the same value.
+        /// </summary>
+        public Visibility PropertiesIndicator
+        {
+            get
+            {
+                return (Visibility)GetValue(PropertiesIndicatorProperty);
+            }
+            set
+            {
+                SetValue(PropertiesIndicatorProperty, value);
+            }
+        }
+    }
+}
