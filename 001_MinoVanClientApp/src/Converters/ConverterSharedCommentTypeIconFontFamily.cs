@@ -9,7 +9,7 @@ namespace MinoVan.Client.App.Converters
     {
         /// <summary>
         /// Picks the icon font resource for a ShareType: IONICONS for Public, MINOVANICONS for
-        /// Internal. Null or any other value gives "".
+        /// Shared. Null or any other value gives "".
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -23,7 +23,7 @@ namespace MinoVan.Client.App.Converters
             {
                 result = (OnPlatform<string>)Application.Current.Resources["IONICONS"];
             }
-            else if ((ShareType)value == ShareType.Internal)
+            else if ((ShareType)value == ShareType.Shared)
             {
                 result = (OnPlatform<string>)Application.Current.Resources["MINOVANICONS"];
             }

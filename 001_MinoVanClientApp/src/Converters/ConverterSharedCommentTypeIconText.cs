@@ -23,7 +23,7 @@ namespace MinoVan.Client.App.Converters
             {
                 result = "\uF213";
             }
-            else if ((ShareType)value == ShareType.Internal)
+            else if ((ShareType)value == ShareType.Shared)
             {
                 result = "\uE921";
             }

@@ -103,7 +103,7 @@ namespace MinoVan.Client.App.Helpers
                 case CommentType.Decision:
                     localName = $"All_Comments_OnDecsion_ByDecsionId_{commentToDelete.DecisionId}";
                     break;
-                case CommentType.AgendaItem:
+                case CommentType.Topic:
                     localName = $"All_Topic_Comments_OnMeeting_By_MeetingId_{MinoVanContext.Instance.CurrentMeeting.Id}";
                     break;
             }

@@ -35,11 +35,11 @@ namespace MinoVan.Client.App.Helpers
                     return $"{prefix}note.png";
                 case AnnotationType.Pen:
                     return $"{prefix}pen.png";
-                case AnnotationType.Underline:
+                case AnnotationType.TextUnderline:
                     return $"{prefix}textunderline.png";
                 case AnnotationType.Squiggly:
                     return $"{prefix}textsquiggly.png";
-                case AnnotationType.Strikeout:
+                case AnnotationType.TextStrikethrough:
                     return $"{prefix}textstrikethrough.png";
                 case AnnotationType.TextHighlight:
                     return $"{prefix}texthighlight.png";
@@ -62,15 +62,15 @@ namespace MinoVan.Client.App.Helpers
         }
 
         /// <summary>
-        /// Returns an icon-font glyph. Both participant share types share one glyph, and every
+        /// Returns an icon-font glyph. Public and Shared share one glyph, and every
         /// other ShareType falls through to the second.
         /// </summary>
         public static string GetSharingIcon(this ShareType shareType)
         {
             switch (shareType)
             {
-                case ShareType.MeetingParticipants:
-                case ShareType.ProjectParticipants:
+                case ShareType.Public:
+                case ShareType.Shared:
                     return "\uF47B";
             }
 

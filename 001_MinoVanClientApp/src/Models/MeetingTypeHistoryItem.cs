@@ -112,9 +112,9 @@ namespace MinoVan.Client.App.Models
         {
             get
             {                
-                // Meetings are labelled by title and other outputs by reference number. The date
+                // Minutes are labelled by meeting title and other outputs by reference number. The date
                 // follows the current culture, for example " - 05 Mar 2024".
-                if (MeetingOutputType == MinoVan.Models.Shared.Enums.MeetingOutputType.Meeting)
+                if (MeetingOutputType == MinoVan.Models.Shared.Enums.MeetingOutputType.Minutes)
                 {
                     return MeetingTitle + string.Format(" - {0:dd MMM yyyy}", Created);
                 }

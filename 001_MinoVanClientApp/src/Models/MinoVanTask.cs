@@ -55,11 +55,11 @@ namespace MinoVan.Client.App.Models
                 if (_status != value)
                 {
                     _status = value;
-                    // Maps the status to a localization key. None and unknown values leave the
+                    // Maps the status to a localization key. Undefined and unknown values leave the
                     // previous StatusString in place, so it can go stale.
                     switch (_status)
                     {
-                        case Status.None:
+                        case Status.Undefined:
                             break;
                         case Status.NotStarted:
                             StatusString = "STATUS_NOTSTARTED";
@@ -73,7 +73,7 @@ namespace MinoVan.Client.App.Models
                         case Status.Deferred:
                             StatusString = "STATUS_DEFERRED";
                             break;
-                        case Status.Waiting:
+                        case Status.WaitingOnSomeoneElse:
                             StatusString = "STATUS_WAITING";
                             break;
                         case Status.Approved:
@@ -108,10 +108,10 @@ namespace MinoVan.Client.App.Models
                 if (_priority != value)
                 {
                     _priority = value;
-                    // Priority maps the same way; None keeps the old PriorityString.
+                    // Priority maps the same way; Undefined keeps the old PriorityString.
                     switch (_priority)
                     {
-                        case Priority.None:
+                        case Priority.Undefined:
                             break;
                         case Priority.Low:
                             PriorityString = "PRIORITY_LOW";

@@ -15,7 +15,7 @@ namespace MinoVan.Client.App.Models
         public string TopicNumber { get; set; }
         public int Depth { get; set; }
         public string FilePathOfCopy { get; set; }
-        public Guid CurrentlySelected { get; set; }
+        public bool CurrentlySelected { get; set; }
 
         public int DownloadProgress { get; set; }
     }

@@ -208,7 +208,7 @@ namespace MinoVan.Client.App.Models
 
 
         /// <summary>
-        /// Builds the list label for this topic. OutlineNumbered joins all ancestor parts, e.g. 2,
+        /// Builds the list label for this topic. Numbers joins all ancestor parts, e.g. 2,
         /// 1, 3 gives "2.1.3.". Other types show only the own place, styled by depth.
         /// </summary>
         private string GetPlaceInList(NumberedListRenderType numberedListRenderType) {
@@ -218,7 +218,7 @@ namespace MinoVan.Client.App.Models
             int pla = ParentOfParentPlaceInList;
 
             string resultTps = "";
-            if (numberedListRenderType == NumberedListRenderType.OutlineNumbered) {
+            if (numberedListRenderType == NumberedListRenderType.Numbers) {
                 // Each call passes the count of pieces left after splitting on '.'. An empty
                 // string gives 1, "2." gives 2, so the level rises by one for each part added.
                 if (pla != 0) resultTps += GetPlaceInListAsString(pla, resultTps.Split('.').Length, numberedListRenderType);
@@ -243,17 +243,17 @@ namespace MinoVan.Client.App.Models
         }
 
         /// <summary>
-        /// Formats one position for a level. Numbered uses 1., a., then roman numerals; Alphabetic
-        /// uses roman, upper-case letters, then digits. Every other type, OutlineNumbered included,
+        /// Formats one position for a level. Mixed uses 1., a., then roman numerals; MixedRoman
+        /// uses roman, upper-case letters, then digits. Every other type, Numbers included,
         /// always gives plain digits.
         /// </summary>
         private string GetPlaceInListAsString(int value, int level, NumberedListRenderType numberedListRenderType) {
             switch (numberedListRenderType) {
-                case NumberedListRenderType.Numbered:
+                case NumberedListRenderType.Mixed:
                     if (level == 1) return value + ".";
                     if (level == 2) return ConverterAlphabet.NumberToAlphabeLowerCase(value) + ".";
                     return ConverterRoman.To(value) + ".";
-                case NumberedListRenderType.Alphabetic:
+                case NumberedListRenderType.MixedRoman:
                     if (level == 1) return ConverterRoman.To(value) + ".";
                     if (level == 2) return ConverterAlphabet.NumberToAlphabeUpperCase(value) + ".";
                     return value + ".";

@@ -45,8 +45,8 @@ namespace MinoVan.Client.App.Services
 
                 if (retVal != null)
                 {
-                    // Verified and Completed tasks are dropped; every other status is kept.
-                    IEnumerable<MinoVanTask> filterdAllOpenTask = retVal.Where(allOpenTasks => allOpenTasks.Status != Status.Verified &&
+                    // Approved and Completed tasks are dropped; every other status is kept.
+                    IEnumerable<MinoVanTask> filterdAllOpenTask = retVal.Where(allOpenTasks => allOpenTasks.Status != Status.Approved &&
                         !(allOpenTasks.Status == Status.Completed));
 
                     retVal = filterdAllOpenTask;

@@ -135,7 +135,7 @@ namespace MinoVan.Client.App.Services
                 LocalIdentifier = annotation.LocalIdentifier,
                 UniqueIdentifier = annotation.UniqueIdentifier,
                 EntityId = annotation.AttachmentId,
-                AttachmentType = AttachmentType.Document,
+                AttachmentType = AttachmentType.Attachment,
                 AuthorEmail = annotation.AuthorEmail,
                 TimeLastModified = annotation.TimeLastModified,
                 Deleted = annotation.Deleted,

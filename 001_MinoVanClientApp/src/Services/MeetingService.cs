@@ -151,7 +151,7 @@ namespace MinoVan.Client.App.Services
             string UserObjectId = await _secureStorage.Get("uniqueId_" + MinoVanContext.Instance.GetLoginUserEmail);
             string UserTenantId = await _secureStorage.Get("tenantId_" + MinoVanContext.Instance.GetLoginUserEmail);
 
-            var msalConfig = MinoVanContext.Instance.GetMsalConfig(MsalAuthType.Graph);
+            var msalConfig = MinoVanContext.Instance.GetMsalConfig(MsalAuthType.Login);
             msalConfig.UserObjectId = UserObjectId;
             msalConfig.UserTenantId = UserTenantId;
             msalConfig.UserDisplayableId = MinoVanContext.Instance.GetLoginUserEmail;

@@ -421,7 +421,7 @@ namespace MinoVan.Client.App.Services
             // For Microsoft sign-in, a refresh counts as successful only when MSAL returns a
             // result. The password and demo paths always report true, even when the token request
             // failed.
-            if(MinoVanContext.Instance.CheckLoginBy == LoginType.MICROSOFT)
+            if(MinoVanContext.Instance.CheckLoginBy == LoginType.Microsoft)
             {
                 AuthenticationResult tempTokenExpire = await RefreshMicrosoftToken_Silent();
             
@@ -431,7 +431,7 @@ namespace MinoVan.Client.App.Services
                     return true;
                 }
             }
-            else if (MinoVanContext.Instance.CheckLoginBy == LoginType.DEFAULT)
+            else if (MinoVanContext.Instance.CheckLoginBy == LoginType.Private)
             {
                 await RefreshToken(false);
                 return true;
@@ -456,7 +456,7 @@ namespace MinoVan.Client.App.Services
                 var UserObjectId = await _secureStorage.Get("uniqueId_" + MinoVanContext.Instance.GetLoginUserEmail);
                 var UserTenantId = await _secureStorage.Get("tenantId_" + MinoVanContext.Instance.GetLoginUserEmail);
 
-                var msalConfig = MinoVanContext.Instance.GetMsalConfig(MsalAuthType.REFRESH_TOKEN);
+                var msalConfig = MinoVanContext.Instance.GetMsalConfig(MsalAuthType.AcquireToken);
                 msalConfig.UserObjectId = UserObjectId;
                 msalConfig.UserTenantId = UserTenantId;
                 msalConfig.UserDisplayableId = MinoVanContext.Instance.GetLoginUserEmail;
@@ -570,9 +570,9 @@ namespace MinoVan.Client.App.Services
 
                     switch (httpResponse.StatusCode)
                     {
-                        // 409 Conflict is split out from other 4xx codes as InvalidData.
+                        // 409 Conflict is split out from other 4xx codes as Conflict.
                         case var value1 when (int)value1 == 409:
-                            return ResponseCategory.InvalidData;
+                            return ResponseCategory.Conflict;
                         default:
                             return ResponseCategory.ClientError;
                     }

@@ -65,7 +65,7 @@ namespace MinoVan.Client.App.Services
                 {
 
                     //remove all closed tasks
-                    IEnumerable<MinoVanTask> filterdAllTask =  retVal.Where(allOpenTasks => !(allOpenTasks.Status == MinoVan.Models.Shared.Enums.Status.Closed));
+                    IEnumerable<MinoVanTask> filterdAllTask =  retVal.Where(allOpenTasks => !(allOpenTasks.Status == MinoVan.Models.Shared.Enums.Status.Completed));
                     // Closed tasks are dropped from both the return value and the cache.
                     retVal = filterdAllTask;
                     // Cached as a concrete list so the stored entry does not re-run the filter

@@ -62,22 +62,22 @@ namespace MinoVan.Client.App.Utilities
         {
             switch (annotation.Type)
             {
-                case AnnotationType.TEXTSELECT:
-                case AnnotationType.CARET:
-                case AnnotationType.STRIKEOUT:
+                case AnnotationType.TextHighlight:
+                case AnnotationType.TextUnderline:
+                case AnnotationType.TextStrikethrough:
                     return new TextSelectAnnotationConverter(_pageHeight, _currentAuthorEmail);
-                case AnnotationType.CIRCLE:
-                case AnnotationType.SQUARE:
+                case AnnotationType.Ellipse:
+                case AnnotationType.Rectangle:
                     return new ShapeAnnotationConverter(_pageHeight, _currentAuthorEmail);
-                // FREETEXT shares the line converter, and TEXTSTRIKEOUT shares the ink converter,
-                // not the text select one.
-                case AnnotationType.FREETEXT:
-                case AnnotationType.LINE:
+                // FreeText shares the line converter, and the Highlight marker shares the ink
+                // converter, not the text select one.
+                case AnnotationType.FreeText:
+                case AnnotationType.Line:
                     return new LineAnnotationConverter(_pageHeight, _currentAuthorEmail);
-                case AnnotationType.NOTE:
+                case AnnotationType.Note:
                     return new NoteAnnotationConverter(_pageHeight, _currentAuthorEmail);
-                case AnnotationType.INK:
-                case AnnotationType.TEXTSTRIKEOUT:
+                case AnnotationType.Pen:
+                case AnnotationType.Highlight:
                     return new InkAnnotationConverter(_pageHeight, _currentAuthorEmail);
             }
             return null;

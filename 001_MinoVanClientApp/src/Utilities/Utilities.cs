@@ -13,7 +13,7 @@ namespace MinoVan.Client.App.Utilities
     /// <summary>
     /// Utility functions used by Shared Projects
     /// </summary>
-    public class SharedUtilityFunctions
+    public static class SharedUtilityFunctions
     {
         public static string CreateAnnotationId()
         {
@@ -34,24 +34,24 @@ namespace MinoVan.Client.App.Utilities
         {
             switch (pdftronAnnotationType)
             {
-                case 5: return AnnotationType.Circle;
-                // Type 3 with a start or end style of 3, 4, 6 or 7 maps to ArrowLine, and any
-                // other type 3 to FreeArrow, so this case must stay above the plain case 3.
+                case 5: return AnnotationType.Ellipse;
+                // Type 3 with a start or end style of 3, 4, 6 or 7 maps to Arrow, and any
+                // other type 3 to Line, so this case must stay above the plain case 3.
                 case 3 when lineStartStyle == 3 || lineStartStyle == 4 || lineStartStyle == 6 || lineStartStyle == 7 ||
                             lineEndStyle == 3 || lineEndStyle == 4 || lineEndStyle == 6 || lineEndStyle == 7:
-                    return AnnotationType.ArrowLine;
+                    return AnnotationType.Arrow;
                 case 3:
-                    return AnnotationType.FreeArrow;
-                case 4: return AnnotationType.Square;
-                case 10: return AnnotationType.AdvancedPen;
-                case 8: return AnnotationType.Highlighter;
-                case 11: return AnnotationType.StrikeThrough;
-                case 9: return AnnotationType.Underline;
+                    return AnnotationType.Line;
+                case 4: return AnnotationType.Rectangle;
+                case 10: return AnnotationType.Squiggly;
+                case 8: return AnnotationType.TextHighlight;
+                case 11: return AnnotationType.TextStrikethrough;
+                case 9: return AnnotationType.TextUnderline;
                 case 2: return AnnotationType.FreeText;
                 case 0: return AnnotationType.Note;
-                case 14: return AnnotationType.BasicPen;
+                case 14: return AnnotationType.Pen;
                 case 12: return AnnotationType.Arrow;
-                default: return AnnotationType.Undefined;
+                default: return AnnotationType.Unknown;
             }
         }
 
@@ -106,7 +106,7 @@ namespace MinoVan.Client.App.Utilities
             return Path.GetFullPath(Path.Combine(fragments.ToArray()));
 		}
 
-		public static DateTimeOffset ConvertXfdfDateTime(string xfdfDatetime)
+		public static DateTimeOffset ConvertXfdfDateTime(this string xfdfDatetime)
 		{
 			// Expects "D:" followed by at least 15 characters, e.g. "D:20240131120000Z" gives
 			// 2024-01-31 12:00:00 UTC. Shorter input throws.

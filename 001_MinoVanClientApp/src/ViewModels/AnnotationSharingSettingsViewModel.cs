@@ -12,7 +12,7 @@ namespace MinoVan.Client.App.ViewModels
         {
             // Sharing starts as the whole meeting with an empty user list, so Icon and Users are
             // never null before a caller sets them.
-            this.shareType = ShareType.PublicMeeting;
+            this.shareType = ShareType.Public;
             this.Users = new ObservableCollection<UserViewModel>();
         }
         public ShareType ShareType

@@ -2,7 +2,6 @@ using MinoVan.Client.App.Helpers;
 using MinoVan.Client.App.Interfaces;
 using MinoVan.Client.App.Models;
 using MinoVan.Client.App.Services;
-using MinoVan.Client.App.Themes;
 using MinoVan.Client.App.Views;
 using MinoVan.Models.Shared;
 using MinoVan.Models.Shared.Enums;
@@ -11,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Syncfusion.ListView.XForms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 
@@ -494,7 +494,7 @@ namespace MinoVan.Client.App.ViewModels
                 // stack.
                 _viewNavigationService.CloseAllViews();
                 await _navigationService.PushAsync(new LoginPage(), false);
-                if (MinoVanContext.Instance.CheckLoginBy == LoginType.Msal)
+                if (MinoVanContext.Instance.CheckLoginBy == LoginType.Microsoft)
                 {
                     await _authenticationService.ClearTokenCache(MinoVanContext.Instance.GetMsalConfig());
                 }
@@ -684,7 +684,7 @@ namespace MinoVan.Client.App.ViewModels
                     {
                         _viewNavigationService.CloseAllViews();
                         await _navigationService.PushAsync(new LoginPage(),false);
-                        if (MinoVanContext.Instance.CheckLoginBy == LoginType.Msal)
+                        if (MinoVanContext.Instance.CheckLoginBy == LoginType.Microsoft)
                         {
                             await _authenticationService.ClearTokenCache(MinoVanContext.Instance.GetMsalConfig());
 

@@ -73,7 +73,7 @@ namespace MinoVan.Client.App.ViewModels
             set
             {
                 // Returning early on an unchanged value keeps ShareType from being written again;
-                // a true value maps to Shared and false to Personal.
+                // a true value maps to Shared and false to Private.
                 if (_isCommentShared.Equals(value))
                     return;
 
@@ -84,7 +84,7 @@ namespace MinoVan.Client.App.ViewModels
                 }
                 else
                 {
-                    ShareType = ShareType.Personal;
+                    ShareType = ShareType.Private;
                 }
 
                 OnPropertyChanged(nameof(IsCommentShared));
@@ -210,7 +210,7 @@ namespace MinoVan.Client.App.ViewModels
         {
             _preferencesService = DependencyService.Resolve<IPreferencesService>();
             _viewNavigationService = DependencyService.Resolve<ViewNavigationService>();
-            ShareType = ShareType.Personal;
+            ShareType = ShareType.Private;
             InitialCommands();
             // Unsubscribing first keeps this instance from holding two handlers for the same
             // message.

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using MinoVan.Client.App.Converters;
-using MinoVan.Client.App.Enums;
 using MinoVan.Client.App.Helpers;
 using MinoVan.Client.App.Interfaces;
 using MinoVan.Client.App.Models;
@@ -500,7 +499,7 @@ namespace MinoVan.Client.App.ViewModels
 
         IEnumerable<MinoVanComment> GetAllCommentOnDecisionCachedData(Guid selectedDecisionId)
         {
-            return CacheHelper.Get<IEnumerable<MinoVanComment>>(string.Format("All_Comments_OnDecision_ByDecisionId_{0}", selectedDecisionId));
+            return CacheHelper.Get<IEnumerable<MinoVanComment>>(string.Format("All_Comments_OnDecsion_ByDecsionId_{0}", selectedDecisionId));
         }
 
 
@@ -537,16 +536,16 @@ namespace MinoVan.Client.App.ViewModels
         }
 
         /// <summary>
-        /// The removed keys differ from the keys the apply step writes
+        /// Removes the keys the apply step writes
         /// ("FilterDecisionsViewByMeetingsType", "FilterAllDecisionsSortBy"), so the apply step's
-        /// saved lists stay stored.
+        /// saved lists are cleared too.
         /// </summary>
         private void RemoveAllFilterCacheKeys()
         {
             _preferencesService.RemoveKey("FilterAllDecisionAssingedToMe", MinoVanContext.Instance.GetLoginUserEmail);
-            _preferencesService.RemoveKey("FilterAllDecisionMeetingsType", MinoVanContext.Instance.GetLoginUserEmail);
+            _preferencesService.RemoveKey("FilterDecisionsViewByMeetingsType", MinoVanContext.Instance.GetLoginUserEmail);
             _preferencesService.RemoveKey("FilterAllDecisionAscending", MinoVanContext.Instance.GetLoginUserEmail);
-            _preferencesService.RemoveKey("FilterAllDecisionSortBy", MinoVanContext.Instance.GetLoginUserEmail);
+            _preferencesService.RemoveKey("FilterAllDecisionsSortBy", MinoVanContext.Instance.GetLoginUserEmail);
         }
 
         private void SetDefaultSortByValue()

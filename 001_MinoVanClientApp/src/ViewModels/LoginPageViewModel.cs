@@ -11,7 +11,6 @@ using Microsoft.Identity.Client;
 using Newtonsoft.Json;
 using MinoVan.Client.App.Services;
 using MinoVan.Client.App.Views;
-using MinoVan.Client.Common.Configuration;
 using MinoVan.Models.Shared.Enums;
 using Newtonsoft.Json.Linq;
 using System.Runtime.CompilerServices;
@@ -236,7 +235,7 @@ namespace MinoVan.Client.App.ViewModels
                 if (MinoVanContext.Instance.CheckConnection)
                 {
                     IsLoading = true;
-                    MinoVanContext.Instance.CheckLoginBy = LoginType.ByLocal;
+                    MinoVanContext.Instance.CheckLoginBy = LoginType.Private;
                     var currentLogedUser = await UserAccessToken(false, privateLoginEmail: PrivateLoginEmail, privateLoginPassword: PrivateLoginPassword);
                     // A failed token request returns an empty User, so an empty email is the
                     // signal that sign-in did not succeed. In that case the login user is not set
@@ -290,7 +289,7 @@ namespace MinoVan.Client.App.ViewModels
                     if (MinoVanContext.Instance.CheckConnection)
                     {
                         IsLoading = true;
-                        MinoVanContext.Instance.CheckLoginBy = LoginType.ByDemo;
+                        MinoVanContext.Instance.CheckLoginBy = LoginType.Demo;
                         var currentLogedUser = await UserAccessToken(true);
                         if (!string.IsNullOrWhiteSpace(currentLogedUser.Emailaddress))
                         {
@@ -349,7 +348,7 @@ namespace MinoVan.Client.App.ViewModels
                             {
                                 // CheckLoginBy is recorded only after verification succeeds. The
                                 // demo and local flows set it before the token request instead.
-                                MinoVanContext.Instance.CheckLoginBy = LoginType.ByMsGoogle;
+                                MinoVanContext.Instance.CheckLoginBy = LoginType.Microsoft;
                                 // Offline mode can switch on through the messaging center while
                                 // the awaits above are running. It is checked again just before
                                 // navigating so the app does not open the meetings page in that
@@ -363,7 +362,7 @@ namespace MinoVan.Client.App.ViewModels
                             else
                             {
                                 IsLoading = false;
-                                await _authenticationService.ClearTokenCache(MinoVanContext.Instance.GetMsalConfig(MsalAuthType.Graph));
+                                await _authenticationService.ClearTokenCache(MinoVanContext.Instance.GetMsalConfig(MsalAuthType.Login));
                                 MinoVanContext.Instance.RemoveAccessToken(currentLogedUser.Emailaddress);
                                 MinoVanContext.Instance.ClearLoginUser();
                             }
@@ -394,7 +393,7 @@ namespace MinoVan.Client.App.ViewModels
                 // return them directly.
                 await MainThread.InvokeOnMainThreadAsync(async () =>
                 {
-                    var msalConfig = MinoVanContext.Instance.GetMsalConfig(MsalAuthType.Graph);
+                    var msalConfig = MinoVanContext.Instance.GetMsalConfig(MsalAuthType.Login);
                     var authenticationResult = await _authenticationService.AcquireToken(msalConfig);
                     if (authenticationResult != null)
                     {
@@ -452,7 +451,7 @@ namespace MinoVan.Client.App.ViewModels
             {
                 // Identity fields are filled only when the request succeeds. Otherwise the caller
                 // receives a User whose email is null.
-                await SetValueFromToken(signedUser, isDemo, result.TokenInf);
+                await SetValueFromToken(signedUser, isDemo, result.TokenInf, privateLoginEmail);
             }
             return signedUser;
         }
@@ -484,11 +483,11 @@ namespace MinoVan.Client.App.ViewModels
             // host root.
             var uri = new Uri(new Uri(MinoVanContext.Instance.BaseUri), string.Format(_tokenUrl, MinoVanContext.Instance.APP_VERSION, MinoVanContext.Instance.DeviceType));
             var headers = new Dictionary<string, string>();
-            var retVal = await minoVanService.PerformRequest<T>(HttpMethod.Post, uri, headers, clientSecure: true, keyValuePairs: keyValues);
+            var retVal = await minoVanService.PerformRequest<T>(HttpMethod.Post, uri, headers, nativeLogin: true, keyValuePairs: keyValues);
             return retVal;
         }
 
-        private async Task SetValueFromToken(User singedUser, bool isDemo, object response)
+        private async Task SetValueFromToken(User singedUser, bool isDemo, object response, string privateLoginEmail)
         {
             // The response is expected to be a JSON string containing access_token, userName,
             // fullName and expires.
@@ -511,7 +510,7 @@ namespace MinoVan.Client.App.ViewModels
             {
                 // The private token is stored under the email exactly as the user typed it, not
                 // the userName returned by the server.
-                await MinoVanContext.Instance.ResetAccessToken(accessToken, tokenExpiredTimeUtc, PrivateLoginEmail);
+                await MinoVanContext.Instance.ResetAccessToken(accessToken, tokenExpiredTimeUtc, privateLoginEmail);
             }
         }
 

@@ -331,7 +331,7 @@ namespace MinoVan.Client.App.ViewModels
                     }
                 }
             });
-            MessagingCenter.Subscribe<App, bool>(this, nameof(IPreferencesService.IsAppHaveInternet), (sender, _isAppHaveInternet) =>
+            MessagingCenter.Subscribe<App, bool>(this, "IsAppHaveInternet", (sender, _isAppHaveInternet) =>
             {
                 HaveInternet = _isAppHaveInternet;
             });
@@ -341,7 +341,7 @@ namespace MinoVan.Client.App.ViewModels
             MessagingCenter.Unsubscribe<MeetingDetailsViewModel, bool>(this, "IsMeetingLoading");
             MessagingCenter.Unsubscribe<MeetingDetailsViewModel, Decision>(this, "LoadSelectedDecision");
             MessagingCenter.Unsubscribe<ContainerViewModel, bool>(this, "IsLandscapMode");
-            MessagingCenter.Unsubscribe<App, bool>(this, nameof(IPreferencesService.IsAppHaveInternet));
+            MessagingCenter.Unsubscribe<App, bool>(this, "IsAppHaveInternet");
 
         }
         /// <summary>

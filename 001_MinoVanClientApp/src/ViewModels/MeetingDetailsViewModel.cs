@@ -5,7 +5,6 @@ using MinoVan.Client.App.Models.Comment;
 using MinoVan.Client.App.Models.Filters;
 using MinoVan.Client.App.Services;
 using MinoVan.Client.App.Views;
-using MinoVan.Client.App.Views.Cells;
 using MinoVan.Client.App.WebCallbackServices;
 using MonkeyCache;
 using System;
@@ -19,10 +18,7 @@ using MinoVan.Models.Shared.Enums;
 using MinoVan.Client.App.Utilities;
 using System.Linq;
 using System.Collections.Generic;
-using MinoVan.Client.App.Services.AuthenticationService;
-using MinoVan.Client.App.WebCallbackServices.RequestProvider;
 using MinoVan.Models.Shared;
-using MinoVan.Client.App.Helpers.Extensions;
 
 namespace MinoVan.Client.App.ViewModels
 {
@@ -635,7 +631,7 @@ namespace MinoVan.Client.App.ViewModels
                 ConvertTopic(topic);
                 topic.HaveDescription = !string.IsNullOrEmpty(topic.Description);
                 topic.PlaceInList = (topic.PlaceInList);
-                topic.TopicPostion = TopicPostion.MainTopic;
+                topic.TopicPostion = TopicPostion.Topic;
                 TopicsOnSelectedMeeting.Add(topic);
 
                 if (topic.SubTopics.Count > 0)
@@ -665,7 +661,7 @@ namespace MinoVan.Client.App.ViewModels
                             subSubtopic.ParentPlaceInList = subtopic.PlaceInList;
                             subSubtopic.ParentOfParentPlaceInList = topic.PlaceInList;
 
-                            subSubtopic.TopicPostion = TopicPostion.SubSubTopic;
+                            subSubtopic.TopicPostion = TopicPostion.SubbSubTopic;
 
                             TopicsOnSelectedMeeting.Add(subSubtopic);
                         }
@@ -1311,7 +1307,7 @@ namespace MinoVan.Client.App.ViewModels
                 // SharePoint host URL. Otherwise HaveOrganizerPermission keeps whatever value it
                 // came with.
                 if (MinoVanContext.Instance.CheckConnection &&
-                    MinoVanContext.Instance.CheckLoginBy == LoginType.Aad
+                    MinoVanContext.Instance.CheckLoginBy == LoginType.Microsoft
                     && !string.IsNullOrEmpty(meetingWithDetails.Tenant.SpHostUrl))
                 {
                     meetingWithDetails.HaveOrganizerPermission = await CheckMeetingOrganizerPermission(meetingWithDetails.Tenant.SpHostUrl);
@@ -1376,7 +1372,7 @@ namespace MinoVan.Client.App.ViewModels
             {
                 MinoVanContext.Instance.CurrentMeeting_NumberedListRenderType = meetingWithDetails.NumberedListRenderType;
                 if (MinoVanContext.Instance.CheckConnection &&
-                    MinoVanContext.Instance.CheckLoginBy == LoginType.Aad
+                    MinoVanContext.Instance.CheckLoginBy == LoginType.Microsoft
                     && !string.IsNullOrEmpty(meetingWithDetails.Tenant.SpHostUrl))
                 {
                     meetingWithDetails.HaveOrganizerPermission = await CheckMeetingOrganizerPermission(meetingWithDetails.Tenant.SpHostUrl);

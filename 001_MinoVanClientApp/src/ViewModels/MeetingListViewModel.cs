@@ -1117,12 +1117,9 @@ namespace MinoVan.Client.App.ViewModels
                 }
                 else if (IsFilterByMeetingType && !IsFilterByMeetingTimeFrame)
                 {
-                    // This branch reads the type title from
-                    // SelectedFilterOptionsSearchByMeetingType, while the other branches use
-                    // SelectedFilterByMeetingType.
                     MeetingListEmptyStatus = Localization.Localize("MESSAGES_NOMEETINGITEMS",
                         "", Localization.Localize("MESSAGES_FILTERS_OFTYPEX",
-                            MinoVanContext.Instance.SelectedFilterOptionsSearchByMeetingType.Title), "", "");
+                            MinoVanContext.Instance.SelectedFilterByMeetingType.Title), "", "");
                 }
             }
         }

@@ -56,19 +56,19 @@ namespace MinoVan.Client.App.ViewModels
             get => _isCommentShared;
             set
             {
-                // Changing this flag also sets ShareType: true gives Global and false gives
-                // Personal. Setting ShareType directly does not update this flag.
+                // Changing this flag also sets ShareType: true gives Shared and false gives
+                // Private. Setting ShareType directly does not update this flag.
                 if (_isCommentShared.Equals(value))
                     return;
 
                 _isCommentShared = value;
                 if (_isCommentShared)
                 {
-                    ShareType = ShareType.Global;
+                    ShareType = ShareType.Shared;
                 }
                 else
                 {
-                    ShareType = ShareType.Personal;
+                    ShareType = ShareType.Private;
                 }
 
                 OnPropertyChanged();
@@ -206,8 +206,8 @@ namespace MinoVan.Client.App.ViewModels
             _preferencesService = DependencyService.Resolve<IPreferencesService>();
             _viewNavigationService = DependencyService.Resolve<ViewNavigationService>();
 
-            // Starts as Personal so a new comment is private unless IsCommentShared is set.
-            ShareType = ShareType.Personal;
+            // Starts as Private so a new comment is private unless IsCommentShared is set.
+            ShareType = ShareType.Private;
 
             InitailCommands();
 

@@ -53,14 +53,14 @@ namespace MinoVan.Client.App.ViewModels
                 switch (EntityType)
                 {
                     case "minutes":
-                        return AttachmentType.Client;
+                        return AttachmentType.Minutes;
                     case "whiteboard":
                         return AttachmentType.Whiteboard;
                     case "attachment":
-                        return AttachmentType.Files;
+                        return AttachmentType.Attachment;
                 }
-                // Unknown entity types are treated as files.
-                return AttachmentType.Files;
+                // Unknown entity types are treated as attachments.
+                return AttachmentType.Attachment;
             }
         }
 

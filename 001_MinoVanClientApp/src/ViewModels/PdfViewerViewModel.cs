@@ -15,9 +15,7 @@ using MinoVan.Client.App.WebCallbackServices;
 using MinoVan.Models.Shared.Annotation;
 using MinoVan.Models.Shared.Enums;
 using Xamarin.Essentials;
-using MinoVan.Models.Shared.Attachment;
 using Attachment = MinoVan.Client.App.Models.Attachment;
-using FileInfo = MinoVan.Client.App.Models.FileInfo;
 
 namespace MinoVan.Client.App.ViewModels
 {
@@ -910,7 +908,7 @@ namespace MinoVan.Client.App.ViewModels
         /// When called from the control's own selection-changed event, SelectedAnnotation is kept
         /// so the binding is not reset while the event runs.
         /// </summary>
-        public void DeselectAnnotation(bool onSelectionChangedEvent)
+        public void DeselectAnnotation(bool onSelectionChangedEvent = false)
         {
             foreach (var annotation in Annotations.Where(a => a.Selected))
                 annotation.Selected = false;
@@ -1056,7 +1054,7 @@ namespace MinoVan.Client.App.ViewModels
 
         /// <summary>
         /// Builds the share panel for a single annotation: an "All" switch first, then one switch
-        /// per user. With ShareType Everyone every user switch starts on, whatever user.Selected
+        /// per user. With ShareType Public every user switch starts on, whatever user.Selected
         /// says.
         /// </summary>
         private void shareAnnotation(AnnotationViewModel annotation)
@@ -1070,7 +1068,7 @@ namespace MinoVan.Client.App.ViewModels
             {
                 Key = "All",
                 Text = Localization.Localize("FORMS_SHAREWITHEVERYONE"),
-                On = annotation.SharingSettings.ShareType == ShareType.Everyone,
+                On = annotation.SharingSettings.ShareType == ShareType.Public,
                 TogglesAllSwitches = true
             });
 
@@ -1081,7 +1079,7 @@ namespace MinoVan.Client.App.ViewModels
                     BaseObject = user,
                     Key = user.Emailaddress,
                     Text = user.Name,
-                    On = (annotation.SharingSettings.ShareType == ShareType.Everyone) ? true : user.Selected,
+                    On = (annotation.SharingSettings.ShareType == ShareType.Public) ? true : user.Selected,
                     TogglesAllSwitches = false
                 });
             }
@@ -1127,7 +1125,7 @@ namespace MinoVan.Client.App.ViewModels
             {
                 Key = "All",
                 Text = Localization.Localize("FORMS_SHAREWITHEVERYONE"),
-                On = AttachmentContext.AnnotationSharingSettings.ShareType == ShareType.Everyone,
+                On = AttachmentContext.AnnotationSharingSettings.ShareType == ShareType.Public,
                 TogglesAllSwitches = true
             });
 
@@ -1138,7 +1136,7 @@ namespace MinoVan.Client.App.ViewModels
                     BaseObject = user,
                     Key = user.Emailaddress,
                     Text = user.Name,
-                    On = (AttachmentContext.AnnotationSharingSettings.ShareType == ShareType.Everyone) ? true : user.Selected,
+                    On = (AttachmentContext.AnnotationSharingSettings.ShareType == ShareType.Public) ? true : user.Selected,
                     TogglesAllSwitches = false
                 });
             }

@@ -3,7 +3,6 @@ using MinoVan.Client.App.Interfaces;
 using MinoVan.Client.App.Models;
 using MinoVan.Client.App.Models.Comment;
 using MinoVan.Client.App.Services;
-using MinoVan.Client.App.Telemetry;
 using MinoVan.Models.Shared;
 using MinoVan.Models.Shared.Enums;
 using System;
@@ -58,15 +57,15 @@ namespace MinoVan.Client.App.ViewModels
                     return;
 
                 _isCommentShared = value;
-                // True maps to Group and false to Personal; ShareType has no way back to this
+                // True maps to Shared and false to Private; ShareType has no way back to this
                 // flag, so setting ShareType directly leaves IsCommentShared as it was.
                 if (_isCommentShared)
                 {
-                    ShareType = ShareType.Group;
+                    ShareType = ShareType.Shared;
                 }
                 else
                 {
-                    ShareType = ShareType.Personal;
+                    ShareType = ShareType.Private;
                 }
 
                 OnPropertyChanged(nameof(IsCommentShared));
@@ -229,7 +228,7 @@ namespace MinoVan.Client.App.ViewModels
             _preferencesService = DependencyService.Resolve<IPreferencesService>();
             _viewNavigationService = DependencyService.Resolve<ViewNavigationService>();
             InitailCommands();
-            ShareType = ShareType.Personal;
+            ShareType = ShareType.Private;
             CommentsOnTask = new List<MinoVanComment>();
             UnSubscribeMessagCenter();
             SubscribeMessagCenter();
@@ -295,7 +294,7 @@ namespace MinoVan.Client.App.ViewModels
             {
                 var commentHelper = new CommentHelper();
                 if (SelectedComment == null)
-                    commentHelper.AddComment(TaskDetailCommentText, ShareType, CommentType.TaskDetail, assetId: SelectedTask.Id);
+                    commentHelper.AddComment(TaskDetailCommentText, ShareType, CommentType.Task, taskId: SelectedTask.Id);
                 else
                     commentHelper.UpdateComment(TaskDetailCommentText, ShareType, SelectedComment);
 

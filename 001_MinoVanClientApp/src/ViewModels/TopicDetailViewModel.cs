@@ -111,7 +111,7 @@ namespace MinoVan.Client.App.ViewModels
             }
         }
         /// <summary>
-        /// Sharing maps to ShareType: true gives Group and false gives Personal. ShareType's change
+        /// Sharing maps to ShareType: true gives Shared and false gives Private. ShareType's change
         /// is raised before IsCommentShared's.
         /// </summary>
         public bool IsCommentShared
@@ -123,11 +123,11 @@ namespace MinoVan.Client.App.ViewModels
                 _isCommentShared = value;
                 if (_isCommentShared)
                 {
-                    ShareType = ShareType.Group;
+                    ShareType = ShareType.Shared;
                 }
                 else
                 {
-                    ShareType = ShareType.Personal;
+                    ShareType = ShareType.Private;
                 }
                 OnPropertyChanged(nameof(IsCommentShared));
             }
@@ -216,7 +216,7 @@ namespace MinoVan.Client.App.ViewModels
             _viewNavigationService = DependencyService.Resolve<ViewNavigationService>();
             _meetingTaskDetailsViewModel = DependencyService.Resolve<MeetingTaskDetailsViewModel>();
             _meetingDecisionDetailViewModel = DependencyService.Resolve<MeetingDecisionDetailViewModel>();
-            ShareType = ShareType.Personal;
+            ShareType = ShareType.Private;
             _attachmentRelativePath = new AttachmentRelativePathHelper();
             _fileStorageService = new FileStorageService();
             InitialCommands();

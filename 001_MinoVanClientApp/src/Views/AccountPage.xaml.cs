@@ -49,7 +49,7 @@ namespace MinoVan.Client.App.Views
         {
             _containerViewModel = DependencyService.Resolve<ContainerViewModel>();
             _viewNavigationService = DependencyService.Resolve<ViewNavigationService>();
-            ControlTemplate = Application.Current.Resources["Eas2MeetContainerTemplate"] as ControlTemplate;
+            ControlTemplate = Application.Current.Resources["SolroRenContainerTemplate"] as ControlTemplate;
             BindingContext = _containerViewModel;
             InitializeComponent();
             OpenAndCloseViews();
@@ -142,7 +142,7 @@ namespace MinoVan.Client.App.Views
                         // width.
                         if (landScapeMode && _containerViewModel.IsLandScapeMode)
                             AccountChange_Password_Language_Width =
-                                _containerViewModel.GetViewWidth(landScapeModeWidth: 400, portraitModeWidth: 400);
+                                _containerViewModel.GetViewWidth(desktopWidth: 400, deviceWidth: 400);
                         else
                             AccountChange_Password_Language_Width = MinoVanContext.Instance.DeviceWidth;
 
@@ -166,7 +166,7 @@ namespace MinoVan.Client.App.Views
 
                         if (landScapeMode && _containerViewModel.IsLandScapeMode)
                             AccountChange_Password_Language_Width =
-                                _containerViewModel.GetViewWidth(landScapeModeWidth: 400, portraitModeWidth: 400);
+                                _containerViewModel.GetViewWidth(desktopWidth: 400, deviceWidth: 400);
                         else
                             AccountChange_Password_Language_Width = MinoVanContext.Instance.DeviceWidth;
 

@@ -60,7 +60,7 @@ namespace MinoVan.Client.App.Views
             // The control template and binding context are set before InitializeComponent, so the
             // x:Reference bindings and the LazyView bindings resolve against the container view
             // model.
-            ControlTemplate = Application.Current.Resources["Eas2MeetContainerTemplate"] as ControlTemplate;
+            ControlTemplate = Application.Current.Resources["SolroRenContainerTemplate"] as ControlTemplate;
             BindingContext = _containerViewModel;
 
             InitializeComponent();

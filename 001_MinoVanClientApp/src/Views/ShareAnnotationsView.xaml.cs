@@ -38,22 +38,22 @@ namespace MinoVan.Client.App.Views
         private void SubmitButton_Clicked(object sender, EventArgs e)
         {
             var viewModel = BindingContext as PdfViewerViewModel;
-            var shareType = ShareType.None;
+            var shareType = ShareType.Private;
 
             // A mix of on and off switches means sharing with selected people; all on overrides
             // this below, and none on stays None.
             if (viewModel.Switches.Any(s => s.On) && viewModel.Switches.Any(s => !s.On))
-                shareType = ShareType.Preset;
+                shareType = ShareType.Shared;
 
             if (viewModel.Switches.All(s => s.On))
-                shareType = ShareType.All;
+                shareType = ShareType.Public;
 
             bool changed = shareType != viewModel.ShareType;
             foreach (var switchItem in viewModel.Switches.Skip(1))
             {
                 // Selections are only kept for Preset; for All and None every person is stored as
                 // unselected.
-                switchItem.BaseObject.Selected = shareType == ShareType.Preset ? switchItem.On : false;
+                switchItem.BaseObject.Selected = shareType == ShareType.Shared ? switchItem.On : false;
                 // Flags a change when the stored selection now differs from the switch, as for
                 // each switch that is on under All.
                 if (switchItem.On != switchItem.BaseObject.Selected)

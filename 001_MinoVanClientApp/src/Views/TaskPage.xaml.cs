@@ -1,6 +1,5 @@
 using MinoVan.Client.App.Models;
 using MinoVan.Client.App.Services;
-using MinoVan.Client.App.SqLiteDataAccess;
 using MinoVan.Client.App.ViewModels;
 using System;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using MinoVan.Client.App.ViewModels;
-using MinoVan.Client.App.ViewModels.Setting;
 using MinoVan.Models.Shared.Enums;
 using System;
 using System.Collections.Generic;

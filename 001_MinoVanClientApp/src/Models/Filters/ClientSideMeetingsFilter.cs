@@ -16,7 +16,7 @@ namespace MinoVan.Client.App.Models.Filters
         public List<Guid> MeetingTypeIds { get; set; }
         public int SkipRows { get; set; }
         public int TakeRows { get; set; }
-        public int SortOrder { get; set; }
+        public MinoVan.Models.Shared.Enums.SortOrder SortOrder { get; set; }
 
         public DateTime StartDate { get; set; }
         public DateTime EndDate { get; set; }

@@ -20,6 +20,7 @@ namespace MinoVan.Client.App.Resources.Templates
     {
         private sealed partial class ql
         {
+            internal object[] parentValues;
             internal object LoadDataTemplate()
             {
                 // The name scope is attached to the cell before any child is built, so every

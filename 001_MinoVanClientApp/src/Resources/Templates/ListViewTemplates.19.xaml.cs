@@ -5,14 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Resources.Templates
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListViewTemplates : ResourceDictionary
     {
-        public ListViewTemplates()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateGroupParticipantTemplate()
         {
             return new DataTemplate(() =>
@@ -68,19 +62,6 @@ namespace MinoVan.Client.App.Resources.Templates
                 layout.Children.Add(label);
                 return layout;
             });
-        }
-
-        private object FindResource(string key)
-        {
-            if (TryGetValue(key, out var value))
-                return value;
-
-            // Falls back to application-wide resources when this dictionary lacks the key;
-            // Application.Current can be null before the app starts.
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-
-            return null;
         }
     }
 }

@@ -6,14 +6,7 @@ using MinoVan.Client.App.Helpers;
 
 namespace MinoVan.Client.App.Resources.Templates
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListViewTemplates : ResourceDictionary
     {
-        public ListViewTemplates()
-        {
-            // Must run before the dictionary is merged, or the meeting row template keys are
-            // missing at lookup.
-            InitializeComponent();
-        }
     }
 }

@@ -4,6 +4,7 @@ using Xamarin.Forms;
 namespace MinoVan.Client.App.Resources.Templates {
     public partial class ListViewTemplates : ResourceDictionary {
         private sealed partial class qd {
+            internal object[] parentValues;
             /// <summary>
             /// Builds one meeting row as a three-column grid: date badge, times and title, and the
             /// selection bar. Every colour and the converter are resolved once, when the template

@@ -3,18 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Resources.Templates
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListViewTemplates : ResourceDictionary
     {
-        /// <summary>
-        /// Loads the XAML-defined resources, which FindResource searches before the application
-        /// dictionary.
-        /// </summary>
-        public ListViewTemplates ()
-        {
-            InitializeComponent ();
-        }
-
         /// <summary>
         /// Builds one task row in code: icon column sized to content, detail column taking the
         /// rest, and a fixed 5-unit column for the selection bar.
@@ -104,19 +94,6 @@ namespace MinoVan.Client.App.Resources.Templates
 
             cell.View = grid;
             return cell;
-        }
-
-        /// <summary>
-        /// Looks the key up in this dictionary first, then in the application's resources, so local
-        /// entries win; returns null when neither has it or no application exists yet.
-        /// </summary>
-        private object FindResource (string key)
-        {
-            if (TryGetValue (key, out var value))
-                return value;
-            if (Application.Current != null && Application.Current.Resources.TryGetValue (key, out value))
-                return value;
-            return null;
         }
     }
 }

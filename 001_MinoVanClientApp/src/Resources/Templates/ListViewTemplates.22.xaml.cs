@@ -4,6 +4,7 @@ namespace MinoVan.Client.App.Resources.Templates {
     public partial class ListViewTemplates : ResourceDictionary {
 
         private sealed partial class qs {
+            internal object[] parentValues;
             /// <summary>
             /// Builds one row cell per item, with the icon tile in column 0, the title and
             /// reference line in column 1 and the selection bar in column 2.

@@ -8,6 +8,7 @@ namespace MinoVan.Client.App.Resources.Templates
     {
         private sealed partial class TopicItemTemplate
         {
+            internal object[] parentValues;
             internal object LoadDataTemplate()
             {
                 var root = new Grid

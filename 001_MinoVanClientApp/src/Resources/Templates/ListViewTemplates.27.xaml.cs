@@ -6,6 +6,7 @@ namespace MinoVan.Client.App.Resources.Templates {
 	public partial class ListViewTemplates : ResourceDictionary {
 
 		private sealed partial class qy {
+			internal object[] parentValues;
 			internal object LoadDataTemplate() {
 				var rootGrid = new Grid {
 					HeightRequest = 50,

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Resources.Templates
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListViewTemplates : ResourceDictionary
     {
     }

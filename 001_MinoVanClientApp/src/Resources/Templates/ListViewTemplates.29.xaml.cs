@@ -13,6 +13,7 @@ namespace MinoVan.Client.App.Resources.Templates {
     /// </summary>
     public partial class ListViewTemplates : Xamarin.Forms.ResourceDictionary {
         private sealed partial class qz {
+            internal object[] parentValues;
             internal object LoadDataTemplate() {
                 var root = new Grid {
                     HeightRequest = 50,

@@ -9,6 +9,7 @@ namespace MinoVan.Client.App.Resources.Templates
 	{
 		private sealed partial class SideBarItemTemplate
 		{
+			internal object[] parentValues;
 			/// <summary>
 			/// Builds a new cell tree on each call, so rows never share controls.
 			/// </summary>

@@ -3,20 +3,14 @@ using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Resources.Templates
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListViewTemplates : ResourceDictionary
     {
-        public ListViewTemplates()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Looks keys up in the application's resources, not this dictionary, so "PrimaryColor1",
         /// "BlackMinoVan" and "ConverterSelectedItemLine" must already be registered there before
         /// the template is built; the casts throw if a key maps to another type.
         /// </summary>
-        private static object FindResource(string key)
+        private static object FindApplicationResource(string key)
         {
             return Application.Current.Resources[key];
         }
@@ -42,7 +36,7 @@ namespace MinoVan.Client.App.Resources.Templates
                 var dateStack = new StackLayout
                 {
                     Margin = new Thickness(10),
-                    BackgroundColor = (Color)FindResource("PrimaryColor1")
+                    BackgroundColor = (Color)FindApplicationResource("PrimaryColor1")
                 };
                 Grid.SetColumn(dateStack, 0);
                 Grid.SetRow(dateStack, 0);
@@ -112,7 +106,7 @@ namespace MinoVan.Client.App.Resources.Templates
 
                 var meetingLabel = new Label
                 {
-                    TextColor = (Color)FindResource("BlackMinoVan"),
+                    TextColor = (Color)FindApplicationResource("BlackMinoVan"),
                     FontSize = 10,
                     FormattedText = meetingText
                 };
@@ -124,7 +118,7 @@ namespace MinoVan.Client.App.Resources.Templates
                 Grid.SetRow(selectionLine, 0);
                 // The converter turns the IsSelected value into a colour for the 5-unit column.
                 selectionLine.SetBinding(VisualElement.BackgroundColorProperty,
-                    new Binding("IsSelected", converter: (IValueConverter)FindResource("ConverterSelectedItemLine")));
+                    new Binding("IsSelected", converter: (IValueConverter)FindApplicationResource("ConverterSelectedItemLine")));
                 grid.Children.Add(selectionLine);
 
                 var separator = new Frame

@@ -2,12 +2,9 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MinoVan.Client.App.Views;
-using MinoVan.Client.App.Common;
 using Autofac;
 using MinoVan.Client.App.Services;
 using Syncfusion.ListView.XForms;
-using MinoVan.Client.App.Resources.BindingDataModel;
-using MinoVan.Models.Meetings;
 
 namespace MinoVan.Client.App.Resources.Templates
 {
@@ -17,11 +14,42 @@ namespace MinoVan.Client.App.Resources.Templates
         /// <summary>
         /// Screens pick these list item layouts from this dictionary by key, so renaming a key
         /// breaks any screen that asks for it.
+        /// Merged into the application's resources so list screens can share these row templates by
+        /// key instead of each defining its own layout.
+        /// Builds the resource dictionary from the compiled XAML, so templates such as
+        /// NotPublishedMeetingTemplate are available once this constructor returns.
+        /// Loads the compiled XAML dictionary, including the history row layouts.
+        /// Loads the XAML-defined resources, which FindResource searches before the application
+        /// dictionary.
         /// </summary>
         public ListViewTemplates()
         {
             // Builds the keyed layouts from the paired XAML, which is compiled at build time.
+            // Must run before the dictionary is merged, or the meeting row template keys are
+            // missing at lookup.
+            // Loads the compiled XAML templates; without this call the dictionary stays empty.
+            // Must run first; the templates named in the XAML only exist once this call has loaded
+            // them.
+            // Must run before any resource key here is looked up.
             InitializeComponent();
+            // The rows built in code are registered under the keys App.xaml's selectors ask for.
+            var parents = new object[] { this };
+            this["PublishedMeetingTemplate"] = new DataTemplate(() => new qd { parentValues = parents }.LoadDataTemplate());
+            this["TopicTemplate"] = new DataTemplate(() => new TopicItemTemplate { parentValues = parents }.LoadDataTemplate());
+            this["SubTopicTemplate"] = new DataTemplate(() => new qy { parentValues = parents }.LoadDataTemplate());
+            this["SubbSubTopicTemplate"] = new DataTemplate(() => new qz { parentValues = parents }.LoadDataTemplate());
+            this["UserParticipantTemplate"] = CreateNameCellTemplate();
+            this["GroupParticipantTemplate"] = CreateGroupParticipantTemplate();
+            this["SearchResultUndefinedTemplate"] = new DataTemplate(() => new UndefinedCellTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate());
+            this["SearchResultMeetingTemplate"] = new DataTemplate(CreateMeetingCell);
+            this["SearchResultTopicTemplate"] = new DataTemplate(() => new ql { parentValues = parents }.LoadDataTemplate());
+            this["SearchResultAttachmentTemplate"] = new DataTemplate(() => new AttachmentItemTemplate().LoadDataTemplate());
+            this["SearchResultTaskTemplate"] = new DataTemplate(() => new qn().LoadDataTemplate());
+            this["SearchResultDecisionTemplate"] = new DataTemplate(() => new DecisionItemTemplate().LoadDataTemplate());
+            this["UndefinedMeetingHistoryTemplate"] = this["SearchResultUndefinedTemplate"];
+            this["DecisionMeetingHistoryTemplate"] = new DataTemplate(() => new DecisionHistoryItemTemplate().LoadDataTemplate());
+            this["SideBarItemLandscapTemplate"] = new DataTemplate(LoadDataTemplateSideBar);
+            this["SideBarItemPortratTemplate"] = new DataTemplate(() => new SideBarItemTemplate { parentValues = parents }.LoadDataTemplate());
         }
     }
 }

@@ -8,7 +8,7 @@ using MinoVan.Models.Shared.Enums;
 
 namespace MinoVan.Client.App.Utilities.AnnotationConverters
 {
-    public class BaseAnnotationConverter
+    public abstract class BaseAnnotationConverter
     {
         protected double PageHeight { get; set; }
         protected string CurrentAuthorEmail { get; set; }
@@ -22,6 +22,10 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
             PageHeight = pageHeight;
             CurrentAuthorEmail = currentAuthorEmail;
         }
+
+        public abstract XfdfPdfAnnotation ToXFDF(PdfAnnotation annotation);
+
+        public abstract PdfAnnotation FromXFDF(XfdfPdfAnnotation annotation);
 
         protected XDocument GetXDocument(PdfAnnotation annotation)
         {
@@ -157,7 +161,7 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
 
         /// <summary>
         /// Writes opacity times 100 as a decimal alpha, e.g. 0.4 gives "#40" plus the color;
-        /// opacity 1 gives "ff", and a Highlighter at full opacity gets "66". Missing color becomes
+        /// opacity 1 gives "ff", and a TextHighlight at full opacity gets "66". Missing color becomes
         /// "000000".
         /// </summary>
         private string getColorString(XDocument xdoc, AnnotationType type)
@@ -165,7 +169,7 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
             var opacity = Convert.ToDouble(xdoc.Root.Attribute(XName.Get("opacity"))?.Value??"1", System.Globalization.CultureInfo.InvariantCulture);
             var alpha = opacity == 1 ? "ff" : Math.Round(opacity * Convert.ToDouble(100, System.Globalization.CultureInfo.InvariantCulture), 0).ToString(CultureInfo.InvariantCulture);
 
-            if (alpha == "ff" && type == AnnotationType.Highlighter)
+            if (alpha == "ff" && type == AnnotationType.TextHighlight)
                 alpha = "66";
 
             var color = "#" + alpha + (xdoc.Root.Attribute(XName.Get("color"))?.Value.Replace("#", "").ToLower() ?? "000000");
@@ -183,28 +187,28 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
         }
 
         /// <summary>
-        /// Types not listed, such as ArrowLine, Arrow and AdvancedPen, get "Unknown".
+        /// Types not listed, such as Arrow and Squiggly, get "Unknown".
         /// </summary>
         private string getSubjectName(PdfAnnotation annotation)
         {
             switch (annotation.Type)
             {
-                case AnnotationType.Circle:
-                case AnnotationType.Square:
+                case AnnotationType.Ellipse:
+                case AnnotationType.Rectangle:
                     return "Vorm";
-                case AnnotationType.FreeArrow:
+                case AnnotationType.Line:
                     return "Lijn";
-                case AnnotationType.Highlighter:
+                case AnnotationType.TextHighlight:
                     return "Highlight";
-                case AnnotationType.StrikeThrough:
+                case AnnotationType.TextStrikethrough:
                     return "Strikethrough";
-                case AnnotationType.Underline:
+                case AnnotationType.TextUnderline:
                     return "Underline";
                 case AnnotationType.Note:
                     return "Note";
-                case AnnotationType.BasicMarker:
+                case AnnotationType.Highlight:
                     return "Highlight";
-                case AnnotationType.BasicPen:
+                case AnnotationType.Pen:
                     return "Pen";
             }
 
@@ -218,22 +222,22 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
         {
             switch (annotation.Type)
             {
-                case AnnotationType.Circle:
+                case AnnotationType.Ellipse:
                     return "circle";
-                case AnnotationType.Square:
+                case AnnotationType.Rectangle:
                     return "square";
-                case AnnotationType.FreeArrow:
+                case AnnotationType.Line:
                     return "line";
-                case AnnotationType.Highlighter:
+                case AnnotationType.TextHighlight:
                     return "highlight";
-                case AnnotationType.StrikeThrough:
+                case AnnotationType.TextStrikethrough:
                     return "strikeout";
-                case AnnotationType.Underline:
+                case AnnotationType.TextUnderline:
                     return "underline";
                 case AnnotationType.Note:
                     return "text";
-                case AnnotationType.BasicMarker:
-                case AnnotationType.BasicPen:
+                case AnnotationType.Highlight:
+                case AnnotationType.Pen:
                     return "ink";
             }
 

@@ -1,4 +1,3 @@
-using MinoVan.Client.App.Common.Mvvm;
 using MinoVan.Client.App.Resources;
 using MinoVan.Client.App.Services;
 using MinoVan.Client.App.ViewModels;
@@ -19,9 +18,9 @@ namespace MinoVan.Client.App.Views.ContentViews
             // any XAML-wired handler runs.
             _viewNavigationService = DependencyService.Resolve<ViewNavigationService>();
             InitializeComponent();
-            // Only accounts signed in with LoginType.Boess have a password this app can change, so
+            // Only accounts signed in with LoginType.Private have a password this app can change, so
             // every other login type hides the header and the change-password entry point.
-            if (MinoVanContext.Instance.CheckLoginBy != Models.Shared.Enums.LoginType.Boess)
+            if (MinoVanContext.Instance.CheckLoginBy != MinoVan.Models.Shared.Enums.LoginType.Private)
             {
                 AccountHeader.IsVisible = false;
                 ShowChangePasswrodOption.IsVisible = false;

@@ -7,6 +7,8 @@ namespace MinoVan.Client.App.Views.ContentViews
 	{
 		private sealed partial class dj
 		{
+			internal object[] parentValues;
+
 			internal object LoadDataTemplate()
 			{
 				ViewCell viewCell = new ViewCell();

@@ -6,20 +6,12 @@ namespace MinoVan.Client.App.Views.ContentViews
 	using Xamarin.Forms.Xaml;
 	using MinoVan.Client.App.Control;
 	using MinoVan.Client.App.Helpers;
-	using MinoVan.Client.App.Views.ContentPages;
 	using MinoVan.Client.App.Services;
 	using MinoVan.Client.App.ViewModels;
-	using MinoVan.Models.Shared.Dtos;
 
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DecisionDetailView : ContentView
 	{
 		private static readonly Color SwipeItemBackgroundColor = Color.FromHex("#F2F2F2");
-
-		public DecisionDetailView()
-		{
-			InitializeComponent();
-		}
 
 		private DataTemplate CreateCommentTemplate()
 		{

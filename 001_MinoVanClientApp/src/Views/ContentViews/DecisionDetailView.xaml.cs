@@ -12,6 +12,7 @@ namespace MinoVan.Client.App.Views.ContentViews
         public DecisionDetailView()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(CommentsList, CreateCommentTemplate());
         }
 
         /// <summary>
@@ -27,14 +28,14 @@ namespace MinoVan.Client.App.Views.ContentViews
             EditorComment.Focus();
             EditorComment.Text = comment.Comment;
 
-            // Any ShareType other than these two leaves IsCommentShared as it was, so the sharing
-            // setting from the previous comment carries over.
+            // Private and Shared are the two values IsCommentShared sets. Any other ShareType leaves
+            // IsCommentShared as it was, so the sharing setting from the previous comment carries over.
             switch (comment.ShareType)
             {
                 case MinoVan.Models.Shared.Enums.ShareType.Private:
                     viewmodel.IsCommentShared = false;
                     break;
-                case MinoVan.Models.Shared.Enums.ShareType.SharedWithinGroup:
+                case MinoVan.Models.Shared.Enums.ShareType.Shared:
                     viewmodel.IsCommentShared = true;
                     break;
             }

@@ -4,13 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Views.ContentViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DecisionView : Xamarin.Forms.ContentView
     {
-        [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Expander FilterOptionsView;
-
-
         [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private void __InitComponentRuntime()
         {

@@ -1,24 +1,21 @@
 using MinoVan.Client.App.Control;
-using MinoVan.Client.App.Events;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Views.ContentViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DecisionView : ContentView
     {
-        public DecisionView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the row view for one decision option; the returned object is a ViewCell, so it
         /// fits a DataTemplate that expects cells.
         /// </summary>
         private sealed class DecisionItemTemplate
         {
+            /// <summary>
+            /// Builds one row cell per call, so each item gets its own controls; the ViewCell is
+            /// returned as object to fit a DataTemplate factory.
+            /// </summary>
             internal object LoadDataTemplate()
             {
                 var grid = new Grid

@@ -1,4 +1,3 @@
-using MinoVan.Client.App.Services.ExceptionHandlerService;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

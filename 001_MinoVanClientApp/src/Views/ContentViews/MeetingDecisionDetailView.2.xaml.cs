@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Views.ContentViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MeetingDecisionDetailView : ContentView
     {
         /// <summary>
@@ -15,11 +14,6 @@ namespace MinoVan.Client.App.Views.ContentViews
         /// background.
         /// </summary>
         private static readonly Color SwipeItemBackgroundColor = Color.FromHex("#F2F2F2");
-
-        public MeetingDecisionDetailView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// A key in this view's own Resources takes priority over the application dictionary. Only

@@ -1,5 +1,5 @@
 using MinoVan.Client.App.Models.Comment;
-using MinoVan.Client.App.Models.Meeting;
+using MinoVan.Client.App.Models;
 using MinoVan.Client.App.ViewModels;
 using MinoVan.Models.Shared.Enums;
 using System;
@@ -17,6 +17,7 @@ public partial class MeetingDecisionDetailView : ContentView
     public MeetingDecisionDetailView()
     {
         InitializeComponent();
+        BindableLayout.SetItemTemplate(CommentsList, new DataTemplate(CreateCommentItemView));
     }
 
     /// <summary>
@@ -35,14 +36,14 @@ public partial class MeetingDecisionDetailView : ContentView
         EditorComment.Focus();
         EditorComment.Text = comment.Comment;
 
-        // Only Private and Team map to the share flag. Any other ShareType leaves IsCommentShared
-        // at whatever value it had before.
+        // Only Private and Public (the two values IsCommentShared sets) map to the share flag. Any
+        // other ShareType leaves IsCommentShared at whatever value it had before.
         switch (comment.ShareType)
         {
             case ShareType.Private:
                 context.IsCommentShared = false;
                 break;
-            case ShareType.Team:
+            case ShareType.Public:
                 context.IsCommentShared = true;
                 break;
             default:

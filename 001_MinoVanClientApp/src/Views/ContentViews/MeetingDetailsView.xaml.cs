@@ -1,8 +1,5 @@
 using Xamarin.CommunityToolkit;
 
-using MinoVan.BLL.Contracts;
-using MinoVan.Business;
-using MinoVan.Client.App.Views.Popups;
 using MinoVan.Models;
 
 using Xamarin.Essentials;

@@ -6,7 +6,6 @@ namespace MinoVan.Client.App.Views.ContentViews
 {
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\ContentViews\\Meeting\\MeetingHistoryView.xaml")]
     public partial class MeetingHistoryView : ContentView
     {
         /// <summary>

@@ -3,8 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Views.ContentViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\ContentViews\\Meeting\\MeetingListView.xaml")]
     public partial class MeetingListView : global::Xamarin.Forms.ContentView
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Views.ContentViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MeetingListView : ContentView
     {
         /// <summary>
@@ -58,20 +57,6 @@ namespace MinoVan.Client.App.Views.ContentViews
             grid.Children.Add(separator);
 
             return new ViewCell { View = grid };
-        }
-
-        /// <summary>
-        /// Keys defined on this view win over application-wide resources. A key found in neither
-        /// throws from the application dictionary indexer.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-            {
-                return value;
-            }
-
-            return Application.Current.Resources[key];
         }
     }
 }

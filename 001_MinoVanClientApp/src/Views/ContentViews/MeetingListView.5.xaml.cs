@@ -4,15 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Views.ContentViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MeetingListView : ContentView
     {
-        public MeetingListView()
-        {
-            InitializeComponent();
-            NavigationPage.SetHasBackButton(this, false);
-        }
-
         /// <summary>
         /// Builds the footer row shown while more meetings load: a fixed 80-unit grid whose
         /// visibility follows the binding context, holding a spinner tied to the list control
@@ -42,6 +35,7 @@ namespace MinoVan.Client.App.Views.ContentViews
         }
 
         /// <summary>
+        /// Keys defined on this view win over application-wide resources.
         /// Looks in this view's resources first, then the application's; returns null when neither
         /// has the key, which makes the Color cast above throw.
         /// </summary>

@@ -13,6 +13,7 @@ namespace MinoVan.Client.App.Views.ContentViews
         public MeetingListView()
         {
             this.InitializeComponent();
+            SetValue(NavigationPage.HasBackButtonProperty, false);
 
             // Removing this instance's subscriptions before adding them keeps at most one handler
             // per message for this view, so a message never flips the panel twice.

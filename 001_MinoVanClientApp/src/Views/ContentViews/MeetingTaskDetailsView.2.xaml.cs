@@ -1,10 +1,9 @@
-using MinoVan.Client.App.ViewModels.Meeting;
+using MinoVan.Client.App.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Views.ContentViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MeetingTaskDetailsView : ContentView
     {
         #region Members

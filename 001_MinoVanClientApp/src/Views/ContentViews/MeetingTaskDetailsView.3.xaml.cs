@@ -11,6 +11,9 @@ namespace MinoVan.Client.App.Views.ContentViews
     {
         private sealed partial class dt
         {
+            internal object[] parentValues;
+            internal MeetingTaskDetailsView root;
+
             internal object LoadDataTemplate()
             {
                 // Each component is close to 242/255, giving a light gray. It is used behind both

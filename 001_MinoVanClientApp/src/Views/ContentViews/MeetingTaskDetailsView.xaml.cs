@@ -12,6 +12,9 @@ namespace MinoVan.Client.App.Views.ContentViews
         public MeetingTaskDetailsView()
         {
             this.InitializeComponent();
+            // Assignee and comment rows come from the builders in the other pieces.
+            BindableLayout.SetItemTemplate(AssignedToList, CreateNameTemplate());
+            BindableLayout.SetItemTemplate(CommentsList, new DataTemplate(() => new dt { root = this, parentValues = new object[] { this } }.LoadDataTemplate()));
         }
 
         /// <summary>
@@ -27,11 +30,11 @@ namespace MinoVan.Client.App.Views.ContentViews
 
             EditorComment.Focus();
             EditorComment.Text = minoVanComment.Comment;
-            // Only None and Shared change IsCommentShared. Any other ShareType leaves the previous
-            // value in place.
+            // Only Private and Shared (the two values IsCommentShared sets) change IsCommentShared.
+            // Any other ShareType leaves the previous value in place.
             switch (minoVanComment.ShareType)
             {
-                case MinoVan.Models.Shared.Enums.ShareType.None:
+                case MinoVan.Models.Shared.Enums.ShareType.Private:
                     vM.IsCommentShared = false;
                     break;
 

@@ -1,10 +1,6 @@
 namespace MinoVan.Client.App.Views.ContentViews {
     
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class TaskDetailsView : global::Xamarin.Forms.ContentView {
-        public TaskDetailsView() {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Loads the chosen comment into the editor and the view model so the next submit edits it.
@@ -18,18 +14,21 @@ namespace MinoVan.Client.App.Views.ContentViews {
 
             EditorComment.Focus();
             EditorComment.Text = comment.Comment;
-            // A share type other than PRIVATE or SHARED leaves IsCommentShared at its previous
-            // value.
+            // A share type other than Personal or Group (the two values IsCommentShared sets) leaves
+            // IsCommentShared at its previous value.
             switch (comment.ShareType) {
-                case MinoVan.Models.Shared.Enums.ShareType.PRIVATE: viewModel.IsCommentShared = false;
+                case MinoVan.Models.Shared.Enums.ShareType.Private: viewModel.IsCommentShared = false;
                     break;
-                case MinoVan.Models.Shared.Enums.ShareType.SHARED: viewModel.IsCommentShared = true;
+                case MinoVan.Models.Shared.Enums.ShareType.Shared: viewModel.IsCommentShared = true;
                     break;
             }
 
             viewModel.SelectedComment = comment;
         }
 
+        /// <summary>
+        /// The swipe and inline delete buttons both raise this handler.
+        /// </summary>
         private void DeleteCommentButtonClicked(object sender, System.EventArgs e) {
             MinoVan.Client.App.ViewModels.TaskDetailsViewModel viewModel = BindingContext as MinoVan.Client.App.ViewModels.TaskDetailsViewModel;
             Xamarin.Forms.Button btn = sender as Xamarin.Forms.Button;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using MinoVan.Client.App.ViewModels;
 using MinoVan.Client.App.Views.Modals;
 
-using MinoVan.Client.App.Enums;
 using Xamarin.Essentials;
 using MinoVan.Client.App.Helpers;
 using Xamarin.Forms;

@@ -1,5 +1,6 @@
 using MinoVan.Client.App.ViewModels;
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -11,6 +12,9 @@ namespace MinoVan.Client.App.Views.ContentViews
         public TaskDetailsView()
         {
             InitializeComponent();
+
+            EditorComment.Completed += OnCommentReceived;
+            BindableLayout.SetItemTemplate(AssignedToList, CreateNameTemplate());
 
             // Both header views start hidden; the item-tap handler later shows or hides only the
             // second one, so the first stays hidden here.
@@ -34,11 +38,58 @@ namespace MinoVan.Client.App.Views.ContentViews
             }
         }
 
-        /// <summary>
-        /// The swipe and inline delete buttons both raise this handler.
-        /// </summary>
-        private void DeleteCommentButtonClicked(object sender, EventArgs e)
+        private DataTemplate CreateNameTemplate()
         {
+            return new DataTemplate(() =>
+            {
+                var label = new Label
+                {
+                    TextColor = (Color)Application.Current.Resources["BlackMinoVan"]
+                };
+
+                label.SetBinding(Label.TextProperty, "Name");
+
+                return label;
+            });
+        }
+
+        /// <summary>
+        /// Runs when the editor reports Completed. A null text stops here; an empty string goes on
+        /// to the view model, which posts nothing for it.
+        /// </summary>
+        private void OnCommentReceived(object sender, EventArgs e)
+        {
+            if (EditorComment.Text is null)
+            {
+                return;
+            }
+
+            var editor = (Editor)sender;
+
+            var message = editor.Text;
+
+            // The editor is cleared before the async send starts, so a second Completed cannot
+            // post the same text again. The text is kept in a local variable.
+            editor.Text = null;
+
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                // If the switch state is unset, it counts as not shared, which posts the comment
+                // as private.
+                await AddComment(message, SharedCommentSwitch.IsOn ?? false);
+            });
+        }
+
+        /// <summary>
+        /// Posts the text through the view model, which adds a new comment or updates the one
+        /// being edited.
+        /// </summary>
+        private Task AddComment(string message, bool shared)
+        {
+            var viewModel = (TaskDetailsViewModel)BindingContext;
+            viewModel.IsCommentShared = shared;
+            viewModel.TaskDetailCommentText = message;
+            return viewModel.AddOrUpdateCommentTaskClicked();
         }
     }
 }

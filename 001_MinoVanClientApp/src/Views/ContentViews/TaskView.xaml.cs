@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using MinoVan.Client.App.Helpers;
 using MinoVan.Client.App.ViewModels;
-using MinoVan.Client.App.Views.BottomSheet.Tasks;
 using Syncfusion.DataSource.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -8,6 +8,8 @@ namespace MinoVan.Client.App.Views.ContentViews
     {
         private sealed partial class du
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Lookup walks parentValues in order and returns the first VisualElement whose
             /// Resources holds the key, so a key defined nearer the start of the list shadows the
@@ -56,7 +58,7 @@ namespace MinoVan.Client.App.Views.ContentViews
                 StackLayout attachmentBackground = new StackLayout();
                 attachmentBackground.SetValue(Grid.RowProperty, 0);
                 attachmentBackground.SetValue(StackLayout.SpacingProperty, 0d);
-                attachmentBackground.SetValue(Layout.PaddingProperty, new Thickness(15d, 0d, 4d, 0d));
+                attachmentBackground.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(15d, 0d, 4d, 0d));
                 attachmentBackground.SetValue(StackLayout.OrientationProperty, StackOrientation.Horizontal);
                 StackLayout attachmentInfo = new StackLayout();
                 attachmentInfo.SetValue(StackLayout.OrientationProperty, StackOrientation.Horizontal);

@@ -1,5 +1,4 @@
 namespace MinoVan.Client.App.Views.ContentViews {
-	[Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class TopicDetailView : Xamarin.Forms.ContentView {
 	}
 }

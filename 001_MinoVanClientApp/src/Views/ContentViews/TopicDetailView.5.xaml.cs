@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace MinoVan.Client.App.Views.ContentViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TopicDetailView : ContentView
     {
-        public TopicDetailView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one task row: a 40-unit content row above a 1-unit separator row, so each row is
         /// 41 units tall. The row's binding context is the task item itself.

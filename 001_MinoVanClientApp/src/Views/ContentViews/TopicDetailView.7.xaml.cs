@@ -11,6 +11,9 @@ namespace MinoVan.Client.App.Views.ContentViews
     {
         private sealed partial class dx
         {
+            internal object[] parentValues;
+            internal TopicDetailView root;
+
             internal object LoadDataTemplate()
             {
                 var swipeView = new SwipeView { BackgroundColor = Color.White };

@@ -1,7 +1,5 @@
-using MinoVan.Client.App.Core.ViewModels;
 using MinoVan.Client.App.Models.Comment;
-using MinoVan.Client.App.Models.Topic;
-using MinoVan.Client.App.ViewModels.Popup;
+using MinoVan.Client.App.Models;
 using MinoVan.Client.App.ViewModels;
 using MinoVan.Models.Shared.Enums;
 using System;
@@ -17,6 +15,11 @@ namespace MinoVan.Client.App.Views.ContentViews
         public TopicDetailView()
         {
             InitializeComponent();
+            // The attachment, task and comment rows are built by the builders in the other
+            // pieces; the decision row is written in the XAML.
+            BindableLayout.SetItemTemplate(AttachmentsList, new DataTemplate(() => new du { parentValues = new object[] { this } }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(TasksList, new DataTemplate(CreateTaskItemView));
+            BindableLayout.SetItemTemplate(CommentsList, new DataTemplate(() => new dx { root = this, parentValues = new object[] { this } }.LoadDataTemplate()));
             UnSubscribeMessagCenter();
             SubscribeMessagCenter();
         }
@@ -40,15 +43,15 @@ namespace MinoVan.Client.App.Views.ContentViews
             EditorComment.Focus();
             EditorComment.Text = eas2meetComment.Comment;
 
-            // Only Private and ParticipantsOnly change IsCommentShared; any other share type
-            // leaves the value from the previous edit in place.
+            // Only Personal and Group (the two values IsCommentShared sets) change IsCommentShared;
+            // any other share type leaves the value from the previous edit in place.
             switch (eas2meetComment.ShareType)
             {
                 case ShareType.Private:
                     viewModel.IsCommentShared = false;
                     break;
 
-                case ShareType.ParticipantsOnly:
+                case ShareType.Shared:
                     viewModel.IsCommentShared = true;
 
                     break;

@@ -45,7 +45,7 @@ namespace MinoVan.Client.App.Views.Modals
         /// Handles a tap on a thumbnail by passing its page number to OnSelect and then closing
         /// this modal.
         /// </summary>
-        private async void ThumbnailList_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void ThumbnailList_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
             await Task.Delay(200);
             // After the delay the modal may already have been closed, so the handler returns
