@@ -152,8 +152,12 @@ namespace MinoVan.Client.App {
             base.OnAppLinkRequestReceived(uri);
         }
         
+        /// <summary>
+        /// The UWP head hands over links that activate the app (protocol and app-URI activation);
+        /// they are read exactly as Forms app links are.
+        /// </summary>
         public void HandleAppLinkRequestReceived(Uri uri) {
-            HandleAppLinkRequestReceived(uri?.Authority, uri?.AbsolutePath?.Trim('/'));
+            OnAppLinkRequestReceived(uri);
         }
 
         public async void HandleAppLinkRequestReceived(string action, string id) {
@@ -161,6 +165,9 @@ namespace MinoVan.Client.App {
             try {
                 logger.Log($"Handle AppLink Request: {action} / {id}");
                 if (!string.IsNullOrEmpty(MinoVanContext.Instance.GetLoginUserEmail)) {
+                    // Read by MeetingPage.OnAppearing: a link that opens a meeting skips the default
+                    // list filter and reload.
+                    MinoVanContext.Instance.OpenFromLink = !string.IsNullOrEmpty(id);
                     // Resets to a fresh meeting list whenever the root is not a MeetingPage or
                     // other pages are pushed above it, so the opened meeting appears over a bare
                     // list.

@@ -20,8 +20,8 @@ namespace MinoVan.Client.App.UWP
     public sealed partial class App : Windows.UI.Xaml.Application
     {
         /// <summary>
-        /// Counts one-second ticks spent waiting for ActivatedThroughProtocol; it is never reset,
-        /// so the ten-tick budget is shared by all protocol activations over the app's lifetime.
+        /// Counts one-second ticks spent waiting for ActivatedThroughProtocol; each wait starts it
+        /// at zero.
         /// </summary>
         private int _retried;
 
@@ -115,14 +115,15 @@ namespace MinoVan.Client.App.UWP
                 Uri uri = eventArgs.Uri;
 
                 //try to activated event handler, wait if not registered yet
-                if (ActivatedThroughProtocol != null)
+                if (ActivatedThroughProtocol != null && Xamarin.Forms.Application.Current?.MainPage != null)
                 {
                     ActivatedThroughProtocol(this, new Helpers.OnActivatedEventArgs(uri));
                 }
                 else
                 {
-                    // On a cold start via a link MainPage may not have subscribed yet, so delivery
-                    // is retried until the handler appears.
+                    // On a cold start via a link MainPage may not have subscribed yet, and the shared
+                    // app's OnStart sets its first page only after an await, so delivery is retried
+                    // until both are there.
                     waitForEventRegistration(() => ActivatedThroughProtocol?.Invoke(this, new Helpers.OnActivatedEventArgs(uri)));
                 }
             }
@@ -132,9 +133,10 @@ namespace MinoVan.Client.App.UWP
         {
             // Polls once per second; returning false stops the timer. With the counter at zero,
             // the callback gets about eleven ticks before the URI is dropped.
+            _retried = 0;
             Device.StartTimer(new TimeSpan(0, 0, 1), () =>
             {
-                if (ActivatedThroughProtocol != null)
+                if (ActivatedThroughProtocol != null && Xamarin.Forms.Application.Current?.MainPage != null)
                 {
                     callback?.Invoke();
                     return false;

@@ -1,4 +1,3 @@
-using MinoVan.Client.App.Common.Constants;
 using MinoVan.Client.App.UWP.Helpers;
 using MinoVan.Client.App.UWP.PlatformServices;
 using System;

@@ -639,7 +639,7 @@ namespace MinoVan.Client.App.ViewModels
             AttachmentContext attachmentContext = new AttachmentContext
             {
                 AllUsers = DownloadFileInfo.FileDetail.Users,
-                BaseDownloadUrl = "https://app-webservice.example/api/1.2.0/Attachment/DownloadFile",
+                BaseDownloadUrl = new Uri(new Uri(MinoVanContext.Instance.BaseUri), "/api/1.2.0/Attachment/DownloadFile").ToString(),
                 CurrentUser = new MinoVan.Client.App.Models.User()
                 {
                     Emailaddress = MinoVanContext.Instance.GetLoginUserEmail,

@@ -54,7 +54,7 @@ namespace MinoVan.Client.App.UWP.PdfViewer
                     if (includeAnnotations)
                     {
                         // Writes the in-memory document, with its annotations, to the picked file.
-                        await _pdfDocument.SaveAsync(savedFile, SDF.SDFDocSaveOptions.e_incremental);
+                        await _pdfDocument.SaveAsync(savedFile, pdftron.SDF.SDFDocSaveOptions.e_incremental);
                     }
 
                     // if unflattened copy the original file

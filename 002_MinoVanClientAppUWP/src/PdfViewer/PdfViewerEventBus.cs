@@ -54,9 +54,28 @@ namespace MinoVan.Client.App.UWP.PdfViewer
             _pdfViewerUI.AnnotationToolbar.ControlClosed += AnnotationToolbar_AnnotationToolbarClosed;
 
             Windows.UI.Core.CoreWindow Window = Windows.UI.Core.CoreWindow.GetForCurrentThread();
-            // Subscribes to the thread's CoreWindow, which outlives this page; the subscription is
-            // never removed here.
+            // Subscribes to the thread's CoreWindow, which outlives this page; Dispose removes the
+            // subscription again.
             Window.KeyDown += HandleKeyDown;         
+        }
+
+        /// <summary>
+        /// Removes every subscription Setup made; PdfViewerControl calls it before the view control
+        /// and tool manager are disposed.
+        /// </summary>
+        public void Dispose()
+        {
+            _pdfViewerUI.PdfViewCtrl.OnSetDoc -= PdfViewCtrl_OnSetDoc;
+            _pdfViewerUI.PdfViewCtrl.OnPageNumberChanged -= PdfViewCtrl_OnPageNumberChanged;
+
+            _pdfViewerUI.ToolManager.AnnotationAdded -= ToolManager_AnnotationAdded;
+            _pdfViewerUI.ToolManager.AnnotationEdited -= ToolManager_AnnotationUpdated;
+            _pdfViewerUI.ToolManager.AnnotationRemoved -= ToolManager_AnnotationRemoved;
+            _pdfViewerUI.ToolManager.SelectionChanged -= ToolManager_AnnotationSelectionChanged;
+
+            _pdfViewerUI.AnnotationToolbar.ControlClosed -= AnnotationToolbar_AnnotationToolbarClosed;
+
+            Windows.UI.Core.CoreWindow.GetForCurrentThread().KeyDown -= HandleKeyDown;
         }
 
         /// <summary>

@@ -139,5 +139,10 @@ namespace MinoVan.Client.App.UWP.PdfViewer
         {
             _pdfViewCtrl.OnThumbnailGenerated += _pdfViewCtrl_OnThumbnailGenerated;
         }
+
+        private void disposeThumbnailListener()
+        {
+            _pdfViewCtrl.OnThumbnailGenerated -= _pdfViewCtrl_OnThumbnailGenerated;
+        }
     }
 }
