@@ -21,4 +21,5 @@ for _ in $(seq 1 120); do
   kill -0 $SERVER 2>/dev/null || { cat "${TMPDIR:-/tmp}/minovan-server.log" >&2; exit 1; }
   sleep 0.5
 done
+export MINOVAN_DEMO_EMAIL="${MINOVAN_DEMO_EMAIL:-demo@minovan.test}" MINOVAN_DEMO_PASSWORD="${MINOVAN_DEMO_PASSWORD:-Demo1!}"
 MINOVAN_LOCALHOST_URL="$URL/" dotnet run --no-build "${ARGS[@]}" --project stubs/MinoVan.Client.Host

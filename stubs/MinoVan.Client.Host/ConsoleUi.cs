@@ -3,7 +3,6 @@
 // actions on them, shows DisplayAlert/DisplayActionSheet/DisplayPromptAsync and takes their answers,
 // and raises Appearing/Disappearing as pages come and go, as the UWP platform does.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -25,11 +24,11 @@ namespace MinoVan.Client.Host
         readonly Dictionary<string, object> _handles = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Action> _rowTaps = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase);
         readonly ConditionalWeakTable<Element, object> _attached = new ConditionalWeakTable<Element, object>();
-        readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> _rows = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         List<Page> _shown = new List<Page>();
         VisualElement _focused;
+        Application _app;
 
-        /// <summary>Custom renderers: Attach runs once when an element of the type first shows, Describe gives its line.</summary>
+        /// <summary>Renderers: Attach runs once for each element of the type (see TryAttach), Describe gives its line.</summary>
         public readonly Dictionary<Type, Action<Element>> Attach = new Dictionary<Type, Action<Element>>();
         public readonly Dictionary<Type, Func<Element, string>> Describe = new Dictionary<Type, Func<Element, string>>();
         /// <summary>What "pick" does on a custom element.</summary>
@@ -44,6 +43,22 @@ namespace MinoVan.Client.Host
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => _dialogs.Enqueue(a));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (p, a) => _dialogs.Enqueue(a));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (p, a) => _dialogs.Enqueue(a));
+            // ScrollToAsync completes when the renderer reports the scroll finished.
+            Attach[typeof(ScrollView)] = e => ((ScrollView)e).ScrollToRequested += (sender, a) =>
+            {
+                var scroll = (IScrollViewController)sender;
+                var to = a.Mode == ScrollToMode.Element ? scroll.GetScrollPositionForElement((VisualElement)a.Element, a.Position) : new Point(a.ScrollX, a.ScrollY);
+                Device.BeginInvokeOnMainThread(() => { scroll.SetScrolledPosition(to.X, to.Y); scroll.SendScrollFinished(); });
+            };
+        }
+
+        /// <summary>A renderer is made for an element as it joins the app's tree, or when first shown.</summary>
+        bool TryAttach(Element element)
+        {
+            var attached = false;
+            foreach (var kv in Attach)
+                if (kv.Key.IsInstanceOfType(element) && !_attached.TryGetValue(element, out _)) { _attached.Add(element, null); kv.Value(element); attached = true; }
+            return attached;
         }
 
         public object PendingDialog => _dialogs.Count > 0 ? _dialogs.Peek() : null;
@@ -57,8 +72,7 @@ namespace MinoVan.Client.Host
             while (page != null)
             {
                 chain.Add(page);
-                if (page is FlyoutPage flyout) { chain.Add(flyout.Flyout); page = flyout.Detail; }
-                else page = (page as IPageContainer<Page>)?.CurrentPage;
+                page = (page as IPageContainer<Page>)?.CurrentPage;
             }
             return chain;
         }
@@ -66,14 +80,14 @@ namespace MinoVan.Client.Host
         /// <summary>The renderer's turn on an idle UI thread: pages get their platform, custom renderers attach, Appearing/Disappearing are sent.</summary>
         bool Sync()
         {
-            var main = Application.Current?.MainPage;
+            if (_app != Application.Current && (_app = Application.Current) != null) _app.DescendantAdded += (s, e) => TryAttach(e.Element);
+            var main = _app?.MainPage;
             if (main == null) return false;
             var changed = false;
             var chain = Chain(main.Navigation.ModalStack.LastOrDefault() ?? main);
             foreach (var page in chain) page.IsPlatformEnabled = true;
             foreach (var element in chain.Where(p => p is TemplatedPage).SelectMany(p => Walk(p, false)).ToList())
-                foreach (var kv in Attach)
-                    if (kv.Key.IsInstanceOfType(element) && !_attached.TryGetValue(element, out _)) { _attached.Add(element, null); kv.Value(element); changed = true; }
+                changed |= TryAttach(element);
             var old = _shown;
             _shown = chain;
             foreach (var page in Enumerable.Reverse(old)) if (!chain.Contains(page)) { page.SendDisappearing(); changed = true; }
@@ -84,7 +98,7 @@ namespace MinoVan.Client.Host
         static IEnumerable<Element> Walk(Element element, bool visibleOnly = true)
         {
             yield return element;
-            if (element is ItemsView || element is ListView) yield break;
+            if (element is ListView) yield break;
             foreach (var child in ((IElementController)element).LogicalChildren)
                 if (!visibleOnly || !(child is VisualElement v) || v.IsVisible)
                     foreach (var e in Walk(child, visibleOnly)) yield return e;
@@ -126,8 +140,9 @@ namespace MinoVan.Client.Host
 
         string Handle(Element element, string text, string prefix)
         {
-            var name = element.StyleId ?? element.AutomationId;
-            if (string.IsNullOrEmpty(name)) name = string.IsNullOrWhiteSpace(text) ? element.GetType().Name : Regex.Replace(text.Trim(), @"\s+", "_");
+            var name = string.IsNullOrEmpty(element.StyleId) ? element.AutomationId : element.StyleId;
+            text = Shown(text);
+            if (string.IsNullOrEmpty(name)) name = string.IsNullOrWhiteSpace(text) || text.StartsWith("(icon") ? element.GetType().Name : Regex.Replace(text.Trim(), @"\s+", "_");
             name = prefix + name;
             var handle = name;
             for (int i = 2; _handles.ContainsKey(handle); i++) handle = name + "#" + i;
@@ -136,7 +151,11 @@ namespace MinoVan.Client.Host
         }
 
         void Line(int depth, string kind, Element element, string handleText, string text, string prefix = "") =>
-            _out.WriteLine($"{new string(' ', depth * 2)}{kind} {Handle(element, handleText, prefix)}: {text}");
+            _out.WriteLine($"{new string(' ', depth * 2)}{kind} {Handle(element, handleText, prefix)}: {Shown(text)}");
+
+        // On one line; icon-font glyphs (private use characters) show as their code.
+        static string Shown(string text) => text != null && text.Length > 0 && text.EnumerateRunes().All(r => r.Value >= 0xE000 && r.Value <= 0xF8FF || r.Value >= 0xF0000)
+            ? $"(icon {string.Join(" ", text.EnumerateRunes().Select(r => $"U+{r.Value:X4}"))})" : text == null ? null : Regex.Replace(text, @"\s*[\r\n]+\s*", " ");
 
         static string LabelText(Label label) => label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
 
@@ -156,33 +175,32 @@ namespace MinoVan.Client.Host
                 case Label label:
                     var text = LabelText(label);
                     if (Tappable(label) || label.StyleId != null) Line(depth, "Label", label, text, text, prefix);
-                    else if (!string.IsNullOrWhiteSpace(text)) _out.WriteLine($"{new string(' ', depth * 2)}Label: {text}");
+                    else if (!string.IsNullOrWhiteSpace(text)) _out.WriteLine($"{new string(' ', depth * 2)}Label: {Shown(text)}");
                     return;
                 case Entry entry:
                     Line(depth, "Entry", entry, entry.Placeholder, $"\"{(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text)}\" ({entry.Placeholder})", prefix); return;
                 case Editor editor: Line(depth, "Editor", editor, editor.Placeholder, $"\"{editor.Text}\" ({editor.Placeholder})", prefix); return;
                 case SearchBar search: Line(depth, "SearchBar", search, search.Placeholder, $"\"{search.Text}\" ({search.Placeholder})", prefix); return;
                 case Button button: Line(depth, "Button", button, button.Text, button.Text + (button.IsEnabled ? "" : " (disabled)"), prefix); return;
-                case ImageButton image: Line(depth, "ImageButton", image, (image.Source as FileImageSource)?.File, (image.Source as FileImageSource)?.File, prefix); return;
                 case Switch sw: Line(depth, "Switch", sw, null, sw.IsToggled ? "on" : "off", prefix); return;
-                case CheckBox box: Line(depth, "CheckBox", box, null, box.IsChecked ? "checked" : "unchecked", prefix); return;
-                case Picker picker: Line(depth, "Picker", picker, picker.Title, $"{picker.SelectedItem ?? (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "-")} [{string.Join("|", picker.Items)}]", prefix); return;
-                case DatePicker date: Line(depth, "DatePicker", date, null, date.Date.ToString(date.Format), prefix); return;
+                case Picker picker: Line(depth, "Picker", picker, picker.Title, $"{(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "-")} [{string.Join("|", picker.Items)}]", prefix); return;
+                case ActivityIndicator busy: if (busy.IsRunning) _out.WriteLine($"{new string(' ', depth * 2)}(busy)"); return;
                 case ListView list: PrintList(list, ListViewRows(list), depth, prefix); return;
-                case ItemsView items: PrintList(items, ItemsViewRows(items), depth, prefix); return;
             }
             if (IsButtonLike(element))
             {
                 var text = element.GetType().GetProperty("Text").GetValue(element) as string;
-                Line(depth, element.GetType().Name, element, text, text, prefix);
+                if (string.IsNullOrEmpty(text)) text = RowText(element);
+                Line(depth, element.GetType().Name, element, text, Shown(text) + (((VisualElement)element).IsEnabled ? "" : " (disabled)"), prefix);
                 return;
             }
             if (element is View view && Tappable(view))
             {
-                var first = Walk(view).OfType<Label>().Select(LabelText).FirstOrDefault(t => !string.IsNullOrWhiteSpace(t))
-                    ?? (Walk(view).OfType<Image>().FirstOrDefault()?.Source as FileImageSource)?.File;
-                Line(depth, "Tap", view, first, first, prefix);
-                depth++;
+                // A tappable area prints as its texts; what else in it takes input is listed under it.
+                var text = RowText(view);
+                Line(depth, "Tap", view, text.Split(" | ")[0], text, prefix);
+                foreach (var child in ((IElementController)element).LogicalChildren) PrintRowControls(child, depth + 1, prefix);
+                return;
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
                 PrintElement(child, depth, prefix);
@@ -207,31 +225,6 @@ namespace MinoVan.Client.Host
             }
         }
 
-        IEnumerable<(Element, Action, bool)> ItemsViewRows(ItemsView items)
-        {
-            var source = (items.ItemsSource ?? new object[0]).Cast<object>();
-            if ((items as GroupableItemsView)?.IsGrouped == true) source = source.SelectMany(g => ((IEnumerable)g).Cast<object>());
-            if (!_rows.TryGetValue(items, out var cache)) _rows.Add(items, cache = new Dictionary<object, View>());
-            var selectable = items as SelectableItemsView;
-            foreach (var item in source)
-            {
-                if (!cache.TryGetValue(item, out var view))
-                {
-                    var template = items.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, items) : items.ItemTemplate;
-                    view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
-                    view.BindingContext = item;
-                    view.Parent = items;
-                    cache[item] = view;
-                }
-                // Selection as the list raises it on a tap; with SelectionMode None a tap on the item does nothing.
-                yield return (view, () =>
-                {
-                    if (selectable?.SelectionMode == SelectionMode.Multiple) selectable.SelectedItems.Add(item);
-                    else if (selectable?.SelectionMode == SelectionMode.Single) selectable.SelectedItem = item;
-                }, selectable != null && (Equals(selectable.SelectedItem, item) || selectable.SelectedItems?.Contains(item) == true));
-            }
-        }
-
         void PrintList(Element list, IEnumerable<(Element row, Action tap, bool selected)> rows, int depth, string prefix)
         {
             var handle = Handle(list, "List", prefix);
@@ -248,14 +241,15 @@ namespace MinoVan.Client.Host
             }
         }
 
+        // The row's texts (icons left out).
         static string RowText(Element row) => string.Join(" | ", Walk(row).Where(e => !(e is VisualElement v) || v.IsVisible).OfType<Label>().Select(LabelText)
-            .Concat(row is TextCell tc ? new[] { tc.Text, tc.Detail } : new string[0]).Where(t => !string.IsNullOrWhiteSpace(t)));
+            .Concat(row is TextCell tc ? new[] { tc.Text, tc.Detail } : new string[0]).Select(Shown).Where(t => !string.IsNullOrWhiteSpace(t) && !t.StartsWith("(icon")));
 
         void PrintRowControls(Element element, int depth, string prefix)
         {
             if (element is VisualElement ve && !ve.IsVisible) return;
-            if (element is Label || element is ListView || element is ItemsView || Lists.Keys.Any(t => t.IsInstanceOfType(element))) { if (!(element is Label l) || Tappable(l)) PrintElement(element, depth, prefix); return; }
-            if (element is InputView || element is Button || element is ImageButton || element is Switch || element is CheckBox || element is Picker || IsButtonLike(element)
+            if (element is Label || element is ListView || Lists.Keys.Any(t => t.IsInstanceOfType(element))) { if (!(element is Label l) || Tappable(l)) PrintElement(element, depth, prefix); return; }
+            if (element is InputView || element is Button || element is Switch || element is Picker || IsButtonLike(element)
                 || (element is View v && Tappable(v))) { PrintElement(element, depth, prefix); return; }
             foreach (var child in ((IElementController)element).LogicalChildren) PrintRowControls(child, depth, prefix);
         }
@@ -333,26 +327,17 @@ namespace MinoVan.Client.Host
             for (var element = target as Element; element != null; element = element.Parent)
             {
                 if (element is VisualElement ve && !ve.IsEnabled) throw new ActionError("disabled");
-                if (element is Cell || element is ListView || element is ItemsView) break;
+                if (element is Cell || element is ListView) break;
                 switch (element)
                 {
                     case MenuItem item: ((IMenuItemController)item).Activate(); return;
                     case IButtonController button: button.SendClicked(); return;
                     case Switch sw: sw.IsToggled = !sw.IsToggled; return;
-                    case CheckBox box: box.IsChecked = !box.IsChecked; return;
-                    case RadioButton radio: radio.IsChecked = true; return;
                 }
+                // SfButton and SfSwitch (stubs) take taps this way too.
                 if (element is View view && Tappable(view))
                 {
                     foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
-                    return;
-                }
-                if (IsButtonLike(element))
-                {
-                    var type = element.GetType();
-                    var command = (ICommand)type.GetProperty("Command").GetValue(element);
-                    var parameter = type.GetProperty("CommandParameter")?.GetValue(element);
-                    if (command?.CanExecute(parameter) == true) command.Execute(parameter);
                     return;
                 }
             }
@@ -380,7 +365,6 @@ namespace MinoVan.Client.Host
                     var index = picker.Items.ToList().FindIndex(i => string.Equals(i, choice, StringComparison.OrdinalIgnoreCase));
                     picker.SelectedIndex = index >= 0 ? index : int.TryParse(choice, out var n) ? n : throw new ActionError($"no item \"{choice}\"");
                     break;
-                case DatePicker date: date.Date = DateTime.Parse(choice); break;
                 default:
                     var pick = Picks.FirstOrDefault(kv => kv.Key.IsInstanceOfType(target)).Value ?? throw new ActionError("not a picker");
                     pick((Element)target, choice);
@@ -392,7 +376,7 @@ namespace MinoVan.Client.Host
         void Back()
         {
             Focus(null);
-            var main = Application.Current.MainPage;
+            var main = Application.Current?.MainPage ?? throw new ActionError("no page");
             var modal = main.Navigation.ModalStack.LastOrDefault();
             if (modal != null) { if (!modal.SendBackButtonPressed()) main.Navigation.PopModalAsync(); }
             else main.SendBackButtonPressed();

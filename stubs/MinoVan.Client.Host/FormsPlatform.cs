@@ -70,10 +70,8 @@ namespace MinoVan.Client.Host
                     if (_queue.TryTake(out var work, 0)) { Do(work); continue; }
                     if (RunDueTimer()) continue;
                     if (_dirty) { _dirty = false; var changed = false; Do(() => changed = Idle()); _dirty = changed; continue; }
-                    if (_queue.Count > 0) continue;
                     var quiet = DateTime.UtcNow - _lastWork;
-                    bool timerPending;
-                    DateTime next;
+                    bool timerPending; DateTime next;
                     lock (_timers) { timerPending = _timers.Any(t => t.Due <= t.WaitUntil); next = _timers.Count == 0 ? DateTime.MaxValue : _timers.Min(t => t.Due); }
                     if (!timerPending && (Waiting() || (Volatile.Read(ref _operations) <= 0 && quiet.TotalMilliseconds > 50) || quiet.TotalSeconds > 5))
                         return true;
@@ -131,12 +129,7 @@ namespace MinoVan.Client.Host
             _ => 14,
         };
         public Color GetNamedColor(string name) => Color.Default;
-        public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
-        {
-            using var client = new HttpClient();
-            var response = await client.GetAsync(uri, cancellationToken);
-            return await response.Content.ReadAsStreamAsync();
-        }
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("IsolatedStorage");
         public void OpenUriAction(Uri uri) => Console.WriteLine($"[open] {uri}");
         public void QuitApplication() => Environment.Exit(0);
@@ -149,12 +142,14 @@ namespace MinoVan.Client.Host
     sealed class HostTicker : Ticker
     {
         readonly UiLoop _loop;
-        bool _enabled;
+        bool _enabled, _running;
         public HostTicker(UiLoop loop) { _loop = loop; }
         protected override void EnableTimer()
         {
             _enabled = true;
-            _loop.StartTimer(TimeSpan.FromMilliseconds(16), () => { if (_enabled) SendSignals(); return _enabled; }, TimeSpan.FromSeconds(2));
+            if (!_running)
+                _loop.StartTimer(TimeSpan.FromMilliseconds(16), () => { if (_enabled) SendSignals(); return _running = _enabled; }, TimeSpan.FromSeconds(2));
+            _running = true;
         }
         protected override void DisableTimer() => _enabled = false;
     }

@@ -7,7 +7,9 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using MinoVan.Client.App.ViewModels;
 using MinoVan.Client.App.Views;
+using Xamarin.Forms;
 
 namespace MinoVan.Client.Host
 {
@@ -15,11 +17,19 @@ namespace MinoVan.Client.Host
     {
         static readonly ConditionalWeakTable<PdfViewer, PdfViewerConsole> Viewers = new ConditionalWeakTable<PdfViewer, PdfViewerConsole>();
         readonly TextWriter _out;
+        PdfViewer _element;
         string _path;
         int _page, _pageCount;
         bool _annotationBar;
 
         PdfViewerConsole(TextWriter output) { _out = output; }
+
+        // Page changes reach the view model as the Windows viewer's OnPageNumberChanged does.
+        void showPage(int page)
+        {
+            _page = page;
+            if (_element.BindingContext is PdfViewerViewModel viewModel) viewModel.PageNumber = page;
+        }
 
         public static void Register(ConsoleUi ui, TextWriter output)
         {
@@ -29,7 +39,10 @@ namespace MinoVan.Client.Host
 
         PdfViewerConsole Start(PdfViewer element)
         {
-            element.OpenPdf = open;
+            _element = element;
+            // As on Windows, the document of the element's view model opens once the page has loaded.
+            Device.BeginInvokeOnMainThread(() => open((element.BindingContext as PdfViewerViewModel)?.AttachmentContext?.PdfFilePath, false));
+            element.OpenPdf = path => open(path, true);
             element.JumpToPage = jumpToPage;
             element.JumpToAnnotation = a => jumpToPage(a.Page);
             element.ToggleAnnotationBar = () => _annotationBar = !_annotationBar;
@@ -41,12 +54,19 @@ namespace MinoVan.Client.Host
             return this;
         }
 
-        void open(string path)
+        void open(string path, bool switchingDocument)
         {
+            if (!File.Exists(path))
+            {
+                // What the Windows viewer sends when PDFNet cannot open the file.
+                _out.WriteLine($"[pdf] cannot open '{path}'");
+                MessagingCenter.Send("PdfViewerControl", "PdfDocumentCrash", !switchingDocument);
+                return;
+            }
             _path = path;
-            _page = 1;
-            // Pages counted from the file's page objects; 0 when the file cannot be read that way.
-            _pageCount = File.Exists(path) ? Regex.Matches(Encoding.Latin1.GetString(File.ReadAllBytes(path)), @"/Type\s*/Page(?![a-zA-Z])").Count : 0;
+            // Pages counted from the file's page objects; 0 when they are packed out of sight.
+            _pageCount = Regex.Matches(Encoding.Latin1.GetString(File.ReadAllBytes(path)), @"/Type\s*/Page(?![a-zA-Z])").Count;
+            showPage(1);
             _out.WriteLine($"[pdf] opened {this}");
         }
 
@@ -54,7 +74,7 @@ namespace MinoVan.Client.Host
         {
             // Clamped to 1..page count, as the Windows viewer does.
             pageNumber = pageNumber <= 1 ? 1 : pageNumber;
-            _page = _pageCount > 0 && pageNumber >= _pageCount ? _pageCount : pageNumber;
+            showPage(_pageCount > 0 && pageNumber >= _pageCount ? _pageCount : pageNumber);
         }
 
         public override string ToString() =>

@@ -2,11 +2,9 @@
 // the Windows broker) and PlatformServices/LocalizationPlatformService.cs (Windows language settings).
 using System;
 using System.Globalization;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Identity.Client;
 using MinoVan.Client.App.Interfaces;

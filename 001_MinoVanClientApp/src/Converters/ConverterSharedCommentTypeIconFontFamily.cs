@@ -21,11 +21,11 @@ namespace MinoVan.Client.App.Converters
             // The unboxing cast throws if value is not a ShareType.
             if ((ShareType)value == ShareType.Public)
             {
-                result = (OnPlatform<string>)Application.Current.Resources["IONICONS"];
+                result = (string)Application.Current.Resources["IONICONS"];
             }
             else if ((ShareType)value == ShareType.Shared)
             {
-                result = (OnPlatform<string>)Application.Current.Resources["MINOVANICONS"];
+                result = (string)Application.Current.Resources["MINOVANICONS"];
             }
 
             return result;

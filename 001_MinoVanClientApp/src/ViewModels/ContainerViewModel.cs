@@ -806,28 +806,28 @@ namespace MinoVan.Client.App.ViewModels
             // changing those comparisons too.
             SideBarItems.Add(new SideBarItem
             {
-                FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["MINOVANICONS"],
+                FontFamily = (string)Application.Current.Resources["MINOVANICONS"],
                 IconText = "\uE919",
                 Title = "TITLES_MEETINGS",
                 IsTranslate = true
             });
             SideBarItems.Add(new SideBarItem
             {
-                FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["MINOVANICONS"],
+                FontFamily = (string)Application.Current.Resources["MINOVANICONS"],
                 IconText = "\uE91B",
                 Title = "HEADERS_TASKS",
                 IsTranslate = true
             });
             SideBarItems.Add(new SideBarItem
             {
-                FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["MINOVANICONS"],
+                FontFamily = (string)Application.Current.Resources["MINOVANICONS"],
                 IconText = "\uE917",
                 Title = "HEADERS_DECISIONS",
                 IsTranslate = true
             });
             SideBarItems.Add(new SideBarItem
             {
-                FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["IONICONS"],
+                FontFamily = (string)Application.Current.Resources["IONICONS"],
                 IconText = "\uF20B",
                 Title = "MORE",
                 IsTranslate = true

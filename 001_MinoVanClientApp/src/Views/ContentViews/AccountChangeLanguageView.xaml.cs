@@ -77,7 +77,7 @@ namespace MinoVan.Client.App.Views.ContentViews
             // title is a resource key, translated because IsTranslate is set.
             containerPageViewModel.SelectionChangedSideBarItemCommand.Execute(new Models.SideBarItem()
             {
-                FontFamily = (string)(OnPlatform<string>)Application.Current.Resources["MINOVANICONS"],
+                FontFamily = (string)Application.Current.Resources["MINOVANICONS"],
                 IconText = "\uE919",
                 Title = "TITLES_MEETINGS",
                 IsTranslate = true
