@@ -1,0 +1,79 @@
+// Starts the app as the README's start command joins it: the replacement backend in-process on a free
+// loopback port, then the console host (stand-in for the UWP head) with the real App, once per process.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using MinoVan.Client.Host;
+using MinoVan.Server;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MinoVan.Client.App.Tests
+{
+    public static class AppFixture
+    {
+        static readonly Lazy<HostApp> host = new Lazy<HostApp>(StartAll);
+        static readonly StringBuilder output = new StringBuilder();
+
+        public static WebApplication Server { get; private set; }
+        public static Store Store => Server.Services.GetRequiredService<Store>();
+        public static string DataDir { get; private set; }
+        public static HostApp Host => host.Value;
+
+        static HostApp StartAll()
+        {
+            Server = MinoVanServer.StartAsync("http://127.0.0.1:0").GetAwaiter().GetResult();
+            DataDir = Path.Combine(Path.GetTempPath(), "minovan-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("MINOVAN_DATA_DIR", DataDir);
+            Environment.SetEnvironmentVariable("MINOVAN_LOCALHOST_URL", Server.Urls.First() + "/");
+            Environment.SetEnvironmentVariable("MINOVAN_DEMO_EMAIL", "demo@minovan.test");
+            Environment.SetEnvironmentVariable("MINOVAN_DEMO_PASSWORD", "Demo1!");
+            Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.Internet);
+            return HostApp.Start(new StringWriter(output));
+        }
+
+        /// <summary>Runs typed actions as the start command takes them; returns what the console printed for the last one.</summary>
+        public static string Do(params string[] lines)
+        {
+            var text = "";
+            foreach (var line in lines)
+            {
+                var start = output.Length;
+                Host.Ui.Do(line);
+                text = output.ToString(start, output.Length - start);
+            }
+            return text;
+        }
+
+        public static Page Page => Host.Ui.CurrentPage;
+
+        /// <summary>Runs code on the UI thread and lets the app settle.</summary>
+        public static void Run(Action action) => Assert.True(Host.Loop.Run(action), "the app did not settle");
+
+        /// <summary>Starts the app again (new App(), OnStart) with what it stored, as a restart does.</summary>
+        public static void Restart() => Run(() => { var app = new App(); app.SendStart(); });
+
+        /// <summary>Signs out through the app's own sign-out when signed in, so the login page shows.</summary>
+        public static void SignOut()
+        {
+            if (Page is Views.LoginPage || Page == null) return;
+            var container = DependencyService.Resolve<ViewModels.ContainerViewModel>();
+            Run(() => container.SignOutCommand.Execute(null));
+        }
+
+        /// <summary>Signs in with e-mail and password on the Localhost environment, through the login page.</summary>
+        public static string SignIn(string email = "anna@minovan.test", string password = "Welcome1!")
+        {
+            SignOut();
+            Do("show");
+            if (!Do("show").Contains("EnviromentList: Localhost")) Do("tap SfButtonExt", "pick EnviromentList Localhost");
+            return Do("tap Sign_in_using_email_address_and_password", "type Email_address " + email, "type Password " + password, "tap Sign_in");
+        }
+    }
+}
