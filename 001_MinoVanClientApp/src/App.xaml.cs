@@ -165,13 +165,13 @@ namespace MinoVan.Client.App {
             try {
                 logger.Log($"Handle AppLink Request: {action} / {id}");
                 if (!string.IsNullOrEmpty(MinoVanContext.Instance.GetLoginUserEmail)) {
-                    // Read by MeetingPage.OnAppearing: a link that opens a meeting skips the default
-                    // list filter and reload.
-                    MinoVanContext.Instance.OpenFromLink = !string.IsNullOrEmpty(id);
                     // Resets to a fresh meeting list whenever the root is not a MeetingPage or
                     // other pages are pushed above it, so the opened meeting appears over a bare
                     // list.
                     if (MainPage.Navigation.NavigationStack.FirstOrDefault() as MeetingPage == null || MainPage.Navigation.NavigationStack.Count > 1) {
+                        // Read (and cleared) by the new MeetingPage's OnAppearing: a link that opens
+                        // a meeting skips the default list filter and reload.
+                        MinoVanContext.Instance.OpenFromLink = !string.IsNullOrEmpty(id);
                         MainPage = new NavigationPage(new MeetingPage());
                     }
                     if (!string.IsNullOrEmpty(id)) {

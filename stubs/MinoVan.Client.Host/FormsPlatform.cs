@@ -63,6 +63,8 @@ namespace MinoVan.Client.Host
             SetSynchronizationContext(this);
             ThreadId = Environment.CurrentManagedThreadId;
             var end = DateTime.UtcNow.AddSeconds(timeoutSeconds);
+            // Handlers still awaiting from before (such as a loop that never ends) don't hold this settle up.
+            var baseline = Volatile.Read(ref _operations);
             try
             {
                 while (DateTime.UtcNow < end)
@@ -73,7 +75,7 @@ namespace MinoVan.Client.Host
                     var quiet = DateTime.UtcNow - _lastWork;
                     bool timerPending; DateTime next;
                     lock (_timers) { timerPending = _timers.Any(t => t.Due <= t.WaitUntil); next = _timers.Count == 0 ? DateTime.MaxValue : _timers.Min(t => t.Due); }
-                    if (!timerPending && (Waiting() || (Volatile.Read(ref _operations) <= 0 && quiet.TotalMilliseconds > 50) || quiet.TotalSeconds > 5))
+                    if (!timerPending && (Waiting() || (Volatile.Read(ref _operations) <= baseline && quiet.TotalMilliseconds > 50) || quiet.TotalSeconds > 5))
                         return true;
                     var wait = next - DateTime.UtcNow;
                     _queue.TryTake(out work, (int)Math.Clamp(wait.TotalMilliseconds, 0, 20));

@@ -172,15 +172,15 @@ namespace MinoVan.Server
             // 26. Search over meetings, topics, attachments, tasks and decisions.
             app.MapPost(A + "Search/GetFiltered", (HttpContext c, SearchFilter f) => Api(c, db, u => Search(db, u, f)));
 
-            // 27-28. Annotations of an attachment, keyed by the client's name ("<localId>_<authorEmail>").
+            // 27-28. Annotations of an attachment or of minutes, keyed by the client's name ("<localId>_<authorEmail>").
             app.MapPost(A + "Annotations/Get", (HttpContext c, AnnotationBody body) => Api(c, db, u =>
             {
-                Attached(db, u, body.EntityId);
+                Annotated(db, u, body);
                 return new { annotations = db.AnnotationsOf(body.EntityId).Values.Where(n => n["deleted"] == null && MaySee(u, n)).ToList(), errors = new string[0] };
             }));
             app.MapPost(A + "Annotations/Set", (HttpContext c, AnnotationBody body) => Api(c, db, u =>
             {
-                Attached(db, u, body.EntityId);
+                Annotated(db, u, body);
                 var store = db.AnnotationsOf(body.EntityId);
                 var accepted = new List<JsonObject>();
                 foreach (var n in body.Annotations ?? new())
@@ -264,6 +264,12 @@ namespace MinoVan.Server
             var a = db.Data.Attachments.FirstOrDefault(x => x.Id == id) ?? throw new ApiError("This attachment does not exist.", "Deze bijlage bestaat niet.");
             Visible(db, u, a.Owner.Id);
             return a;
+        }
+
+        /// <summary>Annotations belong to an attachment, or for minutes (attachmentType 1) to the meeting whose minutes they are.</summary>
+        static void Annotated(Store db, User u, AnnotationBody body)
+        {
+            if (body.AttachmentType == 1) Visible(db, u, body.EntityId); else Attached(db, u, body.EntityId);
         }
 
         static bool Sees(User u, Comment x) => !x.Deleted && (x.ShareType != 1 || x.AuthorId == u.Id);
@@ -390,7 +396,7 @@ namespace MinoVan.Server
         static object AttachmentJson(Store db, Attachment a) => new
         {
             id = a.Id, tenantId = db.Data.Tenant.Id, topicId = a.OnTopic.Id, fileName = a.FileName, fileExtension = Path.GetExtension(a.FileName),
-            placeInList = 1, attachmentType = 0, created = a.Created, timeLastModified = a.Created,
+            placeInList = 1, attachmentType = 0, created = a.Created, timeLastModified = a.Created, filePathOfCopy = a.CopyOfOriginal ?? "",
         };
 
         static object TaskJson(Store db, Item t) => new

@@ -27,7 +27,7 @@ namespace MinoVan.Server
     }
 
     public class Principal { public Guid Id; public string Name; public int Type; }
-    public class Attachment { public string Key, Meeting, Topic, FileName; public Guid Id; public Meeting Owner; public Topic OnTopic; public DateTime Created; }
+    public class Attachment { public string Key, Meeting, Topic, FileName, CopyOfOriginal; public Guid Id; public Meeting Owner; public Topic OnTopic; public DateTime Created; }
 
     /// <summary>A task or a decision.</summary>
     public class Item
@@ -74,7 +74,7 @@ namespace MinoVan.Server
         public Dictionary<Guid, Topic> Topics = new();
         /// <summary>PDF bytes by attachment id, and minutes by meeting id.</summary>
         public Dictionary<Guid, byte[]> Files = new();
-        /// <summary>Annotations by attachment id, then by the client's key (additionalProperties.name).</summary>
+        /// <summary>Annotations by attachment id (meeting id for minutes), then by the client's key (additionalProperties.name).</summary>
         public Dictionary<Guid, Dictionary<string, JsonObject>> Annotations = new();
         public Dictionary<string, (Guid UserId, DateTime ExpiresUtc)> Tokens = new();
         /// <summary>What reset-password would have mailed.</summary>

@@ -11,9 +11,9 @@ namespace MinoVan.Client.App.Interfaces
     /// </summary>
     public interface IAnnotationLocalStorageService : IDisposable
     {
-        void Save(XfdfPdfAnnotation annotation);
+        Task Save(XfdfPdfAnnotation annotation);
         void Remove(Guid annotationId);
-        void SaveSyncedAnnotation(XfdfPdfAnnotation annotation, DateTimeOffset syncDate);
+        Task SaveSyncedAnnotation(XfdfPdfAnnotation annotation, DateTimeOffset syncDate);
         /// <summary>
         /// Merges server annotations into the local copies of the given entity.
         /// </summary>

@@ -30,11 +30,10 @@ namespace MinoVan.Client.App.Services
         }
 
         /// <summary>
-        /// Fire-and-forget async void: callers cannot await it, and annotation.Id is only set once
-        /// the database write completes, so reading Id right after the call may still see the old
-        /// value.
+        /// Completes once the row is written and annotation.Id is set, so a sync awaited after it
+        /// reads the saved row.
         /// </summary>
-        public async void Save(XfdfPdfAnnotation annotation)
+        public async Task Save(XfdfPdfAnnotation annotation)
         {
             var annotationItem = convertToDbAnnotation(annotation);
             int id = await AnnotationOperations.SaveAnnotationAsync(App.Database, annotationItem, _currentSignedInUserEmail);
@@ -50,7 +49,7 @@ namespace MinoVan.Client.App.Services
         /// Stamps Synced with the push time so GetUnsynced stops returning the annotation until
         /// TimeLastModified moves past that time again.
         /// </summary>
-        public async void SaveSyncedAnnotation(XfdfPdfAnnotation annotation, DateTimeOffset syncDate)
+        public async Task SaveSyncedAnnotation(XfdfPdfAnnotation annotation, DateTimeOffset syncDate)
         {
             var annotationItem = convertToDbAnnotation(annotation);
             annotationItem.Synced = syncDate;

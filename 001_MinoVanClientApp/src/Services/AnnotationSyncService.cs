@@ -54,7 +54,7 @@ namespace MinoVan.Client.App.Services
                         // and are retried on the next sync.
                         var syncDate = DateTimeOffset.UtcNow;
                         foreach (var annotation in localChanges)
-                            _localStorageService.SaveSyncedAnnotation(annotation, syncDate);
+                            await _localStorageService.SaveSyncedAnnotation(annotation, syncDate);
                     }
                 }
                 // this sync has overwritten the local changes with the remote counter part, so retrieve the remote changes 

@@ -30,6 +30,7 @@ namespace MinoVan.Client.App.Services
         {
             _logQueue = new Queue<string>();
             _cancellationSource = new CancellationTokenSource();
+            startLogWriter();
         }
 
         #endregion Constructor
@@ -71,7 +72,9 @@ namespace MinoVan.Client.App.Services
 
         public void LogError(string message, Exception ex)
         {
-            // Only the exception goes to Crashes; the message text is not recorded anywhere.
+            // The message and the exception are written to the log file; the exception also goes to Crashes.
+            foreach (var line in buildLogMessageList(message, ex))
+                enqueue(line);
             Crashes.TrackError(ex);
         }
         #endregion Public Method

@@ -253,11 +253,11 @@ namespace MinoVan.Client.App.Services
             }
             else
             {
-                if (resetPassword)
+                if (resetPassword && !string.IsNullOrEmpty(contentString))
                 {
 
-                    // The reset-password error path expects a JSON body with a "message" field. It
-                    // also dereferences httpResponse, so it assumes the server did answer.
+                    // The reset-password error path reads the "message" field of the server's JSON
+                    // body; when the request itself failed there is no body and it is skipped.
                     JObject jwtDynamic = JsonConvert.DeserializeObject<dynamic>(contentString);
                     ApiResult.StatusCode = httpResponse.StatusCode;
                     ApiResult.ResponseCategory = VerifyResponse(httpResponse);
@@ -347,7 +347,7 @@ namespace MinoVan.Client.App.Services
                     else if (!failSilently)
                     {
                         //only if the response is from timeout we repeat the call once again)
-                        var isTimeout = httpResponse?.StatusCode != null && (httpResponse?.StatusCode == HttpStatusCode.Unauthorized || httpResponse?.StatusCode == HttpStatusCode.Forbidden || httpResponse?.StatusCode == HttpStatusCode.GatewayTimeout || httpResponse?.StatusCode == HttpStatusCode.ServiceUnavailable || httpResponse?.StatusCode == HttpStatusCode.BadGateway || httpResponse?.StatusCode == HttpStatusCode.RequestTimeout || (int)httpResponse.StatusCode == 0 || (httpResponse.StatusCode == (HttpStatusCode)(-1)));
+                        var isTimeout = httpResponse?.StatusCode == null || (httpResponse?.StatusCode == HttpStatusCode.Unauthorized || httpResponse?.StatusCode == HttpStatusCode.Forbidden || httpResponse?.StatusCode == HttpStatusCode.GatewayTimeout || httpResponse?.StatusCode == HttpStatusCode.ServiceUnavailable || httpResponse?.StatusCode == HttpStatusCode.BadGateway || httpResponse?.StatusCode == HttpStatusCode.RequestTimeout || (int)httpResponse.StatusCode == 0 || (httpResponse.StatusCode == (HttpStatusCode)(-1)));
                         if (isTimeout)
                         {
                             var value = await Application.Current.MainPage.DisplayAlert(Localization.Localize("BUTTON_NOTE"), Localization.Localize("MESSAGES_OFFLINEMODE"), Localization.Localize("WORKOFFLINE"), Localization.Localize("TRYAGAIN"));

@@ -26,7 +26,7 @@ namespace MinoVan.Client.App.Utilities
         public CommandStringCreator(string compareXfdfString)
         {
             _compareXdocument = XDocument.Parse(compareXfdfString);
-            _xdocument = XDocument.Parse(@"<xfdf xmlns=""http://ns.adobe.com/xfdf"" xml:space=""preserve""></xfdf>");
+            _xdocument = XDocument.Parse(@"<xfdf xmlns=""http://ns.adobe.com/xfdf/"" xml:space=""preserve""></xfdf>");
 
             // Each AddFirst puts its element in front, so the final order is delete, modify, add.
             _xdocument.Root.AddFirst(new XElement(XName.Get("add", Constants.PdfTronXfdfNamespace)));

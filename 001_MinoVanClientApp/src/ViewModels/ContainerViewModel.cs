@@ -493,6 +493,9 @@ namespace MinoVan.Client.App.ViewModels
                 // session. RemovePreviousPages then leaves the login page as the only entry on the
                 // stack.
                 _viewNavigationService.CloseAllViews();
+                // Tells the meeting views to release their state while MeetingPage, which
+                // unsubscribes when it disappears, is still showing.
+                MessagingCenter.Send(this, "DisposeAllMeetingViews");
                 await _navigationService.PushAsync(new LoginPage(), false);
                 if (MinoVanContext.Instance.CheckLoginBy == LoginType.Microsoft)
                 {
@@ -506,10 +509,8 @@ namespace MinoVan.Client.App.ViewModels
                 RemovePreviousPages();
                 MakeAllSideBarUnSelected();
                 MakeMeetingPageSelected();
-                // ClearLoginUser runs before RemoveAccessToken, which reads GetLoginUserEmail. The
-                // email passed there is therefore read after the user has been cleared.
-                MinoVanContext.Instance.ClearLoginUser();
                 MinoVanContext.Instance.RemoveAccessToken(MinoVanContext.Instance.GetLoginUserEmail);
+                MinoVanContext.Instance.ClearLoginUser();
 
                 #region Clear UI Data
                 if (TaskViewModel.AllTasks != null)
@@ -558,9 +559,6 @@ namespace MinoVan.Client.App.ViewModels
                     SearchListViewModel.SearchTextOnAllItems = null;
                 }
                 #endregion
-                // Tells the meeting views to release their state once the data above has been
-                // emptied.
-                MessagingCenter.Send(this, "DisposeAllMeetingViews");
             }
             else
             {
@@ -881,6 +879,9 @@ namespace MinoVan.Client.App.ViewModels
             {
                 if (openedPage is AccountPage == false)
                 {
+                    // The options are built again in the language in use now, since
+                    // SelectUserOptionClicked compares the tapped text with that language.
+                    FillUserDetailViewOption();
                     await _navigationService.PushAsync(new AccountPage(),false);
                     _navigationService.RemoveLastPage();
                 }

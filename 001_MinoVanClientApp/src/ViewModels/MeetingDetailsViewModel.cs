@@ -1049,6 +1049,7 @@ namespace MinoVan.Client.App.ViewModels
             _viewNavigationService.CloseView(MinoVanViews.LazyMeetingHistoryView);
             _viewNavigationService.CloseView(MinoVanViews.LazyMeetingAllAttachmentsView);
             _viewNavigationService.CloseView(MinoVanViews.LazyMeetingTaskDetailView);
+            _viewNavigationService.CloseView(MinoVanViews.LazyMeetingDecisionDetailView);
             _viewNavigationService.CloseView(MinoVanViews.LazyMeetingTopicDetailView);
             if (searchResultItem.EntityType != EntityType.Meeting)
             {

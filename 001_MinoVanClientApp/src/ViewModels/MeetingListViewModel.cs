@@ -454,8 +454,9 @@ namespace MinoVan.Client.App.ViewModels
             // Reload and apply share one handler, so a reload also reapplies the current filters.
             ReloadCommand = new AsyncCommand(ApplyFilter);
 
-            // Load-more can only run while CanLoadMeeting is true.
-            LoadMoreMeetingApplyFilterCommand = new AsyncCommand(LoadMoreItems, CanLoadMoreItems);
+            // Load-more runs only while CanLoadMeeting is true; LoadMoreItems checks it, since the
+            // command's CanExecute is read once when the button binds, before the first page loads.
+            LoadMoreMeetingApplyFilterCommand = new AsyncCommand(LoadMoreItems);
 
             ClearFilterCommand = new AsyncCommand(ClearFilter);
 

@@ -672,9 +672,8 @@ namespace MinoVan.Client.App.ViewModels
                 tempAttachmentContext.OverviewItems.Add(new OverviewItemViewModel(overviewItem, attachmentContext.RelativePath));
             }
 
-            // The first item marked CurrentlySelected becomes the selected item. Only attachment
-            // items can be marked, so opening minutes leaves it null and syncing and annotation
-            // loading are skipped.
+            // The first item marked CurrentlySelected (the attachment or minutes whose path is the
+            // opened one) becomes the selected item.
             tempAttachmentContext.SelectedOverviewItem = tempAttachmentContext.OverviewItems.FirstOrDefault(o => (o as OverviewItemViewModel).CurrentlySelected) as OverviewItemViewModel;
 
             return tempAttachmentContext;
@@ -940,9 +939,9 @@ namespace MinoVan.Client.App.ViewModels
 
                 List<XfdfPdfAnnotation> annotations;
 
-                // Offline mode still goes through SyncNow; only with no connection and offline
-                // mode off are annotations read from local storage alone.
-                if (MinoVanContext.Instance.CheckConnection || MinoVanContext.Instance.OfflineModeStatus)
+                // With no connection, or in offline mode, annotations are read from local storage
+                // alone.
+                if (MinoVanContext.Instance.CheckConnection && !MinoVanContext.Instance.OfflineModeStatus)
                     annotations = await _syncService.SyncNow(isSilentError);
                 else
                     annotations = await _syncService.GetLocalAnnotations();
@@ -1033,9 +1032,9 @@ namespace MinoVan.Client.App.ViewModels
         {
             var storageService = DependencyService.Resolve<IAnnotationLocalStorageService>();
             storageService.SetParams(AttachmentContext.CurrentUser.Emailaddress);
-            storageService.Save(annotation);
             MainThread.InvokeOnMainThreadAsync(async () =>
             {
+                await storageService.Save(annotation);
                 await syncAnnotations(false);
             });
         }

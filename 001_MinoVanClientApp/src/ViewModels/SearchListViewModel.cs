@@ -748,7 +748,9 @@ namespace MinoVan.Client.App.ViewModels
             SwitchViewCommand = new Command(SwitchViewClicked);
             SwitchSearchOptionsViewCommand = new Command(SwitchSearchOptionsViewClicked);
             ApplyFilterOptionsSearchCommand = new AsyncCommand(ApplySearchWithFilter);
-            LoadMoreSearchCommand = new AsyncCommand(LoadMoreItemsSearch, CanLoadMoreItems);
+            // No CanExecute: it is read once when the button binds, before any search; the button
+            // shows only while CanLoadSearch is true.
+            LoadMoreSearchCommand = new AsyncCommand(LoadMoreItemsSearch);
             ClearFilterOptionsSearchCommand = new AsyncCommand(ClearFilterOptionsSearch);
             FilterOptionsSearchByMeetingTypeSelectionCommand = new AsyncCommand<ItemTappedEventArgs>(ItemTappedEventArgs => FilterOptionsSearchByMeetingTypeSelectionClicked(ItemTappedEventArgs));
             FilterOptionsSearchByTimeFramesSelectionCommand = new AsyncCommand<ItemTappedEventArgs>(ItemTappedEventArgs => FilterOptionsSearchByTimeFramesSelectionClicked(ItemTappedEventArgs));
@@ -782,10 +784,10 @@ namespace MinoVan.Client.App.ViewModels
                 if (MinoVanContext.Instance.CheckConnection && !MinoVanContext.Instance.OfflineModeStatus)
                 {
                     IsSearchBusy = true;
-                    // The skip offset grows by 10 on every load-more call and starts from the
-                    // value left by the last fresh fetch or clear. For example, the first call
-                    // after a fresh search requests from row 10, and the second from row 20.
-                    CurrentSkipRowSearch = CurrentSkipRowSearch + 10;
+                    // The skip offset grows by the page size (50) on every load-more call and starts
+                    // from the value left by the last fresh fetch or clear. For example, the first
+                    // call after a fresh search requests from row 50, and the second from row 100.
+                    CurrentSkipRowSearch = CurrentSkipRowSearch + 50;
                     SearchService searchService = new SearchService();
                     // Without a time-frame filter the query uses a fixed range from the year 2000
                     // to the end of 2299, so meetings of any realistic date match.

@@ -520,6 +520,8 @@ namespace MinoVan.Client.App.Views
                     _meetingListViewModel.ApplyFilterCommand.Execute(null);
                 }
             }
+            // The link counts for this appearing only; a later sign-in loads the list again.
+            MinoVanContext.Instance.OpenFromLink = false;
             _containerViewModel.IsMeetingListViewVisible = true;
         }
         private void OnMainDisplayInfoChanged(object sender, DisplayInfoChangedEventArgs e)

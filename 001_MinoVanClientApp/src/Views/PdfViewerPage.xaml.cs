@@ -109,10 +109,12 @@ namespace MinoVan.Client.App.Views
 
         protected override bool OnBackButtonPressed()
         {
-            // Returning false keeps the default back navigation; the view model is disposed here
-            // as well as in OnDisappearing, so Dispose can be called twice.
+            // Back closes the viewer as its close button does, through the navigation service, so
+            // the current page name follows and a file can be opened again; the view model is
+            // disposed here as well as in OnDisappearing, so Dispose can be called twice.
             _viewModel.Dispose();
-            return false;
+            _viewModel.ClosePdfViewerCommand.Execute(null);
+            return true;
         }
 
         private async void exportPdf(object sender, EventArgs e)

@@ -222,12 +222,12 @@ namespace MinoVan.Client.App.WebCallbackServices
             string _folderPath = _attachmentRelativePath.GetFolderName(fileDetail);
 
             // Matches on the path separator plus the file name, so "a.txt" does not match
-            // "ba.txt". Desktop paths use '\\'; other devices use '/'.
+            // "ba.txt". Desktop paths use the system's separator ('\\' on Windows); other devices use '/'.
             foreach (string item in await GetFileList(_folderPath))
             {
                 if (Device.Idiom == TargetIdiom.Desktop)
                 {
-                    if (item.EndsWith("\\" + fileDetail.FileName))
+                    if (item.EndsWith(Path.DirectorySeparatorChar + fileDetail.FileName))
                     {
                         _fileExists = true;
                     }

@@ -138,10 +138,9 @@ namespace MinoVan.Client.App.UWP.PdfViewer
 
             _pdfViewerUI.ResetVisibility();
 
-            // The cache key uses the selected overview item's RelativePath, while
-            // beforeCloseDocument stores under CurrentlyLoadedFilePath; restoring depends on these
-            // being the same string.
-            var path = ((OverviewItem)_viewModel.AttachmentContext.SelectedOverviewItem).RelativePath;
+            // The cache key is the document's RelativePath, which DocumentLoaded keeps as
+            // CurrentlyLoadedFilePath, the key beforeCloseDocument stores under.
+            var path = _viewModel.AttachmentContext.RelativePath;
             // Defaults to page 1 when nothing is cached for this file.
             var pageNumber = CacheHelper.Get<int?>($"PageNumber_{path}") ?? 1;
 

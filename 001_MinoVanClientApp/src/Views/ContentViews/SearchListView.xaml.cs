@@ -82,13 +82,13 @@ namespace MinoVan.Client.App.Views.ContentViews
 
         private void SubscribeMessagCenter()
         {
-            // Only messages sent by a MeetingListViewModel with exactly this string reach the
+            // Only messages sent by the SearchListViewModel with exactly this string reach the
             // handler; the string must match the sender's.
-            MessagingCenter.Subscribe<MeetingListViewModel>(this, "FlipToFilterOptionsSearchList_FromTimeFrameViewFilterOptionsSearch", (MeetingListViewModel source) =>
+            MessagingCenter.Subscribe<SearchListViewModel>(this, "FlipToFilterOptionsSearchList_FromTimeFrameViewFilterOptionsSearch", (SearchListViewModel source) =>
             {
                 FlipToFilterOptionsSearchList_FromTimeFrameViewFilterOptionsSearch(BackViewTimeFrameFilterOptionsSearchList, new EventArgs());
             }, null);
-            MessagingCenter.Subscribe<MeetingListViewModel>(this, "FlipToFilterOptionsSearchList_FromMeetingTypeViewFilterOptionsSearch", (MeetingListViewModel source) =>
+            MessagingCenter.Subscribe<SearchListViewModel>(this, "FlipToFilterOptionsSearchList_FromMeetingTypeViewFilterOptionsSearch", (SearchListViewModel source) =>
             {
                 FlipToFilterOptionsSearchList_FromMeetingTypeViewFilterOptionsSearch(BackViewMeetingTypeFilterOptionsSearchList, new EventArgs());
             }, null);
@@ -96,8 +96,8 @@ namespace MinoVan.Client.App.Views.ContentViews
 
         private void UnSubscribeMessagCenter()
         {
-            MessagingCenter.Unsubscribe<MeetingListViewModel>(this, "FlipToFilterOptionsSearchList_FromTimeFrameViewFilterOptionsSearch");
-            MessagingCenter.Unsubscribe<MeetingListViewModel>(this, "FlipToFilterOptionsSearchList_FromMeetingTypeViewFilterOptionsSearch");
+            MessagingCenter.Unsubscribe<SearchListViewModel>(this, "FlipToFilterOptionsSearchList_FromTimeFrameViewFilterOptionsSearch");
+            MessagingCenter.Unsubscribe<SearchListViewModel>(this, "FlipToFilterOptionsSearchList_FromMeetingTypeViewFilterOptionsSearch");
         }
     }
 }

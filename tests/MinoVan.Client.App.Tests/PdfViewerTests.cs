@@ -1,0 +1,186 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using MinoVan.Client.App.ViewModels;
+using MinoVan.Client.App.Views;
+using Xunit;
+using static MinoVan.Client.App.Tests.AppFixture;
+
+namespace MinoVan.Client.App.Tests
+{
+    public class PdfViewerTests
+    {
+        static Guid AttachmentId(string fileName) => Store.Data.Attachments.First(a => a.FileName == fileName).Id;
+
+        static int Row(string screen, string text) => int.Parse(Regex.Match(screen, @"\[(\d+)\]\*? [^\n]*" + Regex.Escape(text)).Groups[1].Value);
+
+        /// <summary>The handle of the first line after the line holding text.</summary>
+        static string HandleAfter(string screen, string text) => Regex.Match(screen, Regex.Escape(text) + @"[^\n]*\n\s*\S+ (\S+):").Groups[1].Value;
+
+        static bool Listed(string screen, string text) => Regex.IsMatch(screen, @"\[\d+\]\*? " + Regex.Escape(text));
+
+        static PdfViewerViewModel ViewModel => (PdfViewerViewModel)Page.BindingContext;
+
+        static JsonObject Stored(Guid entityId, string text) => Store.AnnotationsOf(entityId).Values.Single(n => (string)n["text"] == text);
+
+        /// <summary>Board meeting 46 (two attachments) from the meeting list, then Budget 2026.pdf from its attachments.</summary>
+        static string OpenBudget()
+        {
+            var screen = SignIn();
+            Do("item MeetingList " + Row(screen, "Board meeting 46"), "tap Attachments", "tap Budget_2026.pdf");
+            return Do("pick ViewSwitchButton Agenda");
+        }
+
+        static string NewNote(string text) => Do("pick pdfViewer note " + text);
+
+        /// <summary>Closes the viewer with the agenda pane kept as the one to show next.</summary>
+        static void CloseViewer()
+        {
+            if (!(Page is PdfViewerPage)) return;
+            Run(() => ViewModel.SetSelectedPaneIndex(0, true));
+            Do("tap SfButtonExt");
+        }
+
+        [Fact]
+        public void AttachmentOpensInTheViewerSwitchesItemsAndKeepsItsPage()
+        {
+            try
+            {
+                const string auditDownloaded = @"Audit report\.pdf\n\s+SfButtonExt \S+: 罹";
+                var screen = SignIn();
+                var audit = Path.Combine(DataDir, "MinoVan", Store.Meeting("b46").Id.ToString(), AttachmentId("Audit report.pdf") + ".pdf");
+                if (File.Exists(audit)) File.Delete(audit);
+                Assert.DoesNotMatch(auditDownloaded, Do("item MeetingList " + Row(screen, "Board meeting 46"), "tap Attachments"));
+                screen = Do("tap Budget_2026.pdf", "pick ViewSwitchButton Agenda");
+                Assert.Matches(@"\[\d+\]\* Budget 2026.pdf", screen);
+                Assert.Contains("Opening and welcome", screen);
+                Do("tap " + Regex.Match(screen, @"Tap (\d+_/_\d+):").Groups[1].Value, "2");
+                // Switching to an item not on the device downloads it first, then opens it.
+                screen = Do("item MenuItemsListView " + Row(screen, "Audit report.pdf"));
+                Assert.Contains("[pdf] opened " + audit, screen);
+                Assert.Matches(@"\[\d+\]\* Audit report.pdf", screen);
+                // The page read last is kept per document, over a switch and over closing the viewer,
+                // which refreshes the download state of the attachments behind it.
+                Assert.Matches(@"PdfViewer pdfViewer: \S+ page 2/2", Do("item MenuItemsListView " + Row(screen, "Budget 2026.pdf")));
+                Assert.Matches(auditDownloaded, Do("tap SfButtonExt"));
+                Assert.Matches(@"PdfViewer pdfViewer: \S+ page 2/2", Do("tap Budget_2026.pdf"));
+                // Back closes the viewer too, and a file opens again afterwards.
+                Assert.Contains("== MeetingPage", Do("back"));
+                Assert.Contains("== PdfViewerPage", Do("tap Audit_report.pdf"));
+            }
+            finally { CloseViewer(); }
+        }
+
+        [Fact]
+        public void MinutesOpenInTheViewerWithTheirItemSelectedAndTheirAnnotationsSync()
+        {
+            try
+            {
+                var screen = SignIn();
+                screen = Do("item MeetingList " + Row(screen, "Board meeting 46"), "tap History");
+                Assert.Contains("minutes.pdf page 1/1", Do("item List " + Row(screen, "Minutes board meeting 45.pdf")));
+                Assert.Contains("[0]* Board meeting 45", Do("pick ViewSwitchButton Agenda"));
+                var text = "Minutes note " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                Do("pick ViewSwitchButton Annotations");
+                Assert.DoesNotContain("== Alert", NewNote(text));
+                Assert.Equal("anna@minovan.test", (string)Stored(Store.Meeting("b45").Id, text)["authorEmail"]);
+            }
+            finally { CloseViewer(); }
+        }
+
+        [Fact]
+        public void AnnotationsAreStoredLocallySyncedAndSharedOnesMergedIntoTheViewer()
+        {
+            try
+            {
+                OpenBudget();
+                var screen = Do("pick ViewSwitchButton Annotations");
+                // Bob's public note arrives from the server, is listed and is handed back to the viewer to merge.
+                Assert.Contains("Check these figures before the meeting. - Bob Jansen", screen);
+                Assert.Matches(@"PdfViewer pdfViewer: [^\n]*text p1 ""Check these figures before the meeting.""", screen);
+                var text = "Budget note " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                // Drawn on the PDF: stored in the local database and pushed to the server.
+                Assert.True(Listed(NewNote(text), text));
+                Do("tap SyncAnnotationsButton");
+                var stored = Stored(AttachmentId("Budget 2026.pdf"), text);
+                Assert.Equal(3, (int)stored["shareType"]);
+                var local = App.Database.Context.Table<Models.AnnotationItem>().ToListAsync().Result.Single(a => a.AnnotationJson.Contains(text));
+                Assert.NotNull(local.Synced);
+                // Removed on the PDF: the viewer tells the view model; the sync button pushes the deletion.
+                var annotation = ViewModel.Annotations.Single(a => a.AnnotationComment == text);
+                Run(() => ViewModel.RemoveAnnotation(annotation.StringId, annotation.Page));
+                Assert.DoesNotContain(text, Do("tap SyncAnnotationsButton"));
+                Assert.NotNull(Stored(AttachmentId("Budget 2026.pdf"), text)["deleted"]);
+            }
+            finally { CloseViewer(); }
+        }
+
+        [Fact]
+        public void InOfflineModeANewAnnotationStaysLocalUntilTheNextSync()
+        {
+            try
+            {
+                OpenBudget();
+                Do("pick ViewSwitchButton Annotations");
+                var text = "Offline note " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                MinoVanContext.Instance.OfflineModeStatus = true;
+                try { Assert.True(Listed(NewNote(text), text)); }
+                finally { MinoVanContext.Instance.OfflineModeStatus = false; }
+                Assert.DoesNotContain(Store.AnnotationsOf(AttachmentId("Budget 2026.pdf")).Values, n => (string)n["text"] == text);
+                Do("tap SyncAnnotationsButton");
+                Assert.NotNull(Stored(AttachmentId("Budget 2026.pdf"), text));
+            }
+            finally { CloseViewer(); }
+        }
+
+        [Fact]
+        public void AnnotationListJumpsSharesDeletesAndSetsDefaultSharing()
+        {
+            try
+            {
+                OpenBudget();
+                Do("pick ViewSwitchButton Annotations");
+                var text = "Shared note " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                var screen = NewNote(text);
+                Assert.Contains("[pdf] jump to annotation", Do("item AnnotationsListView " + Row(screen, "Bob Jansen")));
+                screen = Do("tap AnnotationsListView[" + Row(screen, text) + "].OpenContextMenu", "tap AnnotationsListView.ShareAnnotationButton");
+                Assert.Contains("Label: Bob Jansen", screen);
+                // Anna switched off, Bob left on: shared with Bob only.
+                Do("tap " + HandleAfter(screen, "Label: Anna de Vries"), "tap submitButton", "tap SyncAnnotationsButton");
+                var stored = Stored(AttachmentId("Budget 2026.pdf"), text);
+                Assert.Equal(2, (int)stored["shareType"]);
+                Assert.Equal(new[] { "bob@minovan.test" }, stored["sharedList"].AsArray().Select(e => (string)e));
+                screen = Do("tap AnnotationsListView[" + Row(Do("show"), text) + "].OpenContextMenu", "tap AnnotationsListView.DeleteAnnotationButton");
+                Assert.Contains("[pdf] annotation", screen);
+                Assert.False(Listed(screen, text));
+                // Default sharing all off: the next annotation is private.
+                Do("tap EditSharingSettingsButton", "tap SfSwitch", "tap submitButton");
+                var privateText = "Private note " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                NewNote(privateText);
+                Do("tap SyncAnnotationsButton");
+                Assert.Equal(1, (int)Stored(AttachmentId("Budget 2026.pdf"), privateText)["shareType"]);
+            }
+            finally { CloseViewer(); }
+        }
+
+        [Fact]
+        public void ThumbnailPageFullScreenAndCopyOfOriginal()
+        {
+            try
+            {
+                OpenBudget();
+                Assert.Contains("== ThumbnailModal", Do("tap SfButtonExt#4"));
+                Assert.Matches(@"PdfViewer pdfViewer: \S+ page 2/2", Do("item thumbnailList 1"));
+                var screen = Do("tap ﺔ");
+                Assert.Contains("backToWindowButton", screen);
+                Assert.DoesNotContain("ViewSwitchButton", screen);
+                Assert.Contains("ViewSwitchButton", Do("tap backToWindowButton"));
+                Do("item MenuItemsListView " + Row(Do("show"), "Audit report.pdf"), "tap OpenCopyOfOriginal");
+                Assert.Equal("https://documents.minovan.test/board/Audit%20report.docx", Xamarin.Essentials.Browser.LastOpenedUri.AbsoluteUri);
+            }
+            finally { CloseViewer(); }
+        }
+    }
+}
