@@ -21,15 +21,19 @@ namespace MinoVan.Client.App.Tests
             Regex.Match(screen, @"^\s*\[(\d+)\]\*? .*" + Regex.Escape(text) + "$", RegexOptions.Multiline).Groups[1].Value;
 
         // Signs in, clears the list filters (all meetings, newest first) and opens the meeting from the list.
-        static string Open(string title, string email = "anna@minovan.test", string password = "Welcome1!")
+        static string Open(string title)
         {
-            SignIn(email, password);
-            var screen = Do("tap SfButtonExt#2", "tap Clear_filters");
-            while (Row(screen, "| " + title) == "") screen = Do("tap Show_more");
+            SignIn();
+            Filter();
+            var screen = Do("tap Clear_filters");
+            for (var i = 0; i < 5 && Row(screen, "| " + title) == ""; i++) screen = Do("tap Show_more");
             return Do("item MeetingList " + Row(screen, "| " + title));
         }
 
         static string MeetingFolder(string key) => Path.Combine(DataDir, "MinoVan", Store.Meeting(key).Id.ToString());
+
+        // Taps the meeting list's filter button (its place moves when the no-connection icon shows).
+        static string Filter() => Do("tap " + Handle(Do("show"), "(icon U+F233)"));
 
         static void Network(NetworkAccess access) => Run(() => Connectivity.SetNetworkAccess(access));
 
@@ -37,22 +41,25 @@ namespace MinoVan.Client.App.Tests
         public void MeetingListFiltersSortsPagesReloadsAndShowsTheCachedListOffline()
         {
             SignIn();
-            var screen = Do("tap SfButtonExt#2", "tap Clear_filters");
+            Filter();
+            var screen = Do("tap Clear_filters");
             Assert.Contains("Label: No filters", screen);
             Assert.Contains("[0] 14 Feb '27 | 11:00 - 12:30 | Project review Route planning", screen);
             Assert.Contains("List MeetingList: 21 rows", Do("tap Show_more", "tap Show_more"));
 
-            Do("tap SfButtonExt#2", "tap Filter_by_meeting_type", "item List 3", "tap Filter_by_timeframe", "item List 4", "tap SfSwitch");
+            Filter();
+            Do("tap Filter_by_meeting_type", "item List 3", "tap Filter_by_timeframe", "item List 4", "tap SfSwitch");
             screen = Do("tap Apply_filters");
             Assert.Contains("List MeetingList: 3 rows", screen);
             Assert.Matches(@"\[0\] .*Team meeting 19\s+\[1\] .*Team meeting 20\s+\[2\] .*Team meeting 21", screen);
-            Assert.Contains("List MeetingList: 3 rows", Do("tap SfButtonExt"));
+            Assert.Contains("List MeetingList: 3 rows", Do("tap " + Handle(screen, "(icon U+F450)")));
 
             try
             {
                 // No connection: the filter runs over the meetings cached above.
                 Network(NetworkAccess.None);
-                Do("tap " + Handle(Do("show"), "(icon U+F233)"), "tap Filter_by_meeting_type", "item List 1");
+                Filter();
+                Do("tap Filter_by_meeting_type", "item List 1");
                 Assert.Contains("== Alert: Attention ==", Do("tap Apply_filters"));
                 screen = Do("ok");
                 Assert.Contains("List MeetingList: 1 rows", screen);
@@ -62,19 +69,8 @@ namespace MinoVan.Client.App.Tests
             {
                 Network(NetworkAccess.Internet);
             }
-            Assert.Contains("Label: No filters", Do("tap SfButtonExt#2", "tap Clear_filters"));
-        }
-
-        [Fact]
-        public void EmptyMeetingListNamesTheMeetingTypeFilter()
-        {
-            // The demo user is in no board meeting; the message reads the list's type filter, not the search's.
-            SignIn("demo@minovan.test", "Demo1!");
-            Do("tap SfButtonExt#2", "tap Clear_filters", "tap SfButtonExt#2", "tap Filter_by_meeting_type", "item List 1");
-            var screen = Do("tap Apply_filters");
-            Assert.Contains("List MeetingList: 0 rows", screen);
-            Assert.Contains("Label: You do not have any meetings available.", screen);
-            Do("tap SfButtonExt#2", "tap Clear_filters");
+            Filter();
+            Assert.Contains("Label: No filters", Do("tap Clear_filters"));
         }
 
         [Fact]

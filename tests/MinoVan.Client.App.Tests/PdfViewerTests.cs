@@ -14,7 +14,12 @@ namespace MinoVan.Client.App.Tests
     {
         static Guid AttachmentId(string fileName) => Store.Data.Attachments.First(a => a.FileName == fileName).Id;
 
-        static int Row(string screen, string text) => int.Parse(Regex.Match(screen, @"\[(\d+)\]\*? [^\n]*" + Regex.Escape(text)).Groups[1].Value);
+        static int Row(string screen, string text)
+        {
+            var m = Regex.Match(screen, @"\[(\d+)\]\*? [^\n]*" + Regex.Escape(text));
+            Assert.True(m.Success, $"no row \"{text}\" in:\n{screen}");
+            return int.Parse(m.Groups[1].Value);
+        }
 
         /// <summary>The handle of the first line after the line holding text.</summary>
         static string HandleAfter(string screen, string text) => Regex.Match(screen, Regex.Escape(text) + @"[^\n]*\n\s*\S+ (\S+):").Groups[1].Value;
@@ -25,10 +30,18 @@ namespace MinoVan.Client.App.Tests
 
         static JsonObject Stored(Guid entityId, string text) => Store.AnnotationsOf(entityId).Values.Single(n => (string)n["text"] == text);
 
+        /// <summary>Signs in and clears the meeting list's filters that other tests may have kept.</summary>
+        static string SignInUnfiltered()
+        {
+            var screen = SignIn();
+            Do("tap " + Regex.Match(screen, @"SfButtonExt (\S+): \(icon U\+F233\)").Groups[1].Value);
+            return Do("tap Clear_filters");
+        }
+
         /// <summary>Board meeting 46 (two attachments) from the meeting list, then Budget 2026.pdf from its attachments.</summary>
         static string OpenBudget()
         {
-            var screen = SignIn();
+            var screen = SignInUnfiltered();
             Do("item MeetingList " + Row(screen, "Board meeting 46"), "tap Attachments", "tap Budget_2026.pdf");
             return Do("pick ViewSwitchButton Agenda");
         }
@@ -49,7 +62,7 @@ namespace MinoVan.Client.App.Tests
             try
             {
                 const string auditDownloaded = @"Audit report\.pdf\n\s+SfButtonExt \S+: 罹";
-                var screen = SignIn();
+                var screen = SignInUnfiltered();
                 var audit = Path.Combine(DataDir, "MinoVan", Store.Meeting("b46").Id.ToString(), AttachmentId("Audit report.pdf") + ".pdf");
                 if (File.Exists(audit)) File.Delete(audit);
                 Assert.DoesNotMatch(auditDownloaded, Do("item MeetingList " + Row(screen, "Board meeting 46"), "tap Attachments"));
@@ -78,7 +91,7 @@ namespace MinoVan.Client.App.Tests
         {
             try
             {
-                var screen = SignIn();
+                var screen = SignInUnfiltered();
                 screen = Do("item MeetingList " + Row(screen, "Board meeting 46"), "tap History");
                 Assert.Contains("minutes.pdf page 1/1", Do("item List " + Row(screen, "Minutes board meeting 45.pdf")));
                 Assert.Contains("[0]* Board meeting 45", Do("pick ViewSwitchButton Agenda"));
