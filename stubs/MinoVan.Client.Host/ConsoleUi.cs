@@ -279,7 +279,9 @@ namespace MinoVan.Client.Host
                         "pick" => () => Pick(Find(arg0), arg1),
                         "item" => () => (_rowTaps.TryGetValue($"{arg0} {arg1}", out var tap) ? tap : throw new ActionError($"no row {arg1} in list {arg0}"))(),
                         "back" => Back,
-                        _ => throw new ActionError("actions: show | tap <handle> | type <handle> <text> | pick <handle> <item> | item <list> <n> | back | quit"),
+                        // A protocol activation, as 002's EventBus hands it to the app.
+                        "link" => () => ((MinoVan.Client.App.App)Application.Current).HandleAppLinkRequestReceived(new Uri(rest)),
+                        _ => throw new ActionError("actions: show | tap <handle> | type <handle> <text> | pick <handle> <item> | item <list> <n> | link <url> | back | quit"),
                     };
                     // A mistyped action is reported; what the app's handlers throw goes to the loop's Errors.
                     if (!_loop.Run(() => { try { action(); } catch (ActionError ex) { _out.WriteLine($"error: {ex.Message}"); } })) _out.WriteLine("(still busy after 30 s)");
