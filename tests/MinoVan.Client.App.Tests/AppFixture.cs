@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -65,6 +66,14 @@ namespace MinoVan.Client.App.Tests
             if (Page is Views.LoginPage || Page == null) return;
             var container = DependencyService.Resolve<ViewModels.ContainerViewModel>();
             Run(() => container.SignOutCommand.Execute(null));
+        }
+
+        /// <summary>Signs in and clears the meeting list's filters that other tests may have kept (all meetings, newest first).</summary>
+        public static string SignInUnfiltered()
+        {
+            var screen = SignIn();
+            Do("tap " + Regex.Match(screen, @"SfButtonExt (\S+): \(icon U\+F233\)").Groups[1].Value);
+            return Do("tap Clear_filters");
         }
 
         /// <summary>Signs in with e-mail and password on the Localhost environment, through the login page.</summary>

@@ -23,9 +23,7 @@ namespace MinoVan.Client.App.Tests
         // Signs in, clears the list filters (all meetings, newest first) and opens the meeting from the list.
         static string Open(string title)
         {
-            SignIn();
-            Filter();
-            var screen = Do("tap Clear_filters");
+            var screen = SignInUnfiltered();
             for (var i = 0; i < 5 && Row(screen, "| " + title) == ""; i++) screen = Do("tap Show_more");
             return Do("item MeetingList " + Row(screen, "| " + title));
         }

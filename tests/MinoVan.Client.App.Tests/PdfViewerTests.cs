@@ -30,14 +30,6 @@ namespace MinoVan.Client.App.Tests
 
         static JsonObject Stored(Guid entityId, string text) => Store.AnnotationsOf(entityId).Values.Single(n => (string)n["text"] == text);
 
-        /// <summary>Signs in and clears the meeting list's filters that other tests may have kept.</summary>
-        static string SignInUnfiltered()
-        {
-            var screen = SignIn();
-            Do("tap " + Regex.Match(screen, @"SfButtonExt (\S+): \(icon U\+F233\)").Groups[1].Value);
-            return Do("tap Clear_filters");
-        }
-
         /// <summary>Board meeting 46 (two attachments) from the meeting list, then Budget 2026.pdf from its attachments.</summary>
         static string OpenBudget()
         {
