@@ -59,7 +59,7 @@ namespace MinoVan.Client.App.Tests
         [Fact]
         public void FailedRequestTurnsOfflineModeOnScreensReadTheCacheAndTheSwitchTurnsItOff()
         {
-            SignIn();
+            SignInUnfiltered();
             var server = System.Environment.GetEnvironmentVariable("MINOVAN_LOCALHOST_URL");
             var listeners = new object[] { Vm<MeetingListViewModel>(), Vm<SearchListViewModel>(), Vm<TaskViewModel>(), Vm<DecisionsViewModel>(), Vm<AccountViewModel>() };
             bool offline(object vm) => (bool)vm.GetType().GetProperty("IsOfflineMode").GetValue(vm);
@@ -92,7 +92,7 @@ namespace MinoVan.Client.App.Tests
         [Fact]
         public void CommentsMadeWithoutConnectionAreSentWhenItReturnsDeletionsFirst()
         {
-            SignIn();
+            SignInUnfiltered();
             var text = "jobs12 " + Guid.NewGuid().ToString("N").Substring(0, 6);
             try
             {
