@@ -76,6 +76,14 @@ namespace MinoVan.Client.App.Tests
             return Do("tap Clear_filters");
         }
 
+        /// <summary>Handle of the delete button (the second row button) of the comment with this text.</summary>
+        public static string DeleteButton(string screen, string comment)
+        {
+            var lines = screen.Split('\n').Select(l => l.Trim()).ToList();
+            var row = lines.FindIndex(l => l.EndsWith(": " + comment));
+            return lines.Skip(row).Where(l => l.StartsWith("Button ")).ElementAt(1).Split(' ')[1].TrimEnd(':');
+        }
+
         /// <summary>Signs in with e-mail and password on the Localhost environment, through the login page.</summary>
         public static string SignIn(string email = "anna@minovan.test", string password = "Welcome1!")
         {

@@ -169,14 +169,6 @@ namespace MinoVan.Client.App.Tests
         static int Row(string screen, string text) =>
             int.Parse(Regex.Match(screen, @"\[(\d+)\]\*?[^\n]*" + Regex.Escape(text)).Groups[1].Value);
 
-        /// <summary>Handle of the delete button (the second row button) of the comment with this text.</summary>
-        static string DeleteButton(string screen, string comment)
-        {
-            var lines = screen.Split('\n').Select(l => l.Trim()).ToList();
-            var row = lines.FindIndex(l => l.EndsWith(": " + comment));
-            return lines.Skip(row).Where(l => l.StartsWith("Button ")).ElementAt(1).Split(' ')[1].TrimEnd(':');
-        }
-
         static void PointAt(string baseUrl)
         {
             System.Environment.SetEnvironmentVariable("MINOVAN_LOCALHOST_URL", baseUrl);

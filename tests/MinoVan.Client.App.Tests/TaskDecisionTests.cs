@@ -42,7 +42,7 @@ namespace MinoVan.Client.App.Tests
             var screen = Do("tap Button", $"type {editor} {text} (edited)", "tap Save");
             Assert.Contains(text + " (edited)", screen);
             Assert.Contains("Edited", screen);
-            Assert.DoesNotContain(text + " (edited)", Do("tap 罹", "yes"));
+            Assert.DoesNotContain(text + " (edited)", Do("tap " + DeleteButton(screen, text + " (edited)"), "yes"));
             Assert.Contains(Store.Data.Comments, c => c.Text == text + " (edited)" && c.Deleted);
         }
 
