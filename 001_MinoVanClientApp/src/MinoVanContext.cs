@@ -27,7 +27,8 @@ namespace MinoVan.Client.App
         /// <summary>
         /// Hosts the code names for production. Other environments take their URL from the setting
         /// MINOVAN_&lt;ENVIRONMENT&gt;_URL (environment variable, else preference), e.g.
-        /// MINOVAN_LOCALHOST_URL=http://127.0.0.1:5080/; without it their BaseUri stays null.
+        /// MINOVAN_LOCALHOST_URL=http://127.0.0.1:5080/; without it they point at
+        /// https://&lt;environment&gt;.app-webservice.example/, a host that is not served here.
         /// </summary>
         private const string ProductionBaseUri = "https://app-webservice.example/";
         private const string ProductionOrganizerBaseUrl = "https://app.meetingplanner.example/";
@@ -68,7 +69,7 @@ namespace MinoVan.Client.App
             var environment = GetCorrectEnvironment();
             var url = WithSlash(Setting($"MINOVAN_{environment.ToUpperInvariant()}_URL"));
             var isProduction = environment == "Production";
-            BaseUri = url ?? (isProduction ? ProductionBaseUri : null);
+            BaseUri = url ?? (isProduction ? ProductionBaseUri : $"https://{environment.ToLowerInvariant()}.app-webservice.example/");
             OrganizerBaseUrl = isProduction ? ProductionOrganizerBaseUrl : BaseUri;
             _msalAppId = Setting("MINOVAN_MSAL_APPID");
         }

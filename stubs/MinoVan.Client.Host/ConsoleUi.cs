@@ -80,7 +80,12 @@ namespace MinoVan.Client.Host
         /// <summary>The renderer's turn on an idle UI thread: pages get their platform, custom renderers attach, Appearing/Disappearing are sent.</summary>
         bool Sync()
         {
-            if (_app != Application.Current && (_app = Application.Current) != null) _app.DescendantAdded += (s, e) => TryAttach(e.Element);
+            if (_app != Application.Current && (_app = Application.Current) != null)
+            {
+                _app.DescendantAdded += (s, e) => TryAttach(e.Element);
+                // As on UWP, a new main page gets its renderers when it is set, before the app goes on.
+                _app.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage) && ((Application)s).MainPage is Page page) foreach (var element in Walk(page, false).ToList()) TryAttach(element); };
+            }
             var main = _app?.MainPage;
             if (main == null) return false;
             var changed = false;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MinoVan.Client.App.Interfaces;
-using MinoVan.Client.App.Services.HttpMessageHandlerProviders;
+using MinoVan.Client.App.UWP.PlatformServices;
 using Syncfusion.ListView.XForms;
 using Syncfusion.ListView.XForms.Control.Helpers;
 using Syncfusion.XForms.Buttons;
@@ -67,7 +67,7 @@ namespace MinoVan.Client.Host
             dependencyManager.RegisterSharedLibraryTypes();
             dependencyManager.RegisterType<IAuthenticatorPlatformService, AuthenticatorPlatformService>();
             dependencyManager.RegisterType<ILocalizationPlatformService, LocalizationPlatformService>();
-            dependencyManager.RegisterType<IHttpMessageHandlerProvider, ManagedHttpMessageHandlerProvider>();
+            dependencyManager.RegisterType<IHttpMessageHandlerProvider, UWPHttpMessageHandlerProvider>();
             dependencyManager.BuildContainer();
         }
     }

@@ -2,6 +2,7 @@
 // the Windows broker) and PlatformServices/LocalizationPlatformService.cs (Windows language settings).
 using System;
 using System.Globalization;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -19,12 +20,13 @@ namespace MinoVan.Client.Host
     /// </summary>
     public sealed class AuthenticatorPlatformService : IAuthenticatorPlatformService
     {
-        // The token cache: the account signed in last, until ClearCache.
-        static string _cachedAccount;
+        // The token cache: the account signed in last, kept in the app's data folder until ClearCache,
+        // as MSAL keeps its cache on the device across restarts.
+        static string CacheFile => Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "msal-account.txt");
 
         public Task<AuthenticationResult> Authenticate(MsalConfig config)
         {
-            var email = _cachedAccount;
+            var email = File.Exists(CacheFile) ? File.ReadAllText(CacheFile) : null;
             if (email == null)
             {
                 // Without a cached account a silent request gets no result, as in 002.
@@ -35,7 +37,7 @@ namespace MinoVan.Client.Host
                     throw new MsalClientException(MsalError.AuthenticationCanceledError, "No Microsoft account to sign in: MINOVAN_MS_ACCOUNT is empty.");
                 Console.WriteLine($"[Microsoft sign-in] {email}");
             }
-            _cachedAccount = email;
+            File.WriteAllText(CacheFile, email);
 
             var objectId = GuidOf(email).ToString();
             var tenantId = GuidOf(email.Substring(email.IndexOf('@') + 1)).ToString();
@@ -52,7 +54,7 @@ namespace MinoVan.Client.Host
 
         public Task ClearCache(MsalConfig config)
         {
-            _cachedAccount = null;
+            File.Delete(CacheFile);
             return Task.CompletedTask;
         }
 

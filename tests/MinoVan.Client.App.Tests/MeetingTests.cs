@@ -104,7 +104,7 @@ namespace MinoVan.Client.App.Tests
             var screen = Open("Board meeting 46");
             var organizer = Handle(screen, "(icon U+F3CB)");
             var before = Browser.LastOpenedUri;
-            Assert.Contains("== Alert: Attention ==", Do("tap " + organizer));
+            Assert.Contains("Are you sure you want to edit Board meeting 46 ", Do("tap " + organizer));
             Do("cancel");
             Assert.Equal(before, Browser.LastOpenedUri);
             Do("tap " + organizer, "ok");
@@ -216,8 +216,8 @@ namespace MinoVan.Client.App.Tests
             SignIn();
             var app = (App)Application.Current;
             var link = new Uri($"https://app.meetingplanner.example/meeting?id={Store.Meeting("b45").Id}");
-            Run(() => app.HandleAppLinkRequestReceived(link));
-            var screen = Do("show");
+            // From another page, as the UWP head hands the link on.
+            var screen = Do("tap listView[3].More", "link " + link);
             Assert.Contains("List MeetingList", screen);
             Assert.Contains("Label: Board meeting 45", screen);
 

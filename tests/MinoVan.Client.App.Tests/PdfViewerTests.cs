@@ -83,7 +83,15 @@ namespace MinoVan.Client.App.Tests
         {
             try
             {
-                var screen = SignInUnfiltered();
+                // Minutes not on the device yet, picked in an attachment's agenda: downloaded under the name the viewer opens.
+                SignInUnfiltered();
+                var minutes = Path.Combine(DataDir, "MinoVan", Store.Meeting("b45").Id.ToString(), "minutes.pdf");
+                if (File.Exists(minutes)) File.Delete(minutes);
+                var screen = Do("tap SfButtonExt#3", "type Search_for Fleet renewal proposal");
+                screen = Do("item List " + Row(screen, "Fleet renewal proposal.pdf"), "tap Fleet_renewal_proposal.pdf", "pick ViewSwitchButton Agenda");
+                Assert.Contains("[pdf] opened " + minutes, Do("item MenuItemsListView " + Row(screen, "minutes.pdf")));
+                CloseViewer();
+                screen = SignInUnfiltered();
                 screen = Do("item MeetingList " + Row(screen, "Board meeting 46"), "tap History");
                 Assert.Contains("minutes.pdf page 1/1", Do("item List " + Row(screen, "Minutes board meeting 45.pdf")));
                 Assert.Contains("[0]* Board meeting 45", Do("pick ViewSwitchButton Agenda"));

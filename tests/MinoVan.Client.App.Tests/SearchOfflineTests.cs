@@ -48,8 +48,9 @@ namespace MinoVan.Client.App.Tests
             s = Do("type Search_for budget");
             Assert.Contains("Label: Quarterly figures and the budget.", Do("item List " + Row(s, "Finance | Board meeting 46")));
             Assert.Contains("Tap Budget_2026.pdf", Do("item List " + Row(s, "Budget 2026.pdf |")));
-            Assert.Contains("Label: Task details", Do("item List " + Row(s, "Prepare budget proposal |")));
-            Assert.Contains("Label: D-201", Do("item List " + Row(s, "Budget 2026 approved |")));
+            // Tasks and decisions found open with their comments, as from the agenda.
+            Assert.Contains(": Please add the van lease costs.", Do("item List " + Row(s, "Prepare budget proposal |")));
+            Assert.Contains(": Minutes say one abstention, correct.", Do("item List " + Row(s, "Budget 2026 approved |")));
             s = Do("type Search_for Board meeting 47", "item List 0");
             Assert.Contains("Label: Board meeting 47", s);
             Assert.DoesNotContain("Decision details", s);

@@ -108,9 +108,15 @@ namespace MinoVan.Client.App.Tests
                 Assert.Equal(url, Context.BaseUri);
                 var screen = Do("tap Sign_in_using_email_address_and_password", "type Email_address anna@minovan.test", "type Password Welcome1!", "tap Sign_in");
                 Assert.Contains("Team meeting", screen);
+                // An environment with no address set here answers as a server that can't be reached.
+                Login();
+                Do("pick EnviromentList Acceptance", "tap Sign_in_using_email_address_and_password", "type Email_address anna@minovan.test", "type Password Welcome1!");
+                Assert.Contains("answer: Work offline | Try again", Do("tap Sign_in"));
+                Do("Work offline", "tap Back");
             }
             finally
             {
+                Run(() => Context.OfflineModeStatus = false);
                 Login();
                 Do("pick EnviromentList Localhost");
                 System.Environment.SetEnvironmentVariable("MINOVAN_DEVELOPMENT_URL", null);

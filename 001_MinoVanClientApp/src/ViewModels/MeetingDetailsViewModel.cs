@@ -286,7 +286,7 @@ namespace MinoVan.Client.App.ViewModels
         private async Task OpenOnOrganizerClicked()
         {
 
-            var getClientPermission = await Application.Current.MainPage.DisplayAlert(Localization.Localize("ALERT_HEADER_ATTENTION"), Localization.Localize("CONFIRM_EDITINORGANIZER"), Localization.Localize("BUTTON_OK"), Localization.Localize("BUTTON_CANCEL"));
+            var getClientPermission = await Application.Current.MainPage.DisplayAlert(Localization.Localize("ALERT_HEADER_ATTENTION"), Localization.Localize("CONFIRM_EDITINORGANIZER", SelectedMeeting.Title), Localization.Localize("BUTTON_OK"), Localization.Localize("BUTTON_CANCEL"));
             if (getClientPermission)
             {
 

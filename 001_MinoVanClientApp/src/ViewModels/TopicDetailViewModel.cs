@@ -782,7 +782,7 @@ namespace MinoVan.Client.App.ViewModels
             // Tasks and decisions are matched by title, so only the first item with a given title
             // gets selected.
             MessagingCenter.Subscribe<MeetingDetailsViewModel, MinoVanTask>
-               (this, "LoadSelectedTask", (sender, selectedTask) =>
+               (this, "LoadSelectedTask", async (sender, selectedTask) =>
                {
                    foreach (var item in SelectedTopic.Tasks)
                    {
@@ -792,10 +792,11 @@ namespace MinoVan.Client.App.ViewModels
                            break;
                        }
                    }
+                   selectedTask.Comments = (await GetAllCommentsOnTaskByTaskId(selectedTask.Id)).ToObservableCollection();
 
                });
             MessagingCenter.Subscribe<MeetingDetailsViewModel, Decision>
-                (this, "LoadSelectedDecision", (sender, selectedDecision) =>
+                (this, "LoadSelectedDecision", async (sender, selectedDecision) =>
                 {
                     foreach (var item in SelectedTopic.Decisions)
                     {
@@ -805,6 +806,9 @@ namespace MinoVan.Client.App.ViewModels
                             break;
                         }
                     }
+                    var commentOnDecsion = await GetAllCommentsOnDecsionByDecsionId(selectedDecision.Id);
+                    if (commentOnDecsion != null)
+                        selectedDecision.Comments = commentOnDecsion.ToObservableCollection();
                 });
             MessagingCenter.Subscribe<MeetingDetailsViewModel, Topic>
                (this, "LoadSelectedTopic", (sender, selectedTopic) =>

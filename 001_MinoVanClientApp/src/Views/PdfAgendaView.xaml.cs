@@ -141,13 +141,13 @@ namespace MinoVan.Client.App.Views
             string accessToken = await MinoVanContext.Instance.GetAccessToken();
 
             // Attachments are requested by attachment id, minutes by meeting id; both use the
-            // item's Id as the value.
+            // item's Id as the value. Minutes have no AttachmentId, so they are saved as minutes.pdf.
             string idProperty = item.EntityType == "attachment" ? "attachmentId" : "meetingId";
 
             downloadHelper.StartDownload(new DownloadInfo
             {
                 AccessToken = accessToken,
-                AttachmentId = item.Id,
+                AttachmentId = item.EntityType == "attachment" ? item.Id : (Guid?)null,
                 DownloadUrl = $"{viewModel.AttachmentContext.BaseDownloadUrl}?{idProperty}={item.Id}",
                 RelativePath = System.IO.Path.GetDirectoryName(item.RelativePath)
             });
