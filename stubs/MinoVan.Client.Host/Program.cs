@@ -1,5 +1,5 @@
 // Stand-in for the UWP head's entry point: starts the app (HostApp) and reads typed actions from
-// standard input (see /tmp/readme-host.md): show, tap, type, pick, item, back, quit.
+// standard input (see the README's Start section): show, tap, type, pick, item, link, back, quit.
 using System;
 using MinoVan.Client.Host;
 

@@ -58,7 +58,7 @@ namespace Syncfusion.DataSource
                 return;
             }
             var descriptor = GroupDescriptors[level];
-            IEnumerable<GroupResult> groups = items.GroupBy(descriptor.GetKey).Select(g => new GroupResult(g.Key, level, g.ToList())).ToList();
+            IEnumerable<GroupResult> groups = items.GroupBy(descriptor.GetKey).Select(g => new GroupResult(g.Key, g.ToList())).ToList();
             if (descriptor.Comparer != null) groups = groups.OrderBy(g => g, descriptor.Comparer);
             foreach (var group in groups)
             {
@@ -83,15 +83,13 @@ namespace Syncfusion.DataSource.Extensions
 {
     public class GroupResult
     {
-        internal GroupResult(object key, int level, List<object> items)
+        internal GroupResult(object key, List<object> items)
         {
             Key = key;
-            Level = level;
             Items = items;
         }
 
         public object Key { get; }
-        public int Level { get; }
         public List<object> Items { get; }
     }
 }

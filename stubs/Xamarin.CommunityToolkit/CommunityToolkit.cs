@@ -15,17 +15,14 @@ namespace Xamarin.CommunityToolkit.ObjectModel
 {
     public interface IAsyncCommand : ICommand
     {
-        Task ExecuteAsync();
     }
 
     public interface IAsyncCommand<in T> : ICommand
     {
-        Task ExecuteAsync(T parameter);
     }
 
     public interface IAsyncValueCommand<in T> : ICommand
     {
-        ValueTask ExecuteAsync(T parameter);
     }
 
     public abstract class BaseAsyncCommand<T> : ICommand
@@ -57,7 +54,7 @@ namespace Xamarin.CommunityToolkit.ObjectModel
             FireAndForget(Run((T)parameter));
         }
 
-        protected async Task Run(T parameter)
+        async Task Run(T parameter)
         {
             Count(1);
             try
@@ -97,24 +94,18 @@ namespace Xamarin.CommunityToolkit.ObjectModel
 
         public AsyncCommand(Func<Task> execute, Func<bool> canExecute, Action<Exception> onException = null, bool continueOnCapturedContext = false, bool allowsMultipleExecutions = true)
             : this(execute, canExecute == null ? null : new Func<object, bool>(_ => canExecute()), onException, continueOnCapturedContext, allowsMultipleExecutions) { }
-
-        public Task ExecuteAsync() => Run(null);
     }
 
     public class AsyncCommand<T> : BaseAsyncCommand<T>, IAsyncCommand<T>
     {
         public AsyncCommand(Func<T, Task> execute, Func<object, bool> canExecute = null, Action<Exception> onException = null, bool continueOnCapturedContext = false, bool allowsMultipleExecutions = true)
             : base(execute, canExecute, onException, continueOnCapturedContext, allowsMultipleExecutions) { }
-
-        public Task ExecuteAsync(T parameter) => Run(parameter);
     }
 
     public class AsyncValueCommand<T> : BaseAsyncCommand<T>, IAsyncValueCommand<T>
     {
         public AsyncValueCommand(Func<T, ValueTask> execute, Func<object, bool> canExecute = null, Action<Exception> onException = null, bool continueOnCapturedContext = false, bool allowsMultipleExecutions = true)
             : base(execute == null ? null : new Func<T, Task>(p => execute(p).AsTask()), canExecute, onException, continueOnCapturedContext, allowsMultipleExecutions) { }
-
-        public ValueTask ExecuteAsync(T parameter) => new ValueTask(Run(parameter));
     }
 }
 

@@ -94,7 +94,7 @@ namespace MinoVan.Client.App.Tests
         public void CommentsMadeWithoutConnectionAreSentWhenItReturnsDeletionsFirst()
         {
             SignInUnfiltered();
-            var text = "jobs12 " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var text = "Offline sync " + Guid.NewGuid().ToString("N").Substring(0, 6);
             try
             {
                 Do("item MeetingList " + Row(Do("show"), "Board meeting 46"), "tap 2._Finance");
@@ -121,7 +121,7 @@ namespace MinoVan.Client.App.Tests
         [Fact]
         public void CleanupAtStartRemovesOldDownloadsAndSyncedAnnotationsAndKeepsTheRest()
         {
-            var dir = Path.Combine(DataDir, "jobs12-cleanup");
+            var dir = Path.Combine(DataDir, "file-cleaner");
             Directory.CreateDirectory(dir);
             string file(string name, int daysAgo)
             {
@@ -132,7 +132,7 @@ namespace MinoVan.Client.App.Tests
             }
             AnnotationItem annotation(int daysAgo, bool synced) => new AnnotationItem
             {
-                SignedInKey = "jobs12-cleanup", LocalIdentifier = Guid.NewGuid(), TimeLastModified = DateTimeOffset.UtcNow.AddDays(-daysAgo),
+                SignedInKey = "file-cleaner", LocalIdentifier = Guid.NewGuid(), TimeLastModified = DateTimeOffset.UtcNow.AddDays(-daysAgo),
                 Synced = synced ? DateTimeOffset.UtcNow.AddDays(-daysAgo) : (DateTimeOffset?)null
             };
             var annotations = new[] { annotation(40, true), annotation(40, false), annotation(5, true) };
@@ -142,16 +142,16 @@ namespace MinoVan.Client.App.Tests
                 var (oldPdf, newPdf, oldTxt) = (file("old.pdf", 40), file("new.pdf", 1), file("old.txt", 40));
                 foreach (var a in annotations) db.InsertAsync(a).Wait();
                 Restart();
-                int left() => db.Table<AnnotationItem>().Where(a => a.SignedInKey == "jobs12-cleanup").CountAsync().Result;
+                int left() => db.Table<AnnotationItem>().Where(a => a.SignedInKey == "file-cleaner").CountAsync().Result;
                 Until(() => !File.Exists(oldPdf) && left() == 2);
                 Assert.True(File.Exists(newPdf) && File.Exists(oldTxt));
-                var kept = db.Table<AnnotationItem>().Where(a => a.SignedInKey == "jobs12-cleanup").ToListAsync().Result.Select(a => a.LocalIdentifier);
+                var kept = db.Table<AnnotationItem>().Where(a => a.SignedInKey == "file-cleaner").ToListAsync().Result.Select(a => a.LocalIdentifier);
                 Assert.Equal(new[] { annotations[1].LocalIdentifier, annotations[2].LocalIdentifier }, kept.OrderBy(id => Array.FindIndex(annotations, a => a.LocalIdentifier == id)));
             }
             finally
             {
                 Directory.Delete(dir, true);
-                db.ExecuteAsync("DELETE FROM [AnnotationItem] WHERE [SignedInKey] = ?", "jobs12-cleanup").Wait();
+                db.ExecuteAsync("DELETE FROM [AnnotationItem] WHERE [SignedInKey] = ?", "file-cleaner").Wait();
             }
         }
 

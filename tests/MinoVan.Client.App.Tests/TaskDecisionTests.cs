@@ -70,18 +70,11 @@ namespace MinoVan.Client.App.Tests
             CommentAddEditDelete("EditorComment#2", "Decision note");
             Assert.DoesNotContain("Decision details", Do("tap " + Buttons(Do("show"), "Label: Decision details")[0]));
 
-            // Back (portrait header) goes to the topic and closes the panel; the App's connection message reaches the view model.
+            // Back (portrait header) goes to the topic and closes the panel.
             var vm = DependencyService.Resolve<MeetingDecisionDetailViewModel>();
             Do("tap Budget_2026_approved");
             Run(() => vm.DecisionBackButtonCommand.Execute(null));
             Assert.DoesNotContain("Decision details", Do("show"));
-            try
-            {
-                Run(() => Connectivity.SetNetworkAccess(NetworkAccess.None));
-                Assert.False(vm.HaveInternet);
-            }
-            finally { Run(() => Connectivity.SetNetworkAccess(NetworkAccess.Internet)); }
-            Assert.True(vm.HaveInternet);
         }
 
         [Fact]

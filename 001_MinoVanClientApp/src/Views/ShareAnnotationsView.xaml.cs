@@ -41,7 +41,7 @@ namespace MinoVan.Client.App.Views
             var shareType = ShareType.Private;
 
             // A mix of on and off switches means sharing with selected people; all on overrides
-            // this below, and none on stays None.
+            // this below, and none on stays Private.
             if (viewModel.Switches.Any(s => s.On) && viewModel.Switches.Any(s => !s.On))
                 shareType = ShareType.Shared;
 
@@ -51,11 +51,11 @@ namespace MinoVan.Client.App.Views
             bool changed = shareType != viewModel.ShareType;
             foreach (var switchItem in viewModel.Switches.Skip(1))
             {
-                // Selections are only kept for Preset; for All and None every person is stored as
+                // Selections are only kept for Shared; for Public and Private every person is stored as
                 // unselected.
                 switchItem.BaseObject.Selected = shareType == ShareType.Shared ? switchItem.On : false;
                 // Flags a change when the stored selection now differs from the switch, as for
-                // each switch that is on under All.
+                // each switch that is on under Public.
                 if (switchItem.On != switchItem.BaseObject.Selected)
                 {
                     changed = true;

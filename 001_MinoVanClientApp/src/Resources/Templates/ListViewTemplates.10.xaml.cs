@@ -6,14 +6,10 @@ namespace MinoVan.Client.App.Resources.Templates {
 		/// Looks the key up in this dictionary first, then in the application's resources, so a
 		/// local entry overrides an app-wide one. Returns null when neither has it, and the casts
 		/// at the call sites then throw for Color.
-		/// Looks the key up in this dictionary first, then in the application's resources, so local
-		/// entries win; returns null when neither has it or no application exists yet.
 		/// </summary>
 		private object FindResource(string key) {
 			if (TryGetValue(key, out var value))
 				return value;
-			// Falls back to application-wide resources when this dictionary lacks the key;
-			// Application.Current can be null before the app starts.
 			if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
 				return value;
 			return null;

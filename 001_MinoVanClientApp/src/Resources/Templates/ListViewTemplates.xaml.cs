@@ -14,25 +14,12 @@ namespace MinoVan.Client.App.Resources.Templates
         /// <summary>
         /// Screens pick these list item layouts from this dictionary by key, so renaming a key
         /// breaks any screen that asks for it.
-        /// Merged into the application's resources so list screens can share these row templates by
-        /// key instead of each defining its own layout.
-        /// Builds the resource dictionary from the compiled XAML, so templates such as
-        /// NotPublishedMeetingTemplate are available once this constructor returns.
-        /// Loads the compiled XAML dictionary, including the history row layouts.
-        /// Loads the XAML-defined resources, which FindResource searches before the application
-        /// dictionary.
         /// </summary>
         public ListViewTemplates()
         {
-            // Builds the keyed layouts from the paired XAML, which is compiled at build time.
-            // Must run before the dictionary is merged, or the meeting row template keys are
-            // missing at lookup.
             // Loads the compiled XAML templates; without this call the dictionary stays empty.
-            // Must run first; the templates named in the XAML only exist once this call has loaded
-            // them.
-            // Must run before any resource key here is looked up.
             InitializeComponent();
-            // The rows built in code are registered under the keys App.xaml's selectors ask for.
+            // The rows built in code are registered under the keys App.xaml's selectors and the views ask for.
             var parents = new object[] { this };
             this["PublishedMeetingTemplate"] = new DataTemplate(() => new qd { parentValues = parents }.LoadDataTemplate());
             this["TopicTemplate"] = new DataTemplate(() => new TopicItemTemplate { parentValues = parents }.LoadDataTemplate());
@@ -50,6 +37,8 @@ namespace MinoVan.Client.App.Resources.Templates
             this["DecisionMeetingHistoryTemplate"] = new DataTemplate(() => new DecisionHistoryItemTemplate().LoadDataTemplate());
             this["SideBarItemLandscapTemplate"] = new DataTemplate(LoadDataTemplateSideBar);
             this["SideBarItemPortratTemplate"] = new DataTemplate(() => new SideBarItemTemplate { parentValues = parents }.LoadDataTemplate());
+            this["TaskItemTemplate"] = new DataTemplate(CreateTaskItemCell);
+            this["DecisionItemTemplate"] = new DataTemplate(() => new qs { parentValues = parents }.LoadDataTemplate());
         }
     }
 }

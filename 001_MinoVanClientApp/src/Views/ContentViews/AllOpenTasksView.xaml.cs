@@ -15,6 +15,8 @@ namespace MinoVan.Client.App.Views.ContentViews
         /// </summary>
         public AllOpenTasksView()
         {
+            // The filter row is built by dj; the task row is the app's TaskItemTemplate.
+            Resources["FilterItemTemplate"] = new DataTemplate(() => new dj { parentValues = new object[] { this } }.LoadDataTemplate());
             InitializeComponent();
 
             // Unsubscribing first keeps a single "LoadAllOpenTask" handler for this instance even

@@ -12,10 +12,6 @@ namespace MinoVan.Client.App.Views.ContentViews
         /// </summary>
         private sealed class DecisionItemTemplate
         {
-            /// <summary>
-            /// Builds one row cell per call, so each item gets its own controls; the ViewCell is
-            /// returned as object to fit a DataTemplate factory.
-            /// </summary>
             internal object LoadDataTemplate()
             {
                 var grid = new Grid

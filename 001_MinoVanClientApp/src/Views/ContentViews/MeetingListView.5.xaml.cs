@@ -35,7 +35,6 @@ namespace MinoVan.Client.App.Views.ContentViews
         }
 
         /// <summary>
-        /// Keys defined on this view win over application-wide resources.
         /// Looks in this view's resources first, then the application's; returns null when neither
         /// has the key, which makes the Color cast above throw.
         /// </summary>

@@ -12,6 +12,8 @@ namespace MinoVan.Client.App.Views.ContentViews
 
         public MeetingListView()
         {
+            // The filter row is built by LoadMeetingItemTemplate.
+            Resources["FilterItemTemplate"] = new DataTemplate(LoadMeetingItemTemplate);
             this.InitializeComponent();
             SetValue(NavigationPage.HasBackButtonProperty, false);
 

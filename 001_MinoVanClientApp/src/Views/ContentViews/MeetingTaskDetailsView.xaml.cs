@@ -30,8 +30,8 @@ namespace MinoVan.Client.App.Views.ContentViews
 
             EditorComment.Focus();
             EditorComment.Text = minoVanComment.Comment;
-            // Only Private and Shared (the two values IsCommentShared sets) change IsCommentShared.
-            // Any other ShareType leaves the previous value in place.
+            // Only Private and Shared change IsCommentShared. Any other ShareType leaves the previous
+            // value in place.
             switch (minoVanComment.ShareType)
             {
                 case MinoVan.Models.Shared.Enums.ShareType.Private:

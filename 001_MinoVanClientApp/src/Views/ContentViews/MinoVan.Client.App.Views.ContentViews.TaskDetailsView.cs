@@ -14,8 +14,8 @@ namespace MinoVan.Client.App.Views.ContentViews {
 
             EditorComment.Focus();
             EditorComment.Text = comment.Comment;
-            // A share type other than Personal or Group (the two values IsCommentShared sets) leaves
-            // IsCommentShared at its previous value.
+            // A share type other than Private or Shared leaves IsCommentShared at its previous
+            // value.
             switch (comment.ShareType) {
                 case MinoVan.Models.Shared.Enums.ShareType.Private: viewModel.IsCommentShared = false;
                     break;

@@ -13,6 +13,8 @@ namespace MinoVan.Client.App.Views.ContentViews
     {
         public TaskView()
         {
+            // The filter row is built by LoadDataTemplate; the task row is the app's TaskItemTemplate.
+            Resources["FilterItemTemplate"] = new DataTemplate(LoadDataTemplate);
             InitializeComponent();
             // Clears any "LoadAllTask" subscription this instance already holds, so the handler
             // below is registered only once and runs only once per message.

@@ -43,8 +43,8 @@ namespace MinoVan.Client.App.Views.ContentViews
             EditorComment.Focus();
             EditorComment.Text = eas2meetComment.Comment;
 
-            // Only Personal and Group (the two values IsCommentShared sets) change IsCommentShared;
-            // any other share type leaves the value from the previous edit in place.
+            // Only Private and Shared change IsCommentShared; any other share type
+            // leaves the value from the previous edit in place.
             switch (eas2meetComment.ShareType)
             {
                 case ShareType.Private:
