@@ -22,17 +22,19 @@ namespace MinoVan.Client.App.Tests
         static readonly Lazy<HostApp> host = new Lazy<HostApp>(StartAll);
         static readonly StringBuilder output = new StringBuilder();
 
-        public static WebApplication Server { get; private set; }
+        static WebApplication server;
+        /// <summary>The replacement backend; reading it starts the app first.</summary>
+        public static WebApplication Server { get { _ = Host; return server; } }
         public static Store Store => Server.Services.GetRequiredService<Store>();
         public static string DataDir { get; private set; }
         public static HostApp Host => host.Value;
 
         static HostApp StartAll()
         {
-            Server = MinoVanServer.StartAsync("http://127.0.0.1:0").GetAwaiter().GetResult();
+            server = MinoVanServer.StartAsync("http://127.0.0.1:0").GetAwaiter().GetResult();
             DataDir = Path.Combine(Path.GetTempPath(), "minovan-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("MINOVAN_DATA_DIR", DataDir);
-            Environment.SetEnvironmentVariable("MINOVAN_LOCALHOST_URL", Server.Urls.First() + "/");
+            Environment.SetEnvironmentVariable("MINOVAN_LOCALHOST_URL", server.Urls.First() + "/");
             Environment.SetEnvironmentVariable("MINOVAN_DEMO_EMAIL", "demo@minovan.test");
             Environment.SetEnvironmentVariable("MINOVAN_DEMO_PASSWORD", "Demo1!");
             Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.Internet);
