@@ -29,6 +29,9 @@ namespace MinoVan.Client.App.Tests
         public static string DataDir { get; private set; }
         public static HostApp Host => host.Value;
 
+        /// <summary>The folder the app downloads a meeting's files to.</summary>
+        public static string MeetingFolder(string key) => Path.Combine(DataDir, "MinoVan", Store.Meeting(key).Id.ToString());
+
         static HostApp StartAll()
         {
             server = MinoVanServer.StartAsync("http://127.0.0.1:0").GetAwaiter().GetResult();

@@ -28,8 +28,6 @@ namespace MinoVan.Client.App.Tests
             return Do("item MeetingList " + Row(screen, "| " + title));
         }
 
-        static string MeetingFolder(string key) => Path.Combine(DataDir, "MinoVan", Store.Meeting(key).Id.ToString());
-
         // Taps the meeting list's filter button (its place moves when the no-connection icon shows).
         static string Filter() => Do("tap " + Handle(Do("show"), "(icon U+F233)"));
 

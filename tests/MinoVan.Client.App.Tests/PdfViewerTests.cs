@@ -55,7 +55,7 @@ namespace MinoVan.Client.App.Tests
             {
                 const string auditDownloaded = @"Audit report\.pdf\n\s+SfButtonExt \S+: 罹";
                 var screen = SignInUnfiltered();
-                var audit = Path.Combine(DataDir, "MinoVan", Store.Meeting("b46").Id.ToString(), AttachmentId("Audit report.pdf") + ".pdf");
+                var audit = Path.Combine(MeetingFolder("b46"), AttachmentId("Audit report.pdf") + ".pdf");
                 if (File.Exists(audit)) File.Delete(audit);
                 Assert.DoesNotMatch(auditDownloaded, Do("item MeetingList " + Row(screen, "Board meeting 46"), "tap Attachments"));
                 screen = Do("tap Budget_2026.pdf", "pick ViewSwitchButton Agenda");
@@ -85,7 +85,7 @@ namespace MinoVan.Client.App.Tests
             {
                 // Minutes not on the device yet, picked in an attachment's agenda: downloaded under the name the viewer opens.
                 SignInUnfiltered();
-                var minutes = Path.Combine(DataDir, "MinoVan", Store.Meeting("b45").Id.ToString(), "minutes.pdf");
+                var minutes = Path.Combine(MeetingFolder("b45"), "minutes.pdf");
                 if (File.Exists(minutes)) File.Delete(minutes);
                 var screen = Do("tap SfButtonExt#3", "type Search_for Fleet renewal proposal");
                 screen = Do("item List " + Row(screen, "Fleet renewal proposal.pdf"), "tap Fleet_renewal_proposal.pdf", "pick ViewSwitchButton Agenda");
