@@ -32,7 +32,7 @@ namespace MinoVan.Client.App.Control
 
             if (control != null)
             {
-                control.Source = OnPlatformConvertIcon((string)newValue);
+                control.Source = newValue == null ? null : (ImageSource)OnPlatformConvertIcon((string)newValue);
             }
         }
 
