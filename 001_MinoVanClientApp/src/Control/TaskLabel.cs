@@ -28,14 +28,14 @@ namespace MinoVan.Client.App.Control
             propertyChanged: TextValueChanged);
 
         /// <summary>
-        /// Setting TextValue to null throws in ToString; the value passed in is taken as the key to
+        /// Setting TextValue to null clears Text; otherwise the value passed in is taken as the key to
         /// Localize.
         /// </summary>
         private static void TextValueChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
             var myBinding = (Label)bindable;
-            var localized = newvalue.ToString();
-            myBinding.Text = Localization.Localize(localized);
+            var localized = newvalue?.ToString();
+            myBinding.Text = localized == null ? null : Localization.Localize(localized);
         }
     }
 }
