@@ -229,6 +229,7 @@ namespace MinoVan.Client.App.Helpers
                                 // allChanges can be changed here because the loop iterates the
                                 // separate localDeletedComments list.
                                 allChanges.Remove(commentToDelete);
+                                this.RemoveFromChangesList(commentToDelete.LocalIdentifier);
                             }
 
                         }
@@ -244,8 +245,8 @@ namespace MinoVan.Client.App.Helpers
                     {
                         foreach (var commentToAdd in localNewComments)
                         {
-                            var allLocalComments = this.GetAllLocalComments(commentToAdd);
                             var savedCommentOnServer = await this.commentService.SaveComment(commentToAdd);
+                            var allLocalComments = this.GetAllLocalComments(commentToAdd);
                             if (savedCommentOnServer != null)
                             {
                                 // Without a non-empty Id from the server the comment stays queued
@@ -263,6 +264,7 @@ namespace MinoVan.Client.App.Helpers
                                     }
                                     this.SaveAllLocalComments(allLocalComments);
                                     allChanges.Remove(commentToAdd);
+                                    this.RemoveFromChangesList(commentToAdd.LocalIdentifier);
                                 }
 
                             }
@@ -271,8 +273,8 @@ namespace MinoVan.Client.App.Helpers
 
                     #endregion
 
-                    // Written once at the end; anything not removed above stays queued.
-                    CacheHelper.Add("CommentChanges", allChanges);
+                    // Each accepted entry was removed from the cached changes list above; anything
+                    // else stays queued.
                 }
             }
         }
@@ -312,6 +314,7 @@ namespace MinoVan.Client.App.Helpers
         /// </summary>
         public void SaveAllLocalComments(List<MinoVanComment> saveAllLocalComments)
         {
+            if (saveAllLocalComments.Count == 0) return;
             if (saveAllLocalComments.FirstOrDefault().TaskId != null)
             {
                 CacheHelper.Add(
