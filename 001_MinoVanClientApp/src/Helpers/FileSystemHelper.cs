@@ -13,8 +13,6 @@ namespace MinoVan.Client.App.Helpers
     {
         private static FileSystemHelper _instance;
 
-        private string _fullPath;
-
         private readonly string _storageFolder;
 
         private FileSystemHelper()
@@ -47,26 +45,26 @@ namespace MinoVan.Client.App.Helpers
         {
             // Never overwrites: if the file already exists, the stream is not read and the
             // existing path is still returned. Missing parent folders are created. The path is
-            // kept in the shared _fullPath field and read back after the task completes.
+            // kept in a local variable and returned after the task completes.
+            string fullPath = Path.Combine(_storageFolder, relativeFilePath);
+
             await Task.Run(() =>
             {
-                _fullPath = Path.Combine(_storageFolder, relativeFilePath);
-
-                if (!File.Exists(_fullPath))
+                if (!File.Exists(fullPath))
                 {
-                    if (!Directory.Exists(_fullPath))
+                    if (!Directory.Exists(fullPath))
                     {
-                        Directory.CreateDirectory(Path.GetDirectoryName(_fullPath));
+                        Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
                     }
 
-                    using (var destination = new FileStream(_fullPath, FileMode.Create, FileAccess.Write))
+                    using (var destination = new FileStream(fullPath, FileMode.Create, FileAccess.Write))
                     {
                         data.CopyTo(destination);
                     }
                 }
             });
 
-            return _fullPath;
+            return fullPath;
         }
 
         /// <summary>
