@@ -120,15 +120,14 @@ namespace MinoVan.Client.App.Services
             if (comment.RelatedToId.HasValue)
                 commentDynamic.RelatedToId = comment.RelatedToId;
 
-            // Only one parent id is sent, checked topic first, while SaveComment picks its URL
-            // task first. A comment holding several ids can be posted to one endpoint with another
-            // kind's id.
-            if(comment.TopicId.HasValue)
-                commentDynamic.TopicId = comment.TopicId;
+            // Only one parent id is sent, checked task first, then decision, then topic, the same
+            // order SaveComment uses to pick its URL.
+            if (comment.TaskId.HasValue)
+                commentDynamic.TaskId = comment.TaskId;
             else if(comment.DecisionId.HasValue)
                 commentDynamic.DecisionId = comment.DecisionId;
-            else if (comment.TaskId.HasValue)
-                commentDynamic.TaskId = comment.TaskId;
+            else if(comment.TopicId.HasValue)
+                commentDynamic.TopicId = comment.TopicId;
 
             return commentDynamic;
         }
