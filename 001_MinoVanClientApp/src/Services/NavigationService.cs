@@ -69,7 +69,7 @@ namespace MinoVan.Client.App.Services
             // For tabbed or carousel roots, navigation goes through the selected child page.
             if ((currentPage is TabbedPage) || (currentPage is CarouselPage))
             {
-                return (currentPage as MultiPage<Page>).CurrentPage;
+                return currentPage is CarouselPage carouselPage ? carouselPage.CurrentPage : (currentPage as MultiPage<Page>).CurrentPage;
             }
             else
                 return currentPage;
