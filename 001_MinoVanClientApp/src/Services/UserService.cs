@@ -52,9 +52,9 @@ namespace MinoVan.Client.App.Services
             {
 
             }
-            // When the status is not OK or the result is null, retVal stays null and this call
-            // throws instead of returning an empty list.
-            return retVal.ToList();
+            // When the status is not OK or the result is null, retVal stays null and an empty
+            // list is returned.
+            return retVal?.ToList() ?? new List<User>();
         }
     }
 }
