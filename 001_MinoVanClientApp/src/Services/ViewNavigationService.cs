@@ -74,9 +74,9 @@ namespace MinoVan.Client.App.Services
         /// <returns></returns>
         public async Task ScrollToTopicDetailAsync()
         {
-            // When no handler is set, the null-conditional yields a null Task and awaiting it
-            // throws a NullReferenceException; the same holds for every awaited callback here.
-            await OnScrollToTopicDetail?.Invoke();
+            // When no handler is set, the call completes without doing anything; the same holds
+            // for every awaited callback here.
+            await (OnScrollToTopicDetail?.Invoke() ?? Task.CompletedTask);
         }
 
 
@@ -86,7 +86,7 @@ namespace MinoVan.Client.App.Services
         /// <returns></returns>
         public async Task ScrollToAllOpenTasksAsync()
         {
-            await OnScrollToAllOpenTasks?.Invoke();
+            await (OnScrollToAllOpenTasks?.Invoke() ?? Task.CompletedTask);
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace MinoVan.Client.App.Services
         /// <returns></returns>
         public async Task ScrollToTaskView()
         {
-            await OnScrollToTaskView?.Invoke();
+            await (OnScrollToTaskView?.Invoke() ?? Task.CompletedTask);
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace MinoVan.Client.App.Services
         /// <returns></returns>
         public async Task ScrollToDecisionView()
         {
-            await OnScrollToDecisionView?.Invoke();
+            await (OnScrollToDecisionView?.Invoke() ?? Task.CompletedTask);
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace MinoVan.Client.App.Services
         /// <returns></returns>
         public async Task ScrollToMeetingDetailAsync()
         {
-            await OnScrollToMeetingDetail?.Invoke();
+            await (OnScrollToMeetingDetail?.Invoke() ?? Task.CompletedTask);
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace MinoVan.Client.App.Services
         /// <returns></returns>
         public async Task ScrollToMeetingListAsync()
         {
-            await OnScrollToMeetingList?.Invoke();
+            await (OnScrollToMeetingList?.Invoke() ?? Task.CompletedTask);
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace MinoVan.Client.App.Services
         /// <returns></returns>
         public async Task ScrollToProfileView()
         {
-            await OnScrollToProfileView?.Invoke();
+            await (OnScrollToProfileView?.Invoke() ?? Task.CompletedTask);
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace MinoVan.Client.App.Services
         {
             // The view is recorded as open only after the handler completes; if the handler
             // throws, it is not added.
-            await OnOpenView?.Invoke(viewName);
+            await (OnOpenView?.Invoke(viewName) ?? Task.CompletedTask);
             // The Contains check keeps each view at most once in the list, so CloseView's single
             // Remove clears it.
             if (!AllActiveViews.Contains(viewName))
