@@ -109,7 +109,7 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
             // The name must contain "_", otherwise the index 1 lookup throws.
             var nameAndCreator = xdoc.Root.Attribute(XName.Get("name")).Value;
             var id = nameAndCreator.Split('_')[0];
-            var authorEmail = nameAndCreator.Split('_')[1];
+            var authorEmail = nameAndCreator.Split(new[] { '_' }, 2)[1];
             var stroke = getColorString(xdoc, annotation.Type);
             var text = xdoc.Root.Elements().FirstOrDefault(e => e.Name.LocalName == "contents")?.Value;
             var popupMaybe = xdoc.Root.Elements().FirstOrDefault(e => e.Name.LocalName == "popup");
@@ -281,7 +281,7 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
         protected static readonly string[] ReservedPropertyNames = new[]
         {
             "xmlns", "flags", "color", "creationdate", "date", "page", "rect", "coords", "subject", "title", "width",
-            "start", "end"
+            "start", "end", "opacity"
         };
 
         protected static readonly string[] ExcludePropertiesFromAutoInsert = new[]
