@@ -9,8 +9,8 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
 {
     /// <summary>
     /// Converts freehand ink between the app's segment model and an XFDF ink element. The bounds
-    /// fields below persist across calls, so one instance accumulates bounds from every annotation
-    /// it converts.
+    /// fields below are reset at the start of each conversion to XFDF, so the rect only covers
+    /// the annotation being converted.
     /// </summary>
     public class InkAnnotationConverter : BaseAnnotationConverter
     {
@@ -51,6 +51,7 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
         {
             // start with base do-doc
             var xdoc = GetXDocument(annotation);
+            _maxTopY = _maxBottomY = _maxLeftX = _maxRightX = -1;
             // Style and width are always overwritten here, unlike the other converters, which only
             // fill in missing attributes.
             xdoc.Root.SetAttributeValue(XName.Get("style"), "solid");
