@@ -54,7 +54,7 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
             EnsureAttributeValue(xdoc, "style", "solid");
             // These defaults are added only when the base document lacks the attribute, so
             // existing values survive a round trip.
-            EnsureAttributeValue(xdoc, "width", "1");
+            EnsureAttributeValue(xdoc, "width", GetStringifiedFloat(annotation.StrokeThickness));
             EnsureAttributeValue(xdoc, "head", "None");
             EnsureAttributeValue(xdoc, "tail", "None");
             EnsureAttributeValue(xdoc, "leaderLength", "0");
@@ -92,7 +92,7 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
             result.EndingPoint = new PdfPoint(GetCoordinateReverse(x2), GetCoordinateReverse(PageHeight - y2));
 
             // width
-            result.StrokeThickness = (System.Convert.ToDouble(xdoc.Root.Attribute(XName.Get("width"))?.Value ?? "1"));
+            result.StrokeThickness = (System.Convert.ToDouble(xdoc.Root.Attribute(XName.Get("width"))?.Value ?? "1", CultureInfo.InvariantCulture));
 
             return result;
         }
