@@ -73,10 +73,10 @@ namespace MinoVan.Client.App.Utilities
             }
 
             // Deleted annotations are always written to the delete section, whether or not they
-            // appear in the reference. This pass does not skip null entries.
-            if (annotations.Any(a => a.Deleted != null))
+            // appear in the reference. Null entries are skipped here as well.
+            if (annotations.Any(a => a != null && a.Deleted != null))
             {
-                foreach (var annotation in annotations.Where(a => a.Deleted != null))
+                foreach (var annotation in annotations.Where(a => a != null && a.Deleted != null))
                     _deleteElement.Add(XElement.Parse(annotation.XFDFString));
 
                 AnnotationsUpdated = true;
