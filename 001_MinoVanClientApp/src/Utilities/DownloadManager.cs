@@ -100,9 +100,9 @@ namespace MinoVan.Client.App.Utilities
             }
             else
             {
-                // This returned path is "MinoVan" joined directly with the relative path after
-                // leading slashes are trimmed; no separator is added between them.
-                var localPath = "MinoVan" + da.RelativePath.TrimStart('/') + "/" + da.FileName;
+                // This returned path is "MinoVan" combined with the relative path, after leading
+                // slashes are trimmed, and the file name.
+                var localPath = Path.Combine("MinoVan", da.RelativePath.TrimStart('/'), da.FileName);
                 OnCompleted.Invoke(new DownloadResult(true, da, localPath));
             }
         }
