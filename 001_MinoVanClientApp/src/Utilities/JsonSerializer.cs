@@ -12,6 +12,7 @@ namespace MinoVan.Client.App.Utilities
             JsonSerializerSettings jsonSerializerSettings = new JsonSerializerSettings();
             jsonSerializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
             jsonSerializerSettings.DateFormatString = "yyyy-MM-ddTHH:mm:ssZ";
+            jsonSerializerSettings.DateTimeZoneHandling = DateTimeZoneHandling.Utc;
 
             // Serializes by the runtime type, so a null obj throws here.
             var json = JsonConvert.SerializeObject(obj, obj.GetType(), Formatting.None, jsonSerializerSettings);
