@@ -18,7 +18,7 @@ namespace MinoVan.Client.App.Utilities
         public static string CreateAnnotationId()
         {
             // The id is a new GUID plus "_" plus the login email; BuildPdfAnnotation splits on the
-            // first "_" to get both back, so an email holding "_" comes back cut short.
+            // first "_" only to get both back, so an email holding "_" comes back whole.
             var authorEmail = MinoVanContext.Instance.GetLoginUserEmail;
             var guid = Guid.NewGuid() + "_" + authorEmail;
             return guid;
@@ -108,9 +108,17 @@ namespace MinoVan.Client.App.Utilities
 
 		public static DateTimeOffset ConvertXfdfDateTime(this string xfdfDatetime)
 		{
-			// Expects "D:" followed by at least 15 characters, e.g. "D:20240131120000Z" gives
-			// 2024-01-31 12:00:00 UTC. Shorter input throws.
-			var dt = DateTimeOffset.ParseExact(xfdfDatetime.Substring(2, 15), "yyyyMMddHHmmssZ", System.Globalization.CultureInfo.InvariantCulture);
+			// Expects "D:" followed by at least 14 characters, e.g. "D:20240131120000Z" gives
+			// 2024-01-31 12:00:00 UTC; a "+HH'mm'" or "-HH'mm'" suffix is taken as the offset. Shorter input throws.
+			var s = xfdfDatetime.Substring(2);
+			var dt = DateTimeOffset.ParseExact(s.Substring(0, 14), "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal);
+			if (s.Length >= 17 && (s[14] == '+' || s[14] == '-'))
+			{
+				var sign = s[14] == '-' ? -1 : 1;
+				var hours = int.Parse(s.Substring(15, 2), System.Globalization.CultureInfo.InvariantCulture);
+				var minutes = s.Length >= 20 ? int.Parse(s.Substring(18, 2), System.Globalization.CultureInfo.InvariantCulture) : 0;
+				dt = new DateTimeOffset(dt.DateTime, new TimeSpan(sign * hours, sign * minutes, 0));
+			}
 			return dt.ToUniversalTime();
 		}
 
