@@ -773,6 +773,8 @@ namespace MinoVan.Client.App.ViewModels
 
                             IsAllOpenTasksHaveValue = AllOpenTasks.Count() == 0 ? false : true;
                         });
+                    else
+                        IsAllOpenTaskLoading = false;
                 }
             }
             else
