@@ -24,6 +24,7 @@ namespace MinoVan.Client.App.ViewModels
         }
         public AnnotationViewModel(XfdfPdfAnnotation annotation, List<User> allUsers, bool authoredByCurrentUser)
         {
+            this.SharingSettings = new AnnotationSharingSettingsViewModel();
             SetAnnotationProperties(annotation, allUsers);                        
             this.AuthoredByCurrentUser = authoredByCurrentUser;
 
@@ -51,9 +52,9 @@ namespace MinoVan.Client.App.ViewModels
             this.MeetingId = meetingId;
             this.AnnotationTitle = authorName;
             this.AuthoredByCurrentUser = true;
-            // Assumes the id holds at least one underscore and the author email is the second
-            // segment; an id without one throws IndexOutOfRangeException.
-            this.AuthorEmail = stringId.Split('_')[1];
+            // Assumes the id holds at least one underscore and the author email follows the first
+            // one; an id without one throws IndexOutOfRangeException.
+            this.AuthorEmail = stringId.Split(new[] { '_' }, 2)[1];
             this.Page = pageNumber;
             this.Type = annotationType;
             this.SharingSettings = new AnnotationSharingSettingsViewModel();
