@@ -531,6 +531,7 @@ namespace MinoVan.Client.App.ViewModels
             IsAllDecisionsHaveValue = AllDecisions.Count == 0 ? false : true;
             IsFilterSortByAscending = false;
             SetDefaultSortByValue();
+            SetFilterHaveValue();
             RemoveAllFilterCacheKeys();
             ApplyAllDecisionFilterClicked();
         }
