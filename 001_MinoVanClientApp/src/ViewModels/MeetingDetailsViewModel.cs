@@ -559,14 +559,15 @@ namespace MinoVan.Client.App.ViewModels
 
             downloadHelper.OnCompleted = async (result) =>
             {
+                SelectedMeeting.IsProgressVisible = false;
                 if (result.FileSaved)
-                    SelectedMeeting.IsProgressVisible = false;
-                SelectedMeeting.DownloadMinutesProgress = 100;
+                    SelectedMeeting.DownloadMinutesProgress = 100;
                 // The flag comes from checking the file on disk, not from the callback result, so
                 // a failed save leaves it false.
                 SelectedMeeting.IsMinutesDownloaded = await _fileStorageService.CheckFileExists(fileDetail);
 
-                await _navigationService.OpenFileOnPdfViewer(fileDetail);
+                if (SelectedMeeting.IsMinutesDownloaded)
+                    await _navigationService.OpenFileOnPdfViewer(fileDetail);
 
             };
             // The token is refreshed first when it has expired, so the download request carries a
@@ -1393,6 +1394,10 @@ namespace MinoVan.Client.App.ViewModels
                     // lists those loaders filled on each topic.
                     LoadSearchItemData(SearchResult);
                 }
+            }
+            else
+            {
+                IsMeetingLoading = false;
             }
 
 
