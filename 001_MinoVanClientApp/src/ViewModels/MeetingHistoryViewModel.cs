@@ -227,17 +227,17 @@ namespace MinoVan.Client.App.ViewModels
             };
             downloadHelper.OnCompleted = async (result) =>
             {
-                // The progress bar is hidden only when the file was saved; on failure it stays
-                // visible while the remaining steps still run.
+                // The progress bar is hidden either way; progress reads complete only when the
+                // file was saved.
+                meetingTypeHistoryItem.IsProgressVisible = false;
                 if (result.FileSaved)
-                    meetingTypeHistoryItem.IsProgressVisible = false;
-                meetingTypeHistoryItem.DownloadProgress = 100;
+                    meetingTypeHistoryItem.DownloadProgress = 100;
                 // The downloaded flag comes from checking storage again rather than from the
                 // result, so it reflects what is on disk.
                 meetingTypeHistoryItem.IsFileDownLoaded = await _fileStorageService.CheckFileExists(fileDetail);
                 // Opening is skipped when the PDF viewer page is already current, so a finished
                 // download does not push a second viewer.
-                if (NavigationStateContext.NavigationState.CurrentPageName != "MinoVan.Client.App.Views.PdfViewerPage")
+                if (meetingTypeHistoryItem.IsFileDownLoaded && NavigationStateContext.NavigationState.CurrentPageName != "MinoVan.Client.App.Views.PdfViewerPage")
                     await _navigationService.OpenFileOnPdfViewer(fileDetail);
                 // Sent after every completion, saved or not, so listeners should check the file
                 // themselves.
