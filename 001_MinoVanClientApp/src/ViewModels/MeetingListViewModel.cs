@@ -473,6 +473,7 @@ namespace MinoVan.Client.App.ViewModels
 
         private async Task LoadMoreItems()
         {
+            var skipRowAdvanced = false;
             try
             {
                 // More pages are fetched only online, outside offline mode, and while the last
@@ -485,6 +486,7 @@ namespace MinoVan.Client.App.ViewModels
                     // of ten. The first load uses 0, then 10, 20 and so on. The offset goes back
                     // to 0 whenever a full reload runs or filter options turn on.
                     CurrentSkipRow += 10;
+                    skipRowAdvanced = true;
                     MeetingService = new MeetingService();
                     var meetingFillter = new MeetingFillter
                     {
@@ -513,6 +515,11 @@ namespace MinoVan.Client.App.ViewModels
             }
             catch
             {
+                // A failed request returns the offset to the page that was not loaded.
+                if (skipRowAdvanced)
+                {
+                    CurrentSkipRow = Math.Max(0, CurrentSkipRow - 10);
+                }
             }
             finally
             {
@@ -830,9 +837,9 @@ namespace MinoVan.Client.App.ViewModels
             SetDeafultValue(FilterByTimeFrames);
             SetDeafultValue(FilterByMeetingsType);
 
-            // This renames the title on the object currently held as the selected time frame,
-            // which is one of the items in FilterByTimeFrames.
-            MinoVanContext.Instance.SelectedFilterByTimeFrames.Title = "TIMEFRAME_UNDEFINED";
+            // The selected time frame returns to the "TIMEFRAME_UNDEFINED" item in
+            // FilterByTimeFrames.
+            MinoVanContext.Instance.SelectedFilterByTimeFrames = FilterByTimeFrames.Where(t => t.Title == "TIMEFRAME_UNDEFINED").FirstOrDefault();
             SaveFiltersToCache();
 
             FilterByValues = "";
@@ -876,8 +883,8 @@ namespace MinoVan.Client.App.ViewModels
         }
 
         /// <summary>
-        /// Builds the localized summary of active filters. With neither flag set it leaves the
-        /// previous text in place. The argument slots passed to MESSAGES_MEETINGFILTERS_SET vary by
+        /// Builds the localized summary of active filters. With neither flag set it clears the
+        /// text, which reads back as "no filters". The argument slots passed to MESSAGES_MEETINGFILTERS_SET vary by
         /// case, which places the time and type phrases in different positions.
         /// </summary>
         private void SetFilterValues()
@@ -951,6 +958,8 @@ namespace MinoVan.Client.App.ViewModels
                     FilterByValues = Localization.Localize("MESSAGES_MEETINGFILTERS_SET",
                         "", Localization.Localize("MESSAGES_FILTERS_LASTYEAR"), "");
             }
+            else
+                FilterByValues = "";
         }
 
         /// <summary>
