@@ -687,7 +687,7 @@ namespace MinoVan.Client.App.ViewModels
         private void CreateOverViewItems(DownloadInfo selectedAttachment)
         {
             //Support: Download full Meeting
-            if (!string.IsNullOrEmpty(MinoVanContext.Instance.CurrentMeeting.MinutesFileName) && !selectedAttachment.FileDetail.IsMinutes)
+            if (!string.IsNullOrEmpty(MinoVanContext.Instance.CurrentMeeting?.MinutesFileName) && !selectedAttachment.FileDetail.IsMinutes)
             {
                 var fileDetail = SetMinuteFileDetails();
 
