@@ -808,6 +808,7 @@ namespace MinoVan.Client.App.ViewModels
         }
         private void MakeListItemSelected(IList<FilterItem> filterList)
         {
+            if (filterList == null) return;
             foreach (var item in filterList)
                 item.IsSelected = true;
         }
@@ -945,7 +946,7 @@ namespace MinoVan.Client.App.ViewModels
             IsFilterAllTaksVisible = false;
             var selectedFilterStatus = FilterAllTaskStatusBy.Where(filterItem => filterItem.IsSelected == true);
             var selectedFilterPriotity = FilterAllTaskPriotity.Where(filterItem => filterItem.IsSelected == true);
-            var selectedFilterMeetingType = FilterTasksViewByMeetingsType.Where(filterItem => filterItem.IsSelected == true);
+            var selectedFilterMeetingType = FilterTasksViewByMeetingsType?.Where(filterItem => filterItem.IsSelected == true);
             var selectedFilterSortBy = FilterAllTaskSortBy.Where(filterItem => filterItem.IsSelected == true).FirstOrDefault();
             // Filtering always starts from the cached "AllTasks" entry, not from AllTasks. That
             // way a narrower earlier filter never hides tasks from a wider later one. If the cache
@@ -960,7 +961,7 @@ namespace MinoVan.Client.App.ViewModels
                 var dataTaskData = allItems
                     .Where(at => selectedFilterStatus.Any(s => s.Title == at.StatusString) &&
                                  selectedFilterPriotity.Any(p => p.Title == at.PriorityString) &&
-                                 selectedFilterMeetingType.Any(mt => mt.Title == at.MeetingType.Title) &&
+                                 (selectedFilterMeetingType == null || selectedFilterMeetingType.Any(mt => mt.Title == at.MeetingType.Title)) &&
                                  (!IsFilterByMe || IsFilterByMe == at.IsAssignToMe)).ToList();
 
 
@@ -1167,6 +1168,8 @@ namespace MinoVan.Client.App.ViewModels
                             IsAllTasksHaveValue = AllTasks.Count() == 0 ? false : true;
                             addMeetingTypes();
                         });
+                    else
+                        IsAllTaskLoading = false;
                 }
             }
             else
