@@ -238,8 +238,7 @@ namespace MinoVan.Client.App.Views
         }
 
         /// <summary>
-        /// On phones and other idioms no case matches, so the widths are left unchanged in
-        /// landscape.
+        /// On phones and other idioms the columns take the full page width, as in portrait.
         /// </summary>
         private void ViewsWidthLandScapeMode()
         {
@@ -276,6 +275,7 @@ namespace MinoVan.Client.App.Views
                     break;
 
                 default:
+                    ViewsWidthPortraitMode();
                     break;
             }
         }
