@@ -39,7 +39,7 @@ namespace MinoVan.Client.App.Views.ContentViews
                 // One handler serves both the view model and its AttachmentContext, and switches
                 // on the property name.
                 _viewModel.PropertyChanged += ViewModel_PropertyChanged;
-                _viewModel.AttachmentContext.PropertyChanged += ViewModel_PropertyChanged;
+                if (_viewModel.AttachmentContext != null) _viewModel.AttachmentContext.PropertyChanged += ViewModel_PropertyChanged;
 
                 _viewModel.ShowThumbnailModal = new Action(() =>
                     {
@@ -121,8 +121,8 @@ namespace MinoVan.Client.App.Views.ContentViews
         /// </summary>
         private void disposeListeners()
         {
-            _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
-            if(_viewModel.AttachmentContext != null) _viewModel.AttachmentContext.PropertyChanged -= ViewModel_PropertyChanged;
+            if (_viewModel != null) _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            if(_viewModel?.AttachmentContext != null) _viewModel.AttachmentContext.PropertyChanged -= ViewModel_PropertyChanged;
 
             MessagingCenter.Unsubscribe<PdfAnnotationListView, AnnotationViewModel>(this, "JumpToAnnotation");
             MessagingCenter.Unsubscribe<PdfViewerPage>(this, "ShowThumbnailsModal");
