@@ -61,7 +61,14 @@ namespace MinoVan.Client.App.Views.ContentViews
             {
                 // If the switch state is unset, it counts as not shared, which posts the comment
                 // as private.
-                await AddComment(message, SharedCommentSwitch.IsOn ?? false);
+                try
+                {
+                    await AddComment(message, SharedCommentSwitch.IsOn ?? false);
+                }
+                catch (Exception exception)
+                {
+                    Debug.WriteLine(exception);
+                }
             });
         }
 
