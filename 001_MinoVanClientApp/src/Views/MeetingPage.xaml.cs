@@ -340,6 +340,7 @@ namespace MinoVan.Client.App.Views
                 if (viewToClose == MinoVanViews.Container_MeetingList_SearchView)
                 {
                     Container_MeetingList_SearchView.IsVisible = false;
+                    Container_MeetingList_SearchViewWidth = 0;
                 }
                 if (viewToClose == MinoVanViews.LazyMeetingAllOpenTasksView)
                 {
