@@ -40,6 +40,12 @@ namespace MinoVan.Client.App.UWP.CustomRenderers
         {
             var control = sender as TextBlock;
 
+            if (this.jaldeToLabelMouseOver.TextColor.IsDefault)
+            {
+                control.ClearValue(TextBlock.ForegroundProperty);
+                return;
+            }
+
             // Forms colour channels run from 0 to 1 and are scaled to bytes; the cast truncates,
             // so 0.5 * 255 = 127.5 becomes 127.
             Windows.UI.Color color = Windows.UI.Color.FromArgb(
