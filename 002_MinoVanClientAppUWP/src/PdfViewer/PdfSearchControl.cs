@@ -257,7 +257,7 @@ namespace MinoVan.Client.App.UWP.PdfViewer
             {
                 _pageNumber = _currentAnnotsHighlight.PageNumber;
                 _currentAnnotsHighlight.Highlight.RemoveAppearance();
-                _currentAnnotsHighlight.Highlight.SetColor(defaultColor, 0);
+                _currentAnnotsHighlight.Highlight.SetColor(defaultColor, 3);
                 _currentAnnotsHighlight.Highlight.RefreshAppearance();
                 pdfViewerUI.PdfViewCtrl.UpdateWithAnnot(_currentAnnotsHighlight.Highlight, _currentAnnotsHighlight.PageNumber);
             }
