@@ -19,6 +19,7 @@ namespace MinoVan.Client.App.UWP.PdfViewer
         private MinoVan.Client.App.ViewModels.PdfViewerViewModel _viewModel;
         private TaskCompletionSource<bool> _tcs;
         private int _pageCount;
+        private int _missingCount;
 
         /// <summary>
         /// One completion source per instance; the task handed out by SetupAsync completes once
@@ -70,8 +71,8 @@ namespace MinoVan.Client.App.UWP.PdfViewer
         }
 
         /// <summary>
-        /// Pages reported with wasThumbFound false add no item, so the item count cannot reach the
-        /// page count and the task does not complete.
+        /// Pages reported with wasThumbFound false add no item; they are counted separately so the
+        /// task still completes once every page has been reported.
         /// </summary>
         private async void _pdfViewCtrl_OnThumbnailGenerated(int pageNumber, bool wasThumbFound, byte[] thumb, int width, int height)
         {
@@ -103,6 +104,8 @@ namespace MinoVan.Client.App.UWP.PdfViewer
 
                         await encoder.FlushAsync();
 
+                        ras.Seek(0);
+
                         await RandomAccessStream.CopyAsync(ras, rasData);
 
                         await rasData.FlushAsync();
@@ -111,14 +114,23 @@ namespace MinoVan.Client.App.UWP.PdfViewer
 
                 _viewModel.ThumbnailItems.Add(new ViewModels.ThumbnailItemViewModel { PageNumber = pageNumber, FilePath = filePath });
               
-                // The task completes only when the item count reaches the page count.
-                if (_viewModel.ThumbnailItems.Count() == _pageCount)
+                // The task completes only when items plus missing pages reach the page count.
+                if (_viewModel.ThumbnailItems.Count() + _missingCount == _pageCount)
                 {
                     disposeThumbnailListener();
-                    _tcs.SetResult(true);
+                    _tcs.TrySetResult(true);
                     return;
                 }
 
+            }
+            else
+            {
+                _missingCount++;
+                if (_viewModel.ThumbnailItems.Count() + _missingCount == _pageCount)
+                {
+                    disposeThumbnailListener();
+                    _tcs.TrySetResult(true);
+                }
             }
 
         }
