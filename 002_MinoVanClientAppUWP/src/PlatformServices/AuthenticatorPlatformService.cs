@@ -26,16 +26,15 @@ namespace MinoVan.Client.App.UWP.PlatformServices
                 {
                     try
                     {
-                        // The condition reduces to "account != null", so ForceSilent has no effect
-                        // on which branch runs here.
-                        if ((config.ForceSilent && account != null) ||
+                        // ForceSilent always takes the silent branch, even with no cached account.
+                        if (config.ForceSilent ||
                             account != null)
                         {   // If "silent" OR we were able to find an existing Account.
                             result = await app.AcquireTokenSilent(config.Scopes, account).ExecuteAsync();
                         }
                         else
                         {   // Otherwise we'll expect to have to prompt for authentication (user MFA).
-                            // With no cached account the user is always prompted, even when
+                            // With no cached account the user is prompted unless
                             // ForceSilent is set.
                             result = await acquireInteractively(app, config, account);
                         }
