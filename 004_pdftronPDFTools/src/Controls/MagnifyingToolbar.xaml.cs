@@ -63,7 +63,7 @@ namespace pdftron.PDF.Tools.Controls
         }
 
         public static readonly DependencyProperty InkOptionsVisibilityProperty = DependencyProperty.Register(
-            "InkOptionsVisibility", typeof(Orientation), typeof(MagnifyingToolbar), new PropertyMetadata(Visibility.Visible, new PropertyChangedCallback(OnInkOptionsVisibilityChanged)));
+            "InkOptionsVisibility", typeof(Visibility), typeof(MagnifyingToolbar), new PropertyMetadata(Visibility.Visible, new PropertyChangedCallback(OnInkOptionsVisibilityChanged)));
 
         /// <summary>
         /// This copies the value straight onto the ink panel. That panel also contains
@@ -83,7 +83,7 @@ namespace pdftron.PDF.Tools.Controls
         }
 
         public static readonly DependencyProperty NavigationOptionsVisibilityProperty = DependencyProperty.Register(
-            "NavigationOptionsVisibility", typeof(Orientation), typeof(MagnifyingToolbar), new PropertyMetadata(Visibility.Visible, new PropertyChangedCallback(OnNavigationOptionsVisibilityChanged)));
+            "NavigationOptionsVisibility", typeof(Visibility), typeof(MagnifyingToolbar), new PropertyMetadata(Visibility.Visible, new PropertyChangedCallback(OnNavigationOptionsVisibilityChanged)));
 
         /// <summary>
         /// This copies the value straight onto the navigation panel, which holds all the
