@@ -28,8 +28,8 @@ namespace pdftron.PDF.Tools.Controls.Resources
             DependencyProperty.RegisterAttached("PropertiesIndicator", typeof(Visibility), typeof(AppBarTabButton), new PropertyMetadata(Visibility.Collapsed));
 		
         /// <summary>
-        /// The CLR brush properties below read and write these instance fields, not the registered
-        /// properties above.
+        /// The CLR brush properties below read and write the registered properties above, not
+        /// these instance fields.
         /// </summary>
         private Brush _PointerOverBackgroundBrush;
 
@@ -47,11 +47,11 @@ namespace pdftron.PDF.Tools.Controls.Resources
         {
             get
             {
-                return _PointerOverBackgroundBrush;
+                return (Brush)GetValue(PointerOverBackgroundBrushProperty);
             }
             set
             {
-                _PointerOverBackgroundBrush = value;
+                SetValue(PointerOverBackgroundBrushProperty, value);
             }
         }
 		
@@ -59,11 +59,11 @@ namespace pdftron.PDF.Tools.Controls.Resources
         {
             get
             {
-                return _PointerOverForegroundBrush;
+                return (Brush)GetValue(PointerOverForegroundBrushProperty);
             }
             set
             {
-                _PointerOverForegroundBrush = value;
+                SetValue(PointerOverForegroundBrushProperty, value);
             }
         }
 		
@@ -71,11 +71,11 @@ namespace pdftron.PDF.Tools.Controls.Resources
         {
             get
             {
-                return _PointerPressedBackgroundBrush;
+                return (Brush)GetValue(PointerPressedBackgroundBrushProperty);
             }
             set
             {
-                _PointerPressedBackgroundBrush = value;
+                SetValue(PointerPressedBackgroundBrushProperty, value);
             }
         }
 		
@@ -83,16 +83,16 @@ namespace pdftron.PDF.Tools.Controls.Resources
         {
             get
             {
-                return _PointerPressedForegroundBrush;
+                return (Brush)GetValue(PointerPressedForegroundBrushProperty);
             }
             set
             {
-                _PointerPressedForegroundBrush = value;
+                SetValue(PointerPressedForegroundBrushProperty, value);
             }
         }
 
         /// <summary>
-        /// Unlike the brush properties, this goes through GetValue and SetValue, so styles and
+        /// Like the brush properties, this goes through GetValue and SetValue, so styles and
         /// bindings see the same value.
         /// </summary>
         public Visibility PropertiesIndicator
