@@ -541,7 +541,7 @@ namespace pdftron.PDF.Tools
                     this.MoveEllipse(currentPoint);
                     this.PositionWidget();
                 }
-                else if (mCurrentControlPoint == ControlPoints.Pan)
+                else if (mCurrentControlPoint == ControlPoints.Pan && ScrollingEnabled)
                 {
                         // pan
                         mPDFView.SetHScrollPos(mPDFView.GetHScrollPos() + (mViewerDownPoint.X - currentPoint.X));
@@ -985,7 +985,12 @@ namespace pdftron.PDF.Tools
             Windows.Foundation.Point currentPoint = e.GetPosition(mPDFView);
 
             // The current corner is treated as the press point, so the corner jumps toward the
-            // tapped X position. This measures from the snapshot of the last press.
+            // tapped X position. This measures from the snapshot of the last press, or from the
+            // current rectangle if there is no snapshot.
+            if (mWidgetRectOnManipulationStarted == null)
+            {
+                mWidgetRectOnManipulationStarted = new Rect(this.mWidgetPosition.x1, this.mWidgetPosition.y1, this.mWidgetPosition.x2, this.mWidgetPosition.y2);
+            }
             mViewerDownPoint = new Point(mWidgetPosition.x2, mWidgetPosition.y2);
             this.MoveEllipse(currentPoint);
             this.PositionWidget();
