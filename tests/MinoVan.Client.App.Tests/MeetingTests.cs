@@ -67,6 +67,9 @@ namespace MinoVan.Client.App.Tests
             }
             Filter();
             Assert.Contains("Label: No filters", Do("tap Clear_filters"));
+            // Clearing selects Undefined and keeps the time frame chosen before (Last month) in the list.
+            Filter();
+            Assert.Contains("Last month", Do("tap Filter_by_timeframe"));
         }
 
         [Fact]
