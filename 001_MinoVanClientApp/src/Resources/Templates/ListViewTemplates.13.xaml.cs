@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace MinoVan.Client.App.Resources.Templates
-{
-    public partial class ListViewTemplates : ResourceDictionary
-    {
-    }
-}

@@ -1,4 +1,0 @@
-namespace MinoVan.Client.App.Resources.Templates {
-    public partial class ListViewTemplates : global::Xamarin.Forms.ResourceDictionary {
-    }
-}

@@ -1,9 +1,0 @@
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-
-namespace MinoVan.Client.App.Views.ContentViews
-{
-    public partial class AccountChangeLanguageView : ContentView
-    {
-    }
-}
