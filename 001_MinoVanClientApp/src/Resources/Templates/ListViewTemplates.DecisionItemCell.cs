@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace MinoVan.Client.App.Resources.Templates {
     public partial class ListViewTemplates : ResourceDictionary {
 
-        private sealed partial class qs {
+        private sealed partial class DecisionListItemTemplate {
             internal object[] parentValues;
             /// <summary>
             /// Builds one row cell per item, with the icon tile in column 0, the title and

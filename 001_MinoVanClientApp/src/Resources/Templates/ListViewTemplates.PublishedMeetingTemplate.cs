@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace MinoVan.Client.App.Resources.Templates {
     public partial class ListViewTemplates : ResourceDictionary {
-        private sealed partial class qd {
+        private sealed partial class PublishedMeetingItemTemplate {
             internal object[] parentValues;
             /// <summary>
             /// Builds one meeting row as a three-column grid: date badge, times and title, and the

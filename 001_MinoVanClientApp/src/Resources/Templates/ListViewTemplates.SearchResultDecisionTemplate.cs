@@ -13,7 +13,7 @@ namespace MinoVan.Client.App.Resources.Templates {
             return value;
         }
 
-        private sealed class DecisionItemTemplate {
+        private sealed class SearchResultDecisionItemTemplate {
             internal object LoadDataTemplate() {
                 var grid = new Grid { RowSpacing = 0 };
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });

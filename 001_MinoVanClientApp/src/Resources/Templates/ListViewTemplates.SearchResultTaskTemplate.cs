@@ -6,7 +6,7 @@ namespace MinoVan.Client.App.Resources.Templates {
 
     public partial class ListViewTemplates : global::Xamarin.Forms.ResourceDictionary {
 
-        private sealed partial class qn
+        private sealed partial class SearchResultTaskItemTemplate
         {
             /// <summary>
             /// Each call builds a new tree, so every row gets its own controls, bound to that row's

@@ -18,7 +18,7 @@ namespace MinoVan.Client.App.Resources.Templates
 {
     public partial class ListViewTemplates : global::Xamarin.Forms.ResourceDictionary
     {
-        private sealed partial class ql
+        private sealed partial class SearchResultTopicItemTemplate
         {
             internal object[] parentValues;
             internal object LoadDataTemplate()
@@ -227,7 +227,7 @@ namespace MinoVan.Client.App.Resources.Templates
                 namespaceResolver.Add("Localization", "clr-namespace:MinoVan.Client.App.Helpers");
                 namespaceResolver.Add("buttons", "clr-namespace:Syncfusion.XForms.Buttons;assembly=Syncfusion.Buttons.XForms");
                 namespaceResolver.Add("control", "clr-namespace:MinoVan.Client.App.Control");
-                serviceProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new XamlTypeResolver(namespaceResolver, typeof(ql).GetTypeInfo().Assembly));
+                serviceProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXamlTypeResolver), new XamlTypeResolver(namespaceResolver, typeof(SearchResultTopicItemTemplate).GetTypeInfo().Assembly));
                 // Line and column only feed error reporting; a failed lookup reports this position
                 // instead of throwing without context.
                 serviceProvider.Add(typeof(global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new XmlLineInfoProvider(new global::Xamarin.Forms.Xaml.XmlLineInfo(line, column)));

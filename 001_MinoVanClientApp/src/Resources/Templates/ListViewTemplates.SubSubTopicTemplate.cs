@@ -12,7 +12,7 @@ namespace MinoVan.Client.App.Resources.Templates {
     /// ListViewTemplates
     /// </summary>
     public partial class ListViewTemplates : Xamarin.Forms.ResourceDictionary {
-        private sealed partial class qz {
+        private sealed partial class SubSubTopicItemTemplate {
             internal object[] parentValues;
             internal object LoadDataTemplate() {
                 var root = new Grid {

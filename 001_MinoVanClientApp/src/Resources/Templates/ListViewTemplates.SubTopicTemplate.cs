@@ -5,7 +5,7 @@ using Xamarin.Forms;
 namespace MinoVan.Client.App.Resources.Templates {
 	public partial class ListViewTemplates : ResourceDictionary {
 
-		private sealed partial class qy {
+		private sealed partial class SubTopicItemTemplate {
 			internal object[] parentValues;
 			internal object LoadDataTemplate() {
 				var rootGrid = new Grid {

@@ -21,24 +21,24 @@ namespace MinoVan.Client.App.Resources.Templates
             InitializeComponent();
             // The rows built in code are registered under the keys App.xaml's selectors and the views ask for.
             var parents = new object[] { this };
-            this["PublishedMeetingTemplate"] = new DataTemplate(() => new qd { parentValues = parents }.LoadDataTemplate());
+            this["PublishedMeetingTemplate"] = new DataTemplate(() => new PublishedMeetingItemTemplate { parentValues = parents }.LoadDataTemplate());
             this["TopicTemplate"] = new DataTemplate(() => new TopicItemTemplate { parentValues = parents }.LoadDataTemplate());
-            this["SubTopicTemplate"] = new DataTemplate(() => new qy { parentValues = parents }.LoadDataTemplate());
-            this["SubbSubTopicTemplate"] = new DataTemplate(() => new qz { parentValues = parents }.LoadDataTemplate());
+            this["SubTopicTemplate"] = new DataTemplate(() => new SubTopicItemTemplate { parentValues = parents }.LoadDataTemplate());
+            this["SubbSubTopicTemplate"] = new DataTemplate(() => new SubSubTopicItemTemplate { parentValues = parents }.LoadDataTemplate());
             this["UserParticipantTemplate"] = CreateNameCellTemplate();
             this["GroupParticipantTemplate"] = CreateGroupParticipantTemplate();
             this["SearchResultUndefinedTemplate"] = new DataTemplate(() => new UndefinedCellTemplateLoader { parentValues = parents, root = this }.LoadDataTemplate());
             this["SearchResultMeetingTemplate"] = new DataTemplate(CreateMeetingCell);
-            this["SearchResultTopicTemplate"] = new DataTemplate(() => new ql { parentValues = parents }.LoadDataTemplate());
+            this["SearchResultTopicTemplate"] = new DataTemplate(() => new SearchResultTopicItemTemplate { parentValues = parents }.LoadDataTemplate());
             this["SearchResultAttachmentTemplate"] = new DataTemplate(() => new AttachmentItemTemplate().LoadDataTemplate());
-            this["SearchResultTaskTemplate"] = new DataTemplate(() => new qn().LoadDataTemplate());
-            this["SearchResultDecisionTemplate"] = new DataTemplate(() => new DecisionItemTemplate().LoadDataTemplate());
+            this["SearchResultTaskTemplate"] = new DataTemplate(() => new SearchResultTaskItemTemplate().LoadDataTemplate());
+            this["SearchResultDecisionTemplate"] = new DataTemplate(() => new SearchResultDecisionItemTemplate().LoadDataTemplate());
             this["UndefinedMeetingHistoryTemplate"] = this["SearchResultUndefinedTemplate"];
             this["DecisionMeetingHistoryTemplate"] = new DataTemplate(() => new DecisionHistoryItemTemplate().LoadDataTemplate());
             this["SideBarItemLandscapTemplate"] = new DataTemplate(LoadDataTemplateSideBar);
             this["SideBarItemPortratTemplate"] = new DataTemplate(() => new SideBarItemTemplate { parentValues = parents }.LoadDataTemplate());
             this["TaskItemTemplate"] = new DataTemplate(CreateTaskItemCell);
-            this["DecisionItemTemplate"] = new DataTemplate(() => new qs { parentValues = parents }.LoadDataTemplate());
+            this["DecisionItemTemplate"] = new DataTemplate(() => new DecisionListItemTemplate { parentValues = parents }.LoadDataTemplate());
         }
     }
 }

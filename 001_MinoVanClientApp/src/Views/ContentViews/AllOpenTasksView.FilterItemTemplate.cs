@@ -5,7 +5,7 @@ namespace MinoVan.Client.App.Views.ContentViews
 {
 	public partial class AllOpenTasksView : ContentView
 	{
-		private sealed partial class dj
+		private sealed partial class FilterItemTemplate
 		{
 			internal object[] parentValues;
 

@@ -15,8 +15,8 @@ namespace MinoVan.Client.App.Views.ContentViews
         /// </summary>
         public AllOpenTasksView()
         {
-            // The filter row is built by dj; the task row is the app's TaskItemTemplate.
-            Resources["FilterItemTemplate"] = new DataTemplate(() => new dj { parentValues = new object[] { this } }.LoadDataTemplate());
+            // The filter row is built by FilterItemTemplate; the task row is the app's TaskItemTemplate.
+            Resources["FilterItemTemplate"] = new DataTemplate(() => new FilterItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
             InitializeComponent();
 
             // Unsubscribing first keeps a single "LoadAllOpenTask" handler for this instance even

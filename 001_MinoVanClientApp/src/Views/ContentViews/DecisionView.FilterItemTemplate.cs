@@ -10,7 +10,7 @@ namespace MinoVan.Client.App.Views.ContentViews
         /// Builds the row view for one decision option; the returned object is a ViewCell, so it
         /// fits a DataTemplate that expects cells.
         /// </summary>
-        private sealed class DecisionItemTemplate
+        private sealed class FilterItemTemplate
         {
             internal object LoadDataTemplate()
             {

@@ -10,7 +10,7 @@ namespace MinoVan.Client.App.Views.ContentViews
     {
         public event EventHandler TappedEvent;
 
-        private sealed class DecisionItemTemplate
+        private sealed class FilterItemTemplate
         {
             /// <summary>
             /// Builds one row cell per call, so each item gets its own controls; the ViewCell is

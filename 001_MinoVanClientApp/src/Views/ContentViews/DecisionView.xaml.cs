@@ -8,8 +8,8 @@ namespace MinoVan.Client.App.Views.ContentViews
     {
         public DecisionView()
         {
-            // The filter row is built by DecisionItemTemplate; the decision row is the app's DecisionItemTemplate.
-            Resources["FilterItemTemplate"] = new DataTemplate(() => new DecisionItemTemplate().LoadDataTemplate());
+            // The filter row is built by FilterItemTemplate; the decision row is the app's DecisionItemTemplate.
+            Resources["FilterItemTemplate"] = new DataTemplate(() => new FilterItemTemplate().LoadDataTemplate());
             InitializeComponent();
             // Unsubscribing before subscribing keeps one subscription per handler when an instance
             // is rebuilt; with both bodies empty, neither call has effect.

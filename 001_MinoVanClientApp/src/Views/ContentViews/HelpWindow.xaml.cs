@@ -6,7 +6,7 @@ namespace MinoVan.Client.App.Views.ContentViews
 {
     public partial class MeetingListView : ContentView
     {
-        private sealed partial class dq
+        private sealed partial class FilterItemTemplate
         {
             /// <summary>
             /// Elements whose resource dictionaries are searched first, in array order, before the

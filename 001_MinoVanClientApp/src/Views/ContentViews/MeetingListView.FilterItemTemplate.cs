@@ -10,7 +10,7 @@ namespace MinoVan.Client.App.Views.ContentViews
         /// Builds the row cell in code. Each row is a 50-unit grid: the content row takes all
         /// height except 1 unit, which the separator line takes.
         /// </summary>
-        private ViewCell LoadMeetingItemTemplate()
+        private ViewCell LoadFilterItemTemplate()
         {
             var grid = new Grid { HeightRequest = 50d };
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });

@@ -12,8 +12,8 @@ namespace MinoVan.Client.App.Views.ContentViews
 
         public MeetingListView()
         {
-            // The filter row is built by LoadMeetingItemTemplate.
-            Resources["FilterItemTemplate"] = new DataTemplate(LoadMeetingItemTemplate);
+            // The filter row is built by LoadFilterItemTemplate.
+            Resources["FilterItemTemplate"] = new DataTemplate(LoadFilterItemTemplate);
             this.InitializeComponent();
             SetValue(NavigationPage.HasBackButtonProperty, false);
 

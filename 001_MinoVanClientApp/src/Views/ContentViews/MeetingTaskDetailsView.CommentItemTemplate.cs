@@ -9,7 +9,7 @@ namespace MinoVan.Client.App.Views.ContentViews
 {
     public partial class MeetingTaskDetailsView : ContentView
     {
-        private sealed partial class dt
+        private sealed partial class CommentItemTemplate
         {
             internal object[] parentValues;
             internal MeetingTaskDetailsView root;

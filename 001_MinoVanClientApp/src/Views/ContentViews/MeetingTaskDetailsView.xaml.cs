@@ -14,7 +14,7 @@ namespace MinoVan.Client.App.Views.ContentViews
             this.InitializeComponent();
             // Assignee and comment rows come from the builders in the other pieces.
             BindableLayout.SetItemTemplate(AssignedToList, CreateNameTemplate());
-            BindableLayout.SetItemTemplate(CommentsList, new DataTemplate(() => new dt { root = this, parentValues = new object[] { this } }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(CommentsList, new DataTemplate(() => new CommentItemTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate()));
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace MinoVan.Client.App.Views.ContentViews
 {
     public partial class TopicDetailView : ContentView
     {
-        private sealed partial class du
+        private sealed partial class AttachmentItemTemplate
         {
             internal object[] parentValues;
 

@@ -9,7 +9,7 @@ namespace MinoVan.Client.App.Views.ContentViews
 
     public partial class TopicDetailView : ContentView
     {
-        private sealed partial class dx
+        private sealed partial class CommentItemTemplate
         {
             internal object[] parentValues;
             internal TopicDetailView root;

@@ -17,9 +17,9 @@ namespace MinoVan.Client.App.Views.ContentViews
             InitializeComponent();
             // The attachment, task and comment rows are built by the builders in the other
             // pieces; the decision row is written in the XAML.
-            BindableLayout.SetItemTemplate(AttachmentsList, new DataTemplate(() => new du { parentValues = new object[] { this } }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(AttachmentsList, new DataTemplate(() => new AttachmentItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
             BindableLayout.SetItemTemplate(TasksList, new DataTemplate(CreateTaskItemView));
-            BindableLayout.SetItemTemplate(CommentsList, new DataTemplate(() => new dx { root = this, parentValues = new object[] { this } }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(CommentsList, new DataTemplate(() => new CommentItemTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate()));
             UnSubscribeMessagCenter();
             SubscribeMessagCenter();
         }
