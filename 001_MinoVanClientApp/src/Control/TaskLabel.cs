@@ -33,9 +33,9 @@ namespace MinoVan.Client.App.Control
         /// </summary>
         private static void TextValueChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
-            var myBinding = (Label)bindable;
+            var label = (Label)bindable;
             var localized = newvalue?.ToString();
-            myBinding.Text = localized == null ? null : Localization.Localize(localized);
+            label.Text = localized == null ? null : Localization.Localize(localized);
         }
     }
 }

@@ -39,10 +39,10 @@ namespace MinoVan.Client.App.Helpers
         {
             if (comment != null)
             {
-                bool deleteDecision = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Localization.Localize("HEADER_CONFIRM"),
+                bool confirmed = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Localization.Localize("HEADER_CONFIRM"),
                   Localization.Localize("DELETING_COMMENT"), Localization.Localize("BUTTON_OK"), Localization.Localize("BUTTON_CANCEL"));
 
-                if (deleteDecision)
+                if (confirmed)
                 {
                     this.RemoveCommentsLocal(comment);
                     return true;

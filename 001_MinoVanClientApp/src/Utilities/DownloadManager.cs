@@ -73,37 +73,37 @@ namespace MinoVan.Client.App.Utilities
 
             if (percentage == 0) return;
 
-            var da = (DownloadInfo)e.UserState;
+            var downloadInfo = (DownloadInfo)e.UserState;
 
             // The last attachment id and percentage pair is remembered, so each percentage is
             // reported once per attachment even when events repeat.
-            if (lastUpdate != da.AttachmentId.ToString() + "_" + percentage.ToString())
+            if (lastUpdate != downloadInfo.AttachmentId.ToString() + "_" + percentage.ToString())
             {
-                lastUpdate = da.AttachmentId.ToString() + "_" + percentage.ToString();
-                OnProgressUpdate.Invoke(new DownloadProgressUpdate(percentage, da));
+                lastUpdate = downloadInfo.AttachmentId.ToString() + "_" + percentage.ToString();
+                OnProgressUpdate.Invoke(new DownloadProgressUpdate(percentage, downloadInfo));
             }
         }
 
         private void WebClient_DownloadCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            var da = (DownloadInfo)e.UserState;
-            MinoVanContext.Instance.LoadingAttachment.Remove(da.FileName);
+            var downloadInfo = (DownloadInfo)e.UserState;
+            MinoVanContext.Instance.LoadingAttachment.Remove(downloadInfo.FileName);
             webClient.Dispose();
 
             if (e.Error != null)
             {
                 // A failed download removes the partial file, so a later check does not find a
                 // truncated attachment.
-                DeleteAttachment(da);
+                DeleteAttachment(downloadInfo);
 
-                OnCompleted.Invoke(new DownloadResult(false, da, null));
+                OnCompleted.Invoke(new DownloadResult(false, downloadInfo, null));
             }
             else
             {
                 // This returned path is "MinoVan" combined with the relative path, after leading
                 // slashes are trimmed, and the file name.
-                var localPath = Path.Combine("MinoVan", da.RelativePath.TrimStart('/'), da.FileName);
-                OnCompleted.Invoke(new DownloadResult(true, da, localPath));
+                var localPath = Path.Combine("MinoVan", downloadInfo.RelativePath.TrimStart('/'), downloadInfo.FileName);
+                OnCompleted.Invoke(new DownloadResult(true, downloadInfo, localPath));
             }
         }
 

@@ -489,8 +489,8 @@ namespace MinoVan.Client.App.ViewModels
 
         private async Task<Meeting> GetDetailsOfMeeting(Guid meetingId)
         {
-            var meetingController = new MeetingService();
-            return await meetingController.GetMeetingDetails(meetingId);
+            var meetingService = new MeetingService();
+            return await meetingService.GetMeetingDetails(meetingId);
         }
 
         /// <summary>
@@ -518,8 +518,8 @@ namespace MinoVan.Client.App.ViewModels
 
         private async Task<bool> CheckMeetingOrganizerPermission(string hostUrl)
         {
-            var meetingController = new MeetingService();
-            return await meetingController.CheckMeetingPermission(hostUrl);
+            var meetingService = new MeetingService();
+            return await meetingService.CheckMeetingPermission(hostUrl);
         }
 
         /// <summary>
@@ -1239,12 +1239,12 @@ namespace MinoVan.Client.App.ViewModels
                         {
                             if (topic.Decisions != null && topic.Decisions.Count() != 0)
                             {
-                                foreach (var radData in topic.Decisions)
+                                foreach (var decision in topic.Decisions)
                                 {
-                                    if (radData.Title == searchResultItem.Name)
+                                    if (decision.Title == searchResultItem.Name)
                                     {
                                         MessagingCenter.Send(this, "LoadSelectedTopic", topic);
-                                        MessagingCenter.Send(this, "LoadSelectedDecision", radData);
+                                        MessagingCenter.Send(this, "LoadSelectedDecision", decision);
                                         SelectedTopic = topic;
                                         break;
                                     }

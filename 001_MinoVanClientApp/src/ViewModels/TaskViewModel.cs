@@ -958,14 +958,14 @@ namespace MinoVan.Client.App.ViewModels
                 // type title each match a selected item's Title. Unselecting every item of any one
                 // list therefore empties the result. The "assigned to me" check applies only while
                 // IsFilterByMe is true.
-                var dataTaskData = allItems
+                var filteredTasks = allItems
                     .Where(at => selectedFilterStatus.Any(s => s.Title == at.StatusString) &&
                                  selectedFilterPriotity.Any(p => p.Title == at.PriorityString) &&
                                  (selectedFilterMeetingType == null || selectedFilterMeetingType.Any(mt => mt.Title == at.MeetingType.Title)) &&
                                  (!IsFilterByMe || IsFilterByMe == at.IsAssignToMe)).ToList();
 
 
-                AllTasks = GetOrderAndSortedFilterdItems(selectedFilterSortBy, dataTaskData).ToList();
+                AllTasks = GetOrderAndSortedFilterdItems(selectedFilterSortBy, filteredTasks).ToList();
                 if (AllTasks != null)
                 {
                     IsAllTasksHaveValue = AllTasks.Count() > 0;

@@ -24,7 +24,7 @@ namespace MinoVan.Client.App.Views.ContentViews
             _accountViewModel.SetActiveLanguage();
         }
 
-        void EnglishLSelected(System.Object sender, System.EventArgs e)
+        void EnglishSelected(System.Object sender, System.EventArgs e)
         {
             var accountPageViewModel = BindingContext as AccountViewModel;
             accountPageViewModel.DutchLanguageNameIsCheckVisible = false;
