@@ -125,9 +125,8 @@ namespace MinoVan.Client.App.Services
             }
             // nativeLogin is false here; only RequestUserNewToken sets it. FailSilently suppresses
             // the refresh, offline and error alerts, but retries still happen.
-            var retVal = await PerformRequest<T>(HttpMethod.Post, uri,
+            return await PerformRequest<T>(HttpMethod.Post, uri,
                                                  headers, stringContent, false, postRequestValues.ResetPassword, postRequestValues.ChangePassword, postRequestValues.FailSilently);
-            return retVal;
         }
 
         public async Task<ApiResult<T>> GetRequest<T>(string relativeUrl, string additionalToken = "")
@@ -156,8 +155,7 @@ namespace MinoVan.Client.App.Services
 
             }
 
-            var retVal = await PerformRequest<T>(HttpMethod.Get, uri, headers);
-            return retVal;
+            return await PerformRequest<T>(HttpMethod.Get, uri, headers);
         }
 
         public async Task<ApiResult<T>> PerformRequest<T>(HttpMethod httpMethod, Uri uri, Dictionary<string, string> headers, string stringContent = null, bool nativeLogin = false, bool resetPassword = false, bool changePassword = false, bool failSilently = false, List<KeyValuePair<string, string>> keyValuePairs = null)
@@ -171,14 +169,14 @@ namespace MinoVan.Client.App.Services
             // keyValuePairs, and it sends no JSON.
             if (!string.IsNullOrEmpty(stringContent))
             {
-                var stringContentR = new StringContent(stringContent);
-                stringContentR.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                requestMessage.Content = stringContentR;
+                var content = new StringContent(stringContent);
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                requestMessage.Content = content;
             }
             else if (keyValuePairs != null)
             {
-                var stringContentR = new FormUrlEncodedContent(keyValuePairs);
-                requestMessage.Content = stringContentR;
+                var content = new FormUrlEncodedContent(keyValuePairs);
+                requestMessage.Content = content;
             }
 
             foreach (var header in headers)
@@ -423,11 +421,11 @@ namespace MinoVan.Client.App.Services
             // failed.
             if(MinoVanContext.Instance.CheckLoginBy == LoginType.Microsoft)
             {
-                AuthenticationResult tempTokenExpire = await RefreshMicrosoftToken_Silent();
+                AuthenticationResult authenticationResult = await RefreshMicrosoftToken_Silent();
             
-                if(tempTokenExpire != null)
+                if(authenticationResult != null)
                 {
-                    await MinoVanContext.Instance.ResetAccessToken(tempTokenExpire);
+                    await MinoVanContext.Instance.ResetAccessToken(authenticationResult);
                     return true;
                 }
             }
@@ -462,8 +460,7 @@ namespace MinoVan.Client.App.Services
                 msalConfig.UserDisplayableId = MinoVanContext.Instance.GetLoginUserEmail;
 
 
-                var tokenExpire = await _authenticationService.AcquireToken(msalConfig);
-                return tokenExpire;
+                return await _authenticationService.AcquireToken(msalConfig);
 
             }
             catch (Exception e)
@@ -529,14 +526,11 @@ namespace MinoVan.Client.App.Services
                 // A fresh service instance is used for the token request, so its retry and refresh
                 // counters do not disturb the call that triggered the refresh. Its requests still
                 // share the static HttpClient and cookies.
-                var MinoVanService1 = new MinoVanService();
+                var tokenService = new MinoVanService();
             // nativeLogin returns the raw token JSON. A 401 here would make that instance try
             // RefreshToken and recurse into the token request again.
-            var retVal = await MinoVanService1.PerformRequest<T>(HttpMethod.Post, uri,
+            return await tokenService.PerformRequest<T>(HttpMethod.Post, uri,
                                                                 headers, nativeLogin: true, keyValuePairs: keyValues);
-
-               
-            return retVal;
         }
 
         private async Task<string> getToken()
@@ -546,8 +540,7 @@ namespace MinoVan.Client.App.Services
             bool tokenExpired = await MinoVanContext.Instance.CheckTokenIsExpired();
             if (!tokenExpired)
             {
-                var newToken = await MinoVanContext.Instance.GetAccessToken();
-                return newToken;
+                return await MinoVanContext.Instance.GetAccessToken();
             }
             else
             {
@@ -571,7 +564,7 @@ namespace MinoVan.Client.App.Services
                     switch (httpResponse.StatusCode)
                     {
                         // 409 Conflict is split out from other 4xx codes as Conflict.
-                        case var value1 when (int)value1 == 409:
+                        case HttpStatusCode.Conflict:
                             return ResponseCategory.Conflict;
                         default:
                             return ResponseCategory.ClientError;

@@ -84,9 +84,7 @@ namespace MinoVan.Client.App.Utilities
 
             // The full document is returned even when nothing changed; check AnnotationsUpdated to
             // decide whether to send it.
-            var xfdfCommand = _xdocument.ToString();
-
-            return xfdfCommand;
+            return _xdocument.ToString();
 
         }
     }

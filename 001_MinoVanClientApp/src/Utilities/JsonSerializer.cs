@@ -15,9 +15,7 @@ namespace MinoVan.Client.App.Utilities
             jsonSerializerSettings.DateTimeZoneHandling = DateTimeZoneHandling.Utc;
 
             // Serializes by the runtime type, so a null obj throws here.
-            var json = JsonConvert.SerializeObject(obj, obj.GetType(), Formatting.None, jsonSerializerSettings);
-
-            return json;
+            return JsonConvert.SerializeObject(obj, obj.GetType(), Formatting.None, jsonSerializerSettings);
         }
 
         public static T Deserialize<T>(string json)
@@ -26,9 +24,7 @@ namespace MinoVan.Client.App.Utilities
             jsonSerializerSettings.ContractResolver = new CamelCasePropertyNamesContractResolver();
             jsonSerializerSettings.DateFormatString = "yyyy-MM-ddTHH:mm:ssZ";
 
-            var obj = JsonConvert.DeserializeObject<T>(json, jsonSerializerSettings);
-
-            return obj;
+            return JsonConvert.DeserializeObject<T>(json, jsonSerializerSettings);
         }
     }
 }

@@ -20,14 +20,12 @@ namespace MinoVan.Client.App.Utilities
             // The id is a new GUID plus "_" plus the login email; BuildPdfAnnotation splits on the
             // first "_" only to get both back, so an email holding "_" comes back whole.
             var authorEmail = MinoVanContext.Instance.GetLoginUserEmail;
-            var guid = Guid.NewGuid() + "_" + authorEmail;
-            return guid;
+            return Guid.NewGuid() + "_" + authorEmail;
         }
 
         public static string GetAuthorEmail()
         {
-            var authorEmail = MinoVanContext.Instance.GetLoginUserEmail;
-            return authorEmail;
+            return MinoVanContext.Instance.GetLoginUserEmail;
         }
 
         public static AnnotationType ConvertAnnotationType(int pdftronAnnotationType, int lineStartStyle, int lineEndStyle)
@@ -87,8 +85,7 @@ namespace MinoVan.Client.App.Utilities
             var annotsNode = xdoc.Root.Elements(XName.Get("annots", Constants.PdfTronXfdfNamespace)).FirstOrDefault();
             // Null when there is no annots element in the XFDF namespace; callers must check
             // before enumerating.
-            var annotations = annotsNode?.Elements()?.Select(e => e.ToString(SaveOptions.DisableFormatting));
-            return annotations;
+            return annotsNode?.Elements()?.Select(e => e.ToString(SaveOptions.DisableFormatting));
 		}
 
 		public static string GetFullPath(string path, string fileName = null)

@@ -73,8 +73,8 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
             {
                 // Added last, so extra properties other than name and popupRect overwrite any
                 // attribute set above with the same key.
-                var halfTolerationXml = annotation.AdditionalProperties.Where(p => ExcludePropertiesFromAutoInsert.All(e => e != p.Key));
-                foreach (var element in halfTolerationXml)
+                var extraProperties = annotation.AdditionalProperties.Where(p => ExcludePropertiesFromAutoInsert.All(e => e != p.Key));
+                foreach (var element in extraProperties)
                 {
                     xdoc.Root.SetAttributeValue(XName.Get(element.Key), element.Value);
                 }
@@ -94,14 +94,12 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
                 return "1";
 
             var d = Double.Parse(hexstring, System.Globalization.CultureInfo.InvariantCulture);
-            return Math.Round(d / Convert.ToDouble(100, System.Globalization.CultureInfo.InvariantCulture), 1).ToString(CultureInfo.InvariantCulture);
+            return Math.Round(d / 100d, 1).ToString(CultureInfo.InvariantCulture);
         }
 
         protected XDocument GetXDocument(XfdfPdfAnnotation annotation)
         {
-            var xdoc = XDocument.Parse(annotation.XFDFString);
-
-            return xdoc;
+            return XDocument.Parse(annotation.XFDFString);
         }
 
         protected PdfAnnotation BuildPdfAnnotation(XDocument xdoc, XfdfPdfAnnotation annotation)
@@ -167,13 +165,12 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
         private string getColorString(XDocument xdoc, AnnotationType type)
         {
             var opacity = Convert.ToDouble(xdoc.Root.Attribute(XName.Get("opacity"))?.Value??"1", System.Globalization.CultureInfo.InvariantCulture);
-            var alpha = opacity == 1 ? "ff" : Math.Round(opacity * Convert.ToDouble(100, System.Globalization.CultureInfo.InvariantCulture), 0).ToString(CultureInfo.InvariantCulture);
+            var alpha = opacity == 1 ? "ff" : Math.Round(opacity * 100d, 0).ToString(CultureInfo.InvariantCulture);
 
             if (alpha == "ff" && type == AnnotationType.TextHighlight)
                 alpha = "66";
 
-            var color = "#" + alpha + (xdoc.Root.Attribute(XName.Get("color"))?.Value.Replace("#", "").ToLower() ?? "000000");
-            return color;
+            return "#" + alpha + (xdoc.Root.Attribute(XName.Get("color"))?.Value.Replace("#", "").ToLower() ?? "000000");
         }
 
         /// <summary>

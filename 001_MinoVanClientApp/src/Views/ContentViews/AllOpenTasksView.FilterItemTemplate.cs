@@ -17,13 +17,13 @@ namespace MinoVan.Client.App.Views.ContentViews
 				grid.HeightRequest = 50d;
 
 				RowDefinition rd = new RowDefinition();
-				rd.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*");
+				rd.Height = GridLength.Star;
 				grid.RowDefinitions.Add(rd);
 
 				RowDefinition rd2 = new RowDefinition();
 				// A fixed one-unit row for the divider; the star row above takes the rest of the
 				// 50-unit height.
-				rd2.Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("1");
+				rd2.Height = new GridLength(1);
 				grid.RowDefinitions.Add(rd2);
 
 				StackLayout _contentView = new StackLayout();

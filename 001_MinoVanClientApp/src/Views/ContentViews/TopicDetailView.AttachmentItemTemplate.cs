@@ -40,7 +40,7 @@ namespace MinoVan.Client.App.Views.ContentViews
                 // IValueConverter, and the binding then passes IsSelected through unconverted.
                 binding1.Converter = FindResource("ConverterSelectedItemToGray") as Xamarin.Forms.IValueConverter;
                 binding1.Path = "IsSelected";
-                grid1.SetBinding(Grid.BackgroundColorProperty, (BindingBase)binding1);
+                grid1.SetBinding(Grid.BackgroundColorProperty, binding1);
                 // grid.RowDefinitions
                 RowDefinition rowDefinition1 = new RowDefinition();
                 // Row heights: 40 for the file row, Auto for the progress bar (2 units when
@@ -76,8 +76,8 @@ namespace MinoVan.Client.App.Views.ContentViews
                 binding3.Path = ".";
                 // The parameter is bound before the command, so the item is already set as the
                 // parameter by the time the command is attached.
-                recognizer.SetBinding(TapGestureRecognizer.CommandParameterProperty, (BindingBase)binding3);
-                recognizer.SetBinding(TapGestureRecognizer.CommandProperty, (BindingBase)binding2);
+                recognizer.SetBinding(TapGestureRecognizer.CommandParameterProperty, binding3);
+                recognizer.SetBinding(TapGestureRecognizer.CommandProperty, binding2);
                 attachmentInfo.GestureRecognizers.Add(recognizer);
                 // attachmentIcon
                 Label attachmentIcon = new Label();
