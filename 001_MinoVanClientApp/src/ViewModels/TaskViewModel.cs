@@ -486,7 +486,7 @@ namespace MinoVan.Client.App.ViewModels
         private void FilterSortByClicked(ItemTappedEventArgs itemTappedEventArgs)
         {
             // Sort-by is single choice, so every item is cleared before the tapped one is toggled.
-            // Tapping the item that is already selected leaves nothing selected.
+            // Tapping the item that is already selected keeps it selected.
             if (itemTappedEventArgs.Item is FilterItem selectedItem)
             {
                 foreach (var item in FilterAllTaskSortBy)
