@@ -12,8 +12,7 @@ namespace MinoVan.Client.App.Converters
         {
             string versionString = (string)value;
             var versionArray = versionString.Split('.');
-            var versionTakeNumbers = string.Join(".", versionArray.Take(3));
-            return versionTakeNumbers;
+            return string.Join(".", versionArray.Take(3));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -78,8 +78,7 @@ namespace MinoVan.Client.App.Services
         public async Task<List<XfdfPdfAnnotation>> GetLocalAnnotations()
         {
             // for now -> just return local annotations
-            var localAnnotations = await _localStorageService.Get(_attachmentInfo.Id);
-            return localAnnotations;
+            return await _localStorageService.Get(_attachmentInfo.Id);
         }
 
     }

@@ -20,8 +20,7 @@ namespace MinoVan.Client.App.Services
 
         public async Task<AuthenticationResult> AcquireToken(MsalConfig config)
         {
-            var result = await _authenticator.Authenticate(config);
-            return result;
+            return await _authenticator.Authenticate(config);
         }
 
         public async Task ClearTokenCache(MsalConfig config)

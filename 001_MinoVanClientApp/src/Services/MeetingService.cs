@@ -175,8 +175,7 @@ namespace MinoVan.Client.App.Services
         {
             // Throws UriFormatException when hostUrl is not an absolute URI.
             var uri = new Uri(hostUrl);
-            var correctHostUrl = uri.GetLeftPart(UriPartial.Authority);
-            return correctHostUrl;
+            return uri.GetLeftPart(UriPartial.Authority);
         }
 
         public async Task<IEnumerable<MinoVan.Client.App.Models.MeetingType>> GetMeetingTypes()

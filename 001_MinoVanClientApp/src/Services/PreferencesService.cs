@@ -27,9 +27,7 @@ namespace MinoVan.Client.App.Services
             if (string.IsNullOrEmpty(serializedValue))
                 return default(T);
 
-            var deserializedValue = PreferencesJsonSerializer.Deserialize<T>(serializedValue);
-
-            return deserializedValue;
+            return PreferencesJsonSerializer.Deserialize<T>(serializedValue);
         }
 
         public T Get<T>(string key, T value, string userKey)
@@ -43,9 +41,7 @@ namespace MinoVan.Client.App.Services
             if (string.IsNullOrEmpty(serializedValue))
                 return default(T);
 
-            var deserializedValue = PreferencesJsonSerializer.Deserialize<T>(serializedValue);
-
-            return deserializedValue;
+            return PreferencesJsonSerializer.Deserialize<T>(serializedValue);
         }
 
 
@@ -71,33 +67,28 @@ namespace MinoVan.Client.App.Services
 
         public string Get(string key, string defaultValue, string userKey)
         {
-            var retVal = Preferences.Get(key, defaultValue, $"MinoVan_{userKey}");
-            return retVal;
+            return Preferences.Get(key, defaultValue, $"MinoVan_{userKey}");
         }
 
         public bool Get(string key, bool defaultValue, string userKey)
         {
-            var retVal = Preferences.Get(key, defaultValue, $"MinoVan_{userKey}");
-            return retVal;
+            return Preferences.Get(key, defaultValue, $"MinoVan_{userKey}");
         }
 
         public int Get(string key, int defaultValue, string userKey)
         {
-            var retVal = Preferences.Get(key, defaultValue, $"MinoVan_{userKey}");
-            return retVal;
+            return Preferences.Get(key, defaultValue, $"MinoVan_{userKey}");
         }
 
         public int GetCachedDays(string key, string userKey)
         {
             // One day is used when the user has never set a cache lifetime.
             var defaultValue = 1;
-            var retVal = Preferences.Get(key, defaultValue, $"MinoVan_{userKey}");
-            return retVal;
+            return Preferences.Get(key, defaultValue, $"MinoVan_{userKey}");
         }
         public bool ContainsKey(string key, string userKey)
         {
-            var value = Preferences.ContainsKey(key, $"MinoVan_{userKey}");
-            return value;
+            return Preferences.ContainsKey(key, $"MinoVan_{userKey}");
         }
 
         public void RemoveKey(string key, string userKey)

@@ -483,8 +483,7 @@ namespace MinoVan.Client.App.ViewModels
             // host root.
             var uri = new Uri(new Uri(MinoVanContext.Instance.BaseUri), string.Format(_tokenUrl, MinoVanContext.Instance.APP_VERSION, MinoVanContext.Instance.DeviceType));
             var headers = new Dictionary<string, string>();
-            var retVal = await minoVanService.PerformRequest<T>(HttpMethod.Post, uri, headers, nativeLogin: true, keyValuePairs: keyValues);
-            return retVal;
+            return await minoVanService.PerformRequest<T>(HttpMethod.Post, uri, headers, nativeLogin: true, keyValuePairs: keyValues);
         }
 
         private async Task SetValueFromToken(User singedUser, bool isDemo, object response, string privateLoginEmail)
