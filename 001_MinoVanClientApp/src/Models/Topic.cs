@@ -213,33 +213,33 @@ namespace MinoVan.Client.App.Models
         /// </summary>
         private string GetPlaceInList(NumberedListRenderType numberedListRenderType) {
 
-            int plc = PlaceInList;
-            int plb = ParentPlaceInList;
-            int pla = ParentOfParentPlaceInList;
+            int place = PlaceInList;
+            int parentPlace = ParentPlaceInList;
+            int grandparentPlace = ParentOfParentPlaceInList;
 
-            string resultTps = "";
+            string result = "";
             if (numberedListRenderType == NumberedListRenderType.Numbers) {
                 // Each call passes the count of pieces left after splitting on '.'. An empty
                 // string gives 1, "2." gives 2, so the level rises by one for each part added.
-                if (pla != 0) resultTps += GetPlaceInListAsString(pla, resultTps.Split('.').Length, numberedListRenderType);
-                if (plb != 0) resultTps += GetPlaceInListAsString(plb, resultTps.Split('.').Length, numberedListRenderType);
+                if (grandparentPlace != 0) result += GetPlaceInListAsString(grandparentPlace, result.Split('.').Length, numberedListRenderType);
+                if (parentPlace != 0) result += GetPlaceInListAsString(parentPlace, result.Split('.').Length, numberedListRenderType);
 
-                resultTps += GetPlaceInListAsString(plc, resultTps.Split('.').Length, numberedListRenderType);
+                result += GetPlaceInListAsString(place, result.Split('.').Length, numberedListRenderType);
 
             }
             else {
 
                 //get level
-                int eval = 1;
+                int level = 1;
                 // Any non-zero grandparent position means depth three; otherwise a non-zero parent
                 // position means depth two.
-                if (pla != 0) eval = 3;
-                else if (pla <= 1 && plb != 0) eval = 2;
+                if (grandparentPlace != 0) level = 3;
+                else if (grandparentPlace <= 1 && parentPlace != 0) level = 2;
 
-                resultTps = GetPlaceInListAsString(plc, eval, numberedListRenderType);
+                result = GetPlaceInListAsString(place, level, numberedListRenderType);
 
             }
-            return resultTps;
+            return result;
         }
 
         /// <summary>

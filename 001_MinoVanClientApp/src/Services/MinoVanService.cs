@@ -256,10 +256,10 @@ namespace MinoVan.Client.App.Services
 
                     // The reset-password error path reads the "message" field of the server's JSON
                     // body; when the request itself failed there is no body and it is skipped.
-                    JObject jwtDynamic = JsonConvert.DeserializeObject<dynamic>(contentString);
+                    JObject errorBody = JsonConvert.DeserializeObject<dynamic>(contentString);
                     ApiResult.StatusCode = httpResponse.StatusCode;
                     ApiResult.ResponseCategory = VerifyResponse(httpResponse);
-                    ApiResult.ResetPasswordMessage = jwtDynamic.Value<string>("message");
+                    ApiResult.ResetPasswordMessage = errorBody.Value<string>("message");
 
                 }
                 // This is a separate if, not an else-if, so a reset-password failure also runs the
@@ -277,10 +277,10 @@ namespace MinoVan.Client.App.Services
                     }
                     else
                     {
-                        JObject jwtDynamic = JsonConvert.DeserializeObject<dynamic>(contentString);
+                        JObject errorBody = JsonConvert.DeserializeObject<dynamic>(contentString);
                         ApiResult.StatusCode = httpResponse.StatusCode;
                         ApiResult.ResponseCategory = VerifyResponse(httpResponse);
-                        ApiResult.ChangePasswordMessage = jwtDynamic.Value<string>("message");
+                        ApiResult.ChangePasswordMessage = errorBody.Value<string>("message");
                     }
 
 
@@ -302,8 +302,8 @@ namespace MinoVan.Client.App.Services
                     // moves on to the retry count.
                     if (unauthorized && !triedRefreshingToken)
                     {
-                        var isReloaded = await RefreshToken();
-                        if (isReloaded)
+                        var tokenRefreshed = await RefreshToken();
+                        if (tokenRefreshed)
                         {
                             triedRefreshingToken = true;
                             var newToken = await getToken();
@@ -348,14 +348,14 @@ namespace MinoVan.Client.App.Services
                         var isTimeout = httpResponse?.StatusCode == null || (httpResponse?.StatusCode == HttpStatusCode.Unauthorized || httpResponse?.StatusCode == HttpStatusCode.Forbidden || httpResponse?.StatusCode == HttpStatusCode.GatewayTimeout || httpResponse?.StatusCode == HttpStatusCode.ServiceUnavailable || httpResponse?.StatusCode == HttpStatusCode.BadGateway || httpResponse?.StatusCode == HttpStatusCode.RequestTimeout || (int)httpResponse.StatusCode == 0 || (httpResponse.StatusCode == (HttpStatusCode)(-1)));
                         if (isTimeout)
                         {
-                            var value = await Application.Current.MainPage.DisplayAlert(Localization.Localize("BUTTON_NOTE"), Localization.Localize("MESSAGES_OFFLINEMODE"), Localization.Localize("WORKOFFLINE"), Localization.Localize("TRYAGAIN"));
+                            var workOffline = await Application.Current.MainPage.DisplayAlert(Localization.Localize("BUTTON_NOTE"), Localization.Localize("MESSAGES_OFFLINEMODE"), Localization.Localize("WORKOFFLINE"), Localization.Localize("TRYAGAIN"));
                             // DisplayAlert returns true for the first button, WORKOFFLINE, which
                             // switches the app to offline mode and returns the current failed
                             // ApiResult. TRYAGAIN adds to requestsNumber and resends, so the user
                             // can keep retrying with no upper limit.
-                            if (value)
+                            if (workOffline)
                             {
-                                MinoVanContext.Instance.OfflineModeStatus = value;
+                                MinoVanContext.Instance.OfflineModeStatus = workOffline;
                             }
                             else
                             {
@@ -383,11 +383,11 @@ namespace MinoVan.Client.App.Services
 
             try
             {
-                JObject jwtDynamic = JsonConvert.DeserializeObject<dynamic>(contentString);
-                var errorMessage = jwtDynamic.Value<string>("error_description");
+                JObject errorBody = JsonConvert.DeserializeObject<dynamic>(contentString);
+                var errorMessage = errorBody.Value<string>("error_description");
                 if (string.IsNullOrEmpty(errorMessage))
                 {
-                    errorMessage = jwtDynamic.Value<string>("message");
+                    errorMessage = errorBody.Value<string>("message");
                 }
                 if (string.IsNullOrEmpty(errorMessage))
                 {

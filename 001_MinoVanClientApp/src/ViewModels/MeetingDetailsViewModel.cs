@@ -286,8 +286,8 @@ namespace MinoVan.Client.App.ViewModels
         private async Task OpenOnOrganizerClicked()
         {
 
-            var getClientPermission = await Application.Current.MainPage.DisplayAlert(Localization.Localize("ALERT_HEADER_ATTENTION"), Localization.Localize("CONFIRM_EDITINORGANIZER", SelectedMeeting.Title), Localization.Localize("BUTTON_OK"), Localization.Localize("BUTTON_CANCEL"));
-            if (getClientPermission)
+            var confirmed = await Application.Current.MainPage.DisplayAlert(Localization.Localize("ALERT_HEADER_ATTENTION"), Localization.Localize("CONFIRM_EDITINORGANIZER", SelectedMeeting.Title), Localization.Localize("BUTTON_OK"), Localization.Localize("BUTTON_CANCEL"));
+            if (confirmed)
             {
 
 
@@ -503,8 +503,8 @@ namespace MinoVan.Client.App.ViewModels
             if (!CacheHelper.IsExpired($"MeetingDetails_By_MeetingId_{meetingId}"))
             {
                 MeetingWithDetailsNotAvailable = false;
-                var meetings = CacheHelper.Get<Meeting>($"MeetingDetails_By_MeetingId_{meetingId}");
-                selectedMeetingCache = meetings;
+                var meeting = CacheHelper.Get<Meeting>($"MeetingDetails_By_MeetingId_{meetingId}");
+                selectedMeetingCache = meeting;
 
             }
             else
@@ -754,30 +754,30 @@ namespace MinoVan.Client.App.ViewModels
 
                     if (topic.SubTopics.Count() == 0)
                         continue;
-                    foreach (var SubTopics in topic.SubTopics)
+                    foreach (var subTopic in topic.SubTopics)
                     {
-                        if (SubTopics.Id == attachmentsOnMeeting.TopicId)
+                        if (subTopic.Id == attachmentsOnMeeting.TopicId)
                         {
-                            if (SubTopics.Attachments.All(a => a.Id != attachmentsOnMeeting.Id))
+                            if (subTopic.Attachments.All(a => a.Id != attachmentsOnMeeting.Id))
                             {
-                                SubTopics.Attachments.Add(attachmentsOnMeeting);
-                                SubTopics.HaveAttachment = true;
+                                subTopic.Attachments.Add(attachmentsOnMeeting);
+                                subTopic.HaveAttachment = true;
 
                                 attachmentsOnMeeting.IsFileDownLoaded = await _fileStorageService.CheckFileExists(fileDetail);
 
                             }
 
                         }
-                        if (SubTopics.SubTopics.Count() == 0)
+                        if (subTopic.SubTopics.Count() == 0)
                             continue;
-                        foreach (var SubTopicsSubTopics in SubTopics.SubTopics)
+                        foreach (var subSubTopic in subTopic.SubTopics)
                         {
-                            if (SubTopicsSubTopics.Id == attachmentsOnMeeting.TopicId)
+                            if (subSubTopic.Id == attachmentsOnMeeting.TopicId)
                             {
-                                if (SubTopicsSubTopics.Attachments.All(a => a.Id != attachmentsOnMeeting.Id))
+                                if (subSubTopic.Attachments.All(a => a.Id != attachmentsOnMeeting.Id))
                                 {
-                                    SubTopicsSubTopics.Attachments.Add(attachmentsOnMeeting);
-                                    SubTopicsSubTopics.HaveAttachment = true;
+                                    subSubTopic.Attachments.Add(attachmentsOnMeeting);
+                                    subSubTopic.HaveAttachment = true;
                                     attachmentsOnMeeting.IsFileDownLoaded = await _fileStorageService.CheckFileExists(fileDetail);
 
                                 }
@@ -1209,12 +1209,12 @@ namespace MinoVan.Client.App.ViewModels
                                 {
                                     if (subtopic.Tasks != null && subtopic.Tasks.Count() != 0)
                                     {
-                                        foreach (var Task in subtopic.Tasks)
+                                        foreach (var subTask in subtopic.Tasks)
                                         {
-                                            if (Task.Title == searchResultItem.Name)
+                                            if (subTask.Title == searchResultItem.Name)
                                             {
                                                 MessagingCenter.Send(this, "LoadSelectedTopic", subtopic);
-                                                MessagingCenter.Send(this, "LoadSelectedTask", Task);
+                                                MessagingCenter.Send(this, "LoadSelectedTask", subTask);
                                                 SelectedTopic = subtopic;
                                                 break;
                                             }

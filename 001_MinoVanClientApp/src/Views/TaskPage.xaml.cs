@@ -94,9 +94,9 @@ namespace MinoVan.Client.App.Views
         /// </summary>
         private void SetDefaultWidth()
         {
-            var getScreenHeight = GetScreenHeight();
-            var getScreenWidth = GetScreenWidth();
-            var isPortrait = getScreenHeight > getScreenWidth;
+            var screenHeight = GetScreenHeight();
+            var screenWidth = GetScreenWidth();
+            var isPortrait = screenHeight > screenWidth;
             if (isPortrait)
             {
                 ViewsWidthPortraitMode();

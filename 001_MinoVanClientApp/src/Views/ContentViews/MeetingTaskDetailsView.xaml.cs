@@ -23,7 +23,7 @@ namespace MinoVan.Client.App.Views.ContentViews
         /// </summary>
         private void EditCommentButton_Clicked(object sender, EventArgs e)
         {
-            var vM = BindingContext as MeetingTaskDetailsViewModel;
+            var viewModel = BindingContext as MeetingTaskDetailsViewModel;
             var editControl = sender as Button;
 
             var minoVanComment = editControl.CommandParameter as MinoVanComment;
@@ -35,15 +35,15 @@ namespace MinoVan.Client.App.Views.ContentViews
             switch (minoVanComment.ShareType)
             {
                 case MinoVan.Models.Shared.Enums.ShareType.Private:
-                    vM.IsCommentShared = false;
+                    viewModel.IsCommentShared = false;
                     break;
 
                 case MinoVan.Models.Shared.Enums.ShareType.Shared:
-                    vM.IsCommentShared = true;
+                    viewModel.IsCommentShared = true;
                     break;
             }
 
-            vM.SelectedComment = minoVanComment;
+            viewModel.SelectedComment = minoVanComment;
         }
 
         /// <summary>
@@ -52,11 +52,11 @@ namespace MinoVan.Client.App.Views.ContentViews
         /// </summary>
         private void DeleteCommentButtonClicked(object sender, EventArgs e)
         {
-            var vM = BindingContext as MeetingTaskDetailsViewModel;
+            var viewModel = BindingContext as MeetingTaskDetailsViewModel;
             var editControl = sender as Button;
 
             var minoVanComment = editControl.CommandParameter as MinoVanComment;
-            vM.DeleteCommentCommand.Execute(minoVanComment);
+            viewModel.DeleteCommentCommand.Execute(minoVanComment);
         }
     }
 }
