@@ -125,40 +125,36 @@ namespace MinoVan.Client.App.UWP.PdfViewer
 
             Storyboard storyboard = new Storyboard();
 
-            var da = new DoubleAnimationUsingKeyFrames();
+            var flashAnimation = new DoubleAnimationUsingKeyFrames();
             // The four key frames cover one second. Opacity goes 0 to 0.7 to 0 twice, each rise or
             // fall taking 250 ms, so the flash shows as two pulses.
-            da.Duration = new Duration(new TimeSpan(0, 0, 0, 1));
+            flashAnimation.Duration = new Duration(new TimeSpan(0, 0, 0, 1));
 
-            var da_is_i = da.KeyFrames;
-            var da_i_0 = new LinearDoubleKeyFrame();
-            da_i_0.Value = 0.7;
-            da_i_0.KeyTime = KeyTime.FromTimeSpan(new TimeSpan(0, 0, 0, 0, 250));
-            da_is_i.Add(da_i_0);
+            var fadeIn1 = new LinearDoubleKeyFrame();
+            fadeIn1.Value = 0.7;
+            fadeIn1.KeyTime = KeyTime.FromTimeSpan(new TimeSpan(0, 0, 0, 0, 250));
+            flashAnimation.KeyFrames.Add(fadeIn1);
 
-            var da_is_ii = da.KeyFrames;
-            var da_ii_0 = new LinearDoubleKeyFrame();
-            da_ii_0.Value = 0;
-            da_ii_0.KeyTime = KeyTime.FromTimeSpan(new TimeSpan(0, 0, 0, 0, 500));
-            da_is_ii.Add(da_ii_0);
+            var fadeOut1 = new LinearDoubleKeyFrame();
+            fadeOut1.Value = 0;
+            fadeOut1.KeyTime = KeyTime.FromTimeSpan(new TimeSpan(0, 0, 0, 0, 500));
+            flashAnimation.KeyFrames.Add(fadeOut1);
 
-            var da_is_iii = da.KeyFrames;
-            var da_iii_0 = new LinearDoubleKeyFrame();
-            da_iii_0.Value = 0.7;
-            da_iii_0.KeyTime = KeyTime.FromTimeSpan(new TimeSpan(0, 0, 0, 0, 750));
-            da_is_iii.Add(da_iii_0);
+            var fadeIn2 = new LinearDoubleKeyFrame();
+            fadeIn2.Value = 0.7;
+            fadeIn2.KeyTime = KeyTime.FromTimeSpan(new TimeSpan(0, 0, 0, 0, 750));
+            flashAnimation.KeyFrames.Add(fadeIn2);
 
-            var da_is_iv = da.KeyFrames;
-            var da_iv_0 = new LinearDoubleKeyFrame();
-            da_iv_0.Value = 0;
-            da_iv_0.KeyTime = KeyTime.FromTimeSpan(new TimeSpan(0, 0, 0, 0, 1000));
-            da_is_iv.Add(da_iv_0);
+            var fadeOut2 = new LinearDoubleKeyFrame();
+            fadeOut2.Value = 0;
+            fadeOut2.KeyTime = KeyTime.FromTimeSpan(new TimeSpan(0, 0, 0, 0, 1000));
+            flashAnimation.KeyFrames.Add(fadeOut2);
 
-            storyboard.Children.Add(da);
+            storyboard.Children.Add(flashAnimation);
 
             // No target is set here. The FlashAnimation setter binds the storyboard to the
             // rectangle.
-            Storyboard.SetTargetProperty(da, "Opacity");
+            Storyboard.SetTargetProperty(flashAnimation, "Opacity");
 
             // Assign this only after _flashingRectangle exists, because the setter uses it right
             // away.

@@ -238,11 +238,11 @@ namespace MinoVan.Client.App.UWP.PdfViewer
                     // The page is shown first so the annotation's screen rect is measured against
                     // the right page.
                     pdfViewerUI.PdfViewCtrl.SetCurrentPage(_pageNumber);
-                    pdftron.PDF.Rect screenRect_;
+                    pdftron.PDF.Rect canvasRect;
                     pdftron.PDF.Rect screenRect = (pdfViewerUI.PdfViewCtrl.GetScreenRectForAnnot(_currentAnnotsHighlight.Highlight, _currentAnnotsHighlight.PageNumber));
-                    screenRect_ = UtilityFunctions.ConvertFromScreenRectToAnnotationCanvasRect(_pdfViewerUI.PdfViewCtrl, screenRect);
-                    screenRect_.Normalize();
-                    ScrollRectIntoView(_currentAnnotsHighlight.PageNumber, screenRect_);
+                    canvasRect = UtilityFunctions.ConvertFromScreenRectToAnnotationCanvasRect(_pdfViewerUI.PdfViewCtrl, screenRect);
+                    canvasRect.Normalize();
+                    ScrollRectIntoView(_currentAnnotsHighlight.PageNumber, canvasRect);
                 }
             }
         }

@@ -84,9 +84,8 @@ namespace MinoVan.Client.App.UWP.PdfViewer
         /// </summary>
         public void HandleKeyDown(Windows.UI.Core.CoreWindow window, Windows.UI.Core.KeyEventArgs e)
         {
-            // Despite the name, this flag tests Shift, not Control.
-            var ctrl = Window.Current.CoreWindow.GetAsyncKeyState(Windows.System.VirtualKey.Shift).HasFlag(CoreVirtualKeyStates.Down);
-            if (ctrl)
+            var shiftDown = Window.Current.CoreWindow.GetAsyncKeyState(Windows.System.VirtualKey.Shift).HasFlag(CoreVirtualKeyStates.Down);
+            if (shiftDown)
             {
                 if (e.VirtualKey.ToString() == "F3")
                 {
@@ -101,8 +100,8 @@ namespace MinoVan.Client.App.UWP.PdfViewer
                     return;
                 }
                 // Reached only for keys other than F3 without Shift.
-                var ctrlF = Window.Current.CoreWindow.GetAsyncKeyState(Windows.System.VirtualKey.Control).HasFlag(CoreVirtualKeyStates.Down);
-                if (ctrlF)
+                var ctrlDown = Window.Current.CoreWindow.GetAsyncKeyState(Windows.System.VirtualKey.Control).HasFlag(CoreVirtualKeyStates.Down);
+                if (ctrlDown)
                 {
                     if (e.VirtualKey.ToString() == "F")
                     {
