@@ -21,7 +21,7 @@ namespace MinoVan.Server
 
     public static class MinoVanServer
     {
-        const string A = "/api/1.2.0/";
+        const string ApiPrefix = "/api/1.2.0/";
         static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull };
 
         /// <summary>Builds the server with the seed beside the assembly; it binds where --urls says.</summary>
@@ -70,7 +70,7 @@ namespace MinoVan.Server
             });
 
             // 2. Microsoft sign-in: the token is accepted for a seeded user's e-mail only.
-            app.MapGet(A + "account/verifyoauthtoken", (HttpContext c) =>
+            app.MapGet(ApiPrefix + "account/verifyoauthtoken", (HttpContext c) =>
             {
                 lock (db)
                 {
@@ -83,7 +83,7 @@ namespace MinoVan.Server
             });
 
             // 3. Reset password: no token; the new password goes to the outbox (the log) instead of a mail.
-            app.MapPost(A + "account/resetpassword", (HttpContext c, EmailBody body) =>
+            app.MapPost(ApiPrefix + "account/resetpassword", (HttpContext c, EmailBody body) =>
             {
                 lock (db)
                 {
@@ -97,7 +97,7 @@ namespace MinoVan.Server
             });
 
             // 4. Change password: checks the old one and stores the new one; tokens stay valid.
-            app.MapPost(A + "account/changepassword", (HttpContext c, PasswordBody body) => Api(c, db, u =>
+            app.MapPost(ApiPrefix + "account/changepassword", (HttpContext c, PasswordBody body) => Api(c, db, u =>
             {
                 if (!Same(body.Email, u.Email)) throw new ApiError("You can only change your own password.", "U kunt alleen uw eigen wachtwoord wijzigen.");
                 if (u.Password != body.OldPassword) throw new ApiError("The current password is incorrect.", "Het huidige wachtwoord is onjuist.");
@@ -107,39 +107,39 @@ namespace MinoVan.Server
             }));
 
             // 5. Sign out: the token stops working.
-            app.MapPost(A + "account/signout", (HttpContext c) => Api(c, db, u => { db.Tokens.Remove(Bearer(c)); return null; }));
+            app.MapPost(ApiPrefix + "account/signout", (HttpContext c) => Api(c, db, u => { db.Tokens.Remove(Bearer(c)); return null; }));
 
             // 6-9. Meetings, meeting types, permissions.
-            app.MapPost(A + "Meetings/GetFiltered", (HttpContext c, MeetingFilter f) => Api(c, db, u =>
+            app.MapPost(ApiPrefix + "Meetings/GetFiltered", (HttpContext c, MeetingFilter f) => Api(c, db, u =>
                 Sorted(Filtered(db, u, f.MeetingTypeIds, f.StartDate, f.EndDate), m => m.StartUtc, f.SortOrder)
                     .Skip(f.SkipRows).Take(f.TakeRows).Select(m => MeetingJson(db, m, false))));
-            app.MapGet(A + "Meetings/Get", (HttpContext c, Guid? meetingId) => Api(c, db, u => MeetingJson(db, Visible(db, u, meetingId), true)));
-            app.MapGet(A + "MeetingTypes/Get", (HttpContext c) => Api(c, db, u => db.Data.MeetingTypes.Select(t => TypeJson(db, t))));
-            app.MapGet(A + "Permissions/Get", (HttpContext c, string spHostUrl) => Api(c, db, u =>
+            app.MapGet(ApiPrefix + "Meetings/Get", (HttpContext c, Guid? meetingId) => Api(c, db, u => MeetingJson(db, Visible(db, u, meetingId), true)));
+            app.MapGet(ApiPrefix + "MeetingTypes/Get", (HttpContext c) => Api(c, db, u => db.Data.MeetingTypes.Select(t => TypeJson(db, t))));
+            app.MapGet(ApiPrefix + "Permissions/Get", (HttpContext c, string spHostUrl) => Api(c, db, u =>
                 !string.IsNullOrEmpty(tenant.SpHostUrl) && Same(spHostUrl?.TrimEnd('/'), tenant.SpHostUrl.TrimEnd('/')) && c.Request.Headers.ContainsKey("AdditionalAccessToken")));
 
             // 10-12. Decisions and tasks: per meeting with ?meetingId, else all of the caller's meetings.
-            app.MapGet(A + "Decisions/Get", (HttpContext c, Guid? meetingId) => Api(c, db, u =>
+            app.MapGet(ApiPrefix + "Decisions/Get", (HttpContext c, Guid? meetingId) => Api(c, db, u =>
                 Items(db, u, db.Data.Decisions, meetingId).Select(d => DecisionJson(db, d))));
-            app.MapGet(A + "Tasks/Get", (HttpContext c, Guid? meetingId) => Api(c, db, u =>
+            app.MapGet(ApiPrefix + "Tasks/Get", (HttpContext c, Guid? meetingId) => Api(c, db, u =>
                 Items(db, u, db.Data.Tasks, meetingId).Select(t => TaskJson(db, t))));
-            app.MapGet(A + "Tasks/GetOpenTasks", (HttpContext c, Guid? meetingTypeId) => Api(c, db, u =>
+            app.MapGet(ApiPrefix + "Tasks/GetOpenTasks", (HttpContext c, Guid? meetingTypeId) => Api(c, db, u =>
                 Items(db, u, db.Data.Tasks, null).Where(t => t.Owner.MeetingType.Id == meetingTypeId && t.Status != 3 && t.Status != 6).Select(t => TaskJson(db, t))));
 
             // 13-21. Comments: listed as the caller may see them, saved, deleted by their author only.
-            app.MapGet(A + "Comments/GetTaskComments", (HttpContext c, Guid? taskId) => Api(c, db, u =>
+            app.MapGet(ApiPrefix + "Comments/GetTaskComments", (HttpContext c, Guid? taskId) => Api(c, db, u =>
                 Comments(db, u, "task", Find(db, u, db.Data.Tasks, taskId).Id)));
-            app.MapGet(A + "Comments/GetDecisionComments", (HttpContext c, Guid? decisionId) => Api(c, db, u =>
+            app.MapGet(ApiPrefix + "Comments/GetDecisionComments", (HttpContext c, Guid? decisionId) => Api(c, db, u =>
                 Comments(db, u, "decision", Find(db, u, db.Data.Decisions, decisionId).Id)));
-            app.MapGet(A + "Comments/GetTopicComments", (HttpContext c, Guid? meetingId) => Api(c, db, u =>
+            app.MapGet(ApiPrefix + "Comments/GetTopicComments", (HttpContext c, Guid? meetingId) => Api(c, db, u =>
             {
                 var m = Visible(db, u, meetingId);
                 return db.Data.Comments.Where(x => x.On == "topic" && x.MeetingId == m.Id && Sees(u, x)).OrderBy(x => x.Created).Select(x => CommentJson(db, x)).ToList();
             }));
             foreach (var kind in new[] { "Task", "Decision", "Topic" })
             {
-                app.MapPost(A + $"Comments/Save{kind}Comment", (HttpContext c, CommentBody body) => Api(c, db, u => SaveComment(db, u, body)));
-                app.MapPost(A + $"Comments/Delete{kind}Comment", (HttpContext c, CommentBody body) => Api(c, db, u =>
+                app.MapPost(ApiPrefix + $"Comments/Save{kind}Comment", (HttpContext c, CommentBody body) => Api(c, db, u => SaveComment(db, u, body)));
+                app.MapPost(ApiPrefix + $"Comments/Delete{kind}Comment", (HttpContext c, CommentBody body) => Api(c, db, u =>
                 {
                     var x = db.Data.Comments.FirstOrDefault(x => x.Id == body.Id) ?? throw new ApiError("The comment does not exist.", "De opmerking bestaat niet.");
                     if (x.AuthorId != u.Id) throw new ApiError("Only the author can delete a comment.", "Alleen de schrijver kan een opmerking verwijderen.");
@@ -149,12 +149,12 @@ namespace MinoVan.Server
             }
 
             // 22-23. Attachments and the PDF bytes (attachments by attachmentId, minutes by meetingId).
-            app.MapGet(A + "Attachments/Get", (HttpContext c, Guid? meetingId) => Api(c, db, u =>
+            app.MapGet(ApiPrefix + "Attachments/Get", (HttpContext c, Guid? meetingId) => Api(c, db, u =>
             {
                 var m = Visible(db, u, meetingId);
                 return db.Data.Attachments.Where(a => a.Owner == m).Select(a => AttachmentJson(db, a)).ToList();
             }));
-            app.MapGet(A + "Attachment/DownloadFile", (HttpContext c, Guid? attachmentId, Guid? meetingId) => Api(c, db, u =>
+            app.MapGet(ApiPrefix + "Attachment/DownloadFile", (HttpContext c, Guid? attachmentId, Guid? meetingId) => Api(c, db, u =>
             {
                 if (attachmentId.HasValue == meetingId.HasValue) throw new ApiError("Give either attachmentId or meetingId.", "Geef attachmentId of meetingId.");
                 var a = db.Data.Attachments.FirstOrDefault(x => x.Id == attachmentId);
@@ -164,21 +164,21 @@ namespace MinoVan.Server
             }));
 
             // 24-25. Meeting-type history and the users of a meeting.
-            app.MapGet(A + "MeetingTypeHistory/Get", (HttpContext c, Guid? meetingTypeId) => Api(c, db, u =>
+            app.MapGet(ApiPrefix + "MeetingTypeHistory/Get", (HttpContext c, Guid? meetingTypeId) => Api(c, db, u =>
                 History(db, u, meetingTypeId)));
-            app.MapGet(A + "Principals/GetAllUsers", (HttpContext c, Guid? meetingId) => Api(c, db, u =>
+            app.MapGet(ApiPrefix + "Principals/GetAllUsers", (HttpContext c, Guid? meetingId) => Api(c, db, u =>
                 Visible(db, u, meetingId).AllUsers.Select(UserJson)));
 
             // 26. Search over meetings, topics, attachments, tasks and decisions.
-            app.MapPost(A + "Search/GetFiltered", (HttpContext c, SearchFilter f) => Api(c, db, u => Search(db, u, f)));
+            app.MapPost(ApiPrefix + "Search/GetFiltered", (HttpContext c, SearchFilter f) => Api(c, db, u => Search(db, u, f)));
 
             // 27-28. Annotations of an attachment or of minutes, keyed by the client's name ("<localId>_<authorEmail>").
-            app.MapPost(A + "Annotations/Get", (HttpContext c, AnnotationBody body) => Api(c, db, u =>
+            app.MapPost(ApiPrefix + "Annotations/Get", (HttpContext c, AnnotationBody body) => Api(c, db, u =>
             {
                 Annotated(db, u, body);
                 return new { annotations = db.AnnotationsOf(body.EntityId).Values.Where(n => n["deleted"] == null && MaySee(u, n)).ToList(), errors = new string[0] };
             }));
-            app.MapPost(A + "Annotations/Set", (HttpContext c, AnnotationBody body) => Api(c, db, u =>
+            app.MapPost(ApiPrefix + "Annotations/Set", (HttpContext c, AnnotationBody body) => Api(c, db, u =>
             {
                 Annotated(db, u, body);
                 var store = db.AnnotationsOf(body.EntityId);

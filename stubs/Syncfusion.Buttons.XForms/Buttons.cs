@@ -9,20 +9,20 @@ namespace Syncfusion.XForms.Buttons
     /// <summary>A button whose Content (a label showing Text unless replaced) raises Clicked and runs Command when tapped.</summary>
     public class SfButton : ContentView
     {
-        static BindableProperty Bp<T>(string name, T defaultValue = default, BindableProperty.BindingPropertyChangedDelegate changed = null) =>
+        static BindableProperty CreateProperty<T>(string name, T defaultValue = default, BindableProperty.BindingPropertyChangedDelegate changed = null) =>
             BindableProperty.Create(name, typeof(T), typeof(SfButton), defaultValue, propertyChanged: changed);
 
-        public static readonly BindableProperty TextProperty = Bp<string>(nameof(Text));
-        public static readonly BindableProperty TextColorProperty = Bp(nameof(TextColor), Color.Default);
-        public static readonly BindableProperty FontSizeProperty = Bp(nameof(FontSize), 14d);
-        public static readonly BindableProperty FontFamilyProperty = Bp<string>(nameof(FontFamily));
-        public static readonly BindableProperty BorderColorProperty = Bp(nameof(BorderColor), Color.Default);
-        public static readonly BindableProperty BorderWidthProperty = Bp<double>(nameof(BorderWidth));
-        public static readonly BindableProperty CornerRadiusProperty = Bp<Thickness>(nameof(CornerRadius));
-        public static readonly BindableProperty HorizontalTextAlignmentProperty = Bp(nameof(HorizontalTextAlignment), TextAlignment.Center);
-        public static readonly BindableProperty VerticalTextAlignmentProperty = Bp(nameof(VerticalTextAlignment), TextAlignment.Center);
-        public static readonly BindableProperty CommandParameterProperty = Bp<object>(nameof(CommandParameter), changed: (b, o, n) => ((SfButton)b).CommandCanExecuteChanged(b, EventArgs.Empty));
-        public static readonly BindableProperty CommandProperty = Bp<ICommand>(nameof(Command), changed: (b, o, n) =>
+        public static readonly BindableProperty TextProperty = CreateProperty<string>(nameof(Text));
+        public static readonly BindableProperty TextColorProperty = CreateProperty(nameof(TextColor), Color.Default);
+        public static readonly BindableProperty FontSizeProperty = CreateProperty(nameof(FontSize), 14d);
+        public static readonly BindableProperty FontFamilyProperty = CreateProperty<string>(nameof(FontFamily));
+        public static readonly BindableProperty BorderColorProperty = CreateProperty(nameof(BorderColor), Color.Default);
+        public static readonly BindableProperty BorderWidthProperty = CreateProperty<double>(nameof(BorderWidth));
+        public static readonly BindableProperty CornerRadiusProperty = CreateProperty<Thickness>(nameof(CornerRadius));
+        public static readonly BindableProperty HorizontalTextAlignmentProperty = CreateProperty(nameof(HorizontalTextAlignment), TextAlignment.Center);
+        public static readonly BindableProperty VerticalTextAlignmentProperty = CreateProperty(nameof(VerticalTextAlignment), TextAlignment.Center);
+        public static readonly BindableProperty CommandParameterProperty = CreateProperty<object>(nameof(CommandParameter), changed: (b, o, n) => ((SfButton)b).CommandCanExecuteChanged(b, EventArgs.Empty));
+        public static readonly BindableProperty CommandProperty = CreateProperty<ICommand>(nameof(Command), changed: (b, o, n) =>
         {
             var button = (SfButton)b;
             if (o is ICommand old) old.CanExecuteChanged -= button.CommandCanExecuteChanged;
@@ -136,19 +136,19 @@ namespace Syncfusion.XForms.Buttons
     /// <summary>Segments from ItemsSource; every SelectedIndex change (tap or code) raises SelectionChanged.</summary>
     public class SfSegmentedControl : View
     {
-        static BindableProperty Bp<T>(string name, T defaultValue = default, BindableProperty.BindingPropertyChangedDelegate changed = null) =>
+        static BindableProperty CreateProperty<T>(string name, T defaultValue = default, BindableProperty.BindingPropertyChangedDelegate changed = null) =>
             BindableProperty.Create(name, typeof(T), typeof(SfSegmentedControl), defaultValue, propertyChanged: changed);
 
-        public static readonly BindableProperty SelectedIndexProperty = Bp(nameof(SelectedIndex), -1,
+        public static readonly BindableProperty SelectedIndexProperty = CreateProperty(nameof(SelectedIndex), -1,
             (b, o, n) => ((SfSegmentedControl)b).SelectionChanged?.Invoke(b, new SelectionChangedEventArgs((int)n)));
-        public static readonly BindableProperty CornerRadiusProperty = Bp<double>(nameof(CornerRadius));
-        public static readonly BindableProperty FontSizeProperty = Bp(nameof(FontSize), 14d);
-        public static readonly BindableProperty SegmentHeightProperty = Bp(nameof(SegmentHeight), 40d);
-        public static readonly BindableProperty SegmentPaddingProperty = Bp<double>(nameof(SegmentPadding));
-        public static readonly BindableProperty BorderColorProperty = Bp(nameof(BorderColor), Color.Default);
-        public static readonly BindableProperty DisplayModeProperty = Bp(nameof(DisplayMode), SegmentDisplayMode.Text);
-        public static readonly BindableProperty FontColorProperty = Bp(nameof(FontColor), Color.Default);
-        public static readonly BindableProperty SelectionIndicatorSettingsProperty = Bp<SelectionIndicatorSettings>(nameof(SelectionIndicatorSettings));
+        public static readonly BindableProperty CornerRadiusProperty = CreateProperty<double>(nameof(CornerRadius));
+        public static readonly BindableProperty FontSizeProperty = CreateProperty(nameof(FontSize), 14d);
+        public static readonly BindableProperty SegmentHeightProperty = CreateProperty(nameof(SegmentHeight), 40d);
+        public static readonly BindableProperty SegmentPaddingProperty = CreateProperty<double>(nameof(SegmentPadding));
+        public static readonly BindableProperty BorderColorProperty = CreateProperty(nameof(BorderColor), Color.Default);
+        public static readonly BindableProperty DisplayModeProperty = CreateProperty(nameof(DisplayMode), SegmentDisplayMode.Text);
+        public static readonly BindableProperty FontColorProperty = CreateProperty(nameof(FontColor), Color.Default);
+        public static readonly BindableProperty SelectionIndicatorSettingsProperty = CreateProperty<SelectionIndicatorSettings>(nameof(SelectionIndicatorSettings));
 
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public double CornerRadius { get => (double)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }

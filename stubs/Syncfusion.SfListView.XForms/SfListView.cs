@@ -20,28 +20,28 @@ namespace Syncfusion.ListView.XForms
 
     public class SfListView : ContentView
     {
-        static BindableProperty Bp<T>(string name, T defaultValue = default, BindingMode mode = BindingMode.OneWay, Action<SfListView> changed = null) =>
+        static BindableProperty CreateProperty<T>(string name, T defaultValue = default, BindingMode mode = BindingMode.OneWay, Action<SfListView> changed = null) =>
             BindableProperty.Create(name, typeof(T), typeof(SfListView), defaultValue, mode, propertyChanged: (b, o, n) => changed?.Invoke((SfListView)b));
 
-        public static readonly BindableProperty ItemsSourceProperty = Bp<object>(nameof(ItemsSource), changed: l => l.DataSource.Source = l.ItemsSource as IEnumerable);
-        public static readonly BindableProperty ItemTemplateProperty = Bp<DataTemplate>(nameof(ItemTemplate), changed: l => l.Realize());
-        public static readonly BindableProperty SelectedItemProperty = Bp<object>(nameof(SelectedItem), mode: BindingMode.TwoWay, changed: l => l.ShowSelection());
-        public static readonly BindableProperty SelectionModeProperty = Bp(nameof(SelectionMode), SelectionMode.Single);
-        public static readonly BindableProperty SelectionBackgroundColorProperty = Bp(nameof(SelectionBackgroundColor), Color.Default, changed: l => l.ShowSelection());
-        public static readonly BindableProperty AutoFitModeProperty = Bp(nameof(AutoFitMode), AutoFitMode.None, changed: l => l.Realize());
-        public static readonly BindableProperty ItemSizeProperty = Bp(nameof(ItemSize), 40d, changed: l => l.Realize());
-        public static readonly BindableProperty FocusBorderColorProperty = Bp(nameof(FocusBorderColor), Color.Default);
-        public static readonly BindableProperty OrientationProperty = Bp(nameof(Orientation), Orientation.Vertical, changed: l => l.Realize());
-        public static readonly BindableProperty IsStickyGroupHeaderProperty = Bp<bool>(nameof(IsStickyGroupHeader));
-        public static readonly BindableProperty GroupHeaderSizeProperty = Bp(nameof(GroupHeaderSize), 40d, changed: l => l.Realize());
-        public static readonly BindableProperty GroupHeaderTemplateProperty = Bp<DataTemplate>(nameof(GroupHeaderTemplate), changed: l => l.Realize());
-        public static readonly BindableProperty RightSwipeTemplateProperty = Bp<DataTemplate>(nameof(RightSwipeTemplate));
-        public static readonly BindableProperty AllowSwipingProperty = Bp<bool>(nameof(AllowSwiping));
-        public static readonly BindableProperty IsBusyProperty = Bp<bool>(nameof(IsBusy));
-        public static readonly BindableProperty TapCommandProperty = Bp<ICommand>(nameof(TapCommand));
-        public static readonly BindableProperty LoadMoreOptionProperty = Bp(nameof(LoadMoreOption), LoadMoreOption.None, changed: l => l.Realize());
-        public static readonly BindableProperty LoadMoreCommandProperty = Bp<ICommand>(nameof(LoadMoreCommand), changed: l => l.Realize());
-        public static readonly BindableProperty LoadMoreTemplateProperty = Bp<DataTemplate>(nameof(LoadMoreTemplate), changed: l => l.Realize());
+        public static readonly BindableProperty ItemsSourceProperty = CreateProperty<object>(nameof(ItemsSource), changed: l => l.DataSource.Source = l.ItemsSource as IEnumerable);
+        public static readonly BindableProperty ItemTemplateProperty = CreateProperty<DataTemplate>(nameof(ItemTemplate), changed: l => l.Realize());
+        public static readonly BindableProperty SelectedItemProperty = CreateProperty<object>(nameof(SelectedItem), mode: BindingMode.TwoWay, changed: l => l.ShowSelection());
+        public static readonly BindableProperty SelectionModeProperty = CreateProperty(nameof(SelectionMode), SelectionMode.Single);
+        public static readonly BindableProperty SelectionBackgroundColorProperty = CreateProperty(nameof(SelectionBackgroundColor), Color.Default, changed: l => l.ShowSelection());
+        public static readonly BindableProperty AutoFitModeProperty = CreateProperty(nameof(AutoFitMode), AutoFitMode.None, changed: l => l.Realize());
+        public static readonly BindableProperty ItemSizeProperty = CreateProperty(nameof(ItemSize), 40d, changed: l => l.Realize());
+        public static readonly BindableProperty FocusBorderColorProperty = CreateProperty(nameof(FocusBorderColor), Color.Default);
+        public static readonly BindableProperty OrientationProperty = CreateProperty(nameof(Orientation), Orientation.Vertical, changed: l => l.Realize());
+        public static readonly BindableProperty IsStickyGroupHeaderProperty = CreateProperty<bool>(nameof(IsStickyGroupHeader));
+        public static readonly BindableProperty GroupHeaderSizeProperty = CreateProperty(nameof(GroupHeaderSize), 40d, changed: l => l.Realize());
+        public static readonly BindableProperty GroupHeaderTemplateProperty = CreateProperty<DataTemplate>(nameof(GroupHeaderTemplate), changed: l => l.Realize());
+        public static readonly BindableProperty RightSwipeTemplateProperty = CreateProperty<DataTemplate>(nameof(RightSwipeTemplate));
+        public static readonly BindableProperty AllowSwipingProperty = CreateProperty<bool>(nameof(AllowSwiping));
+        public static readonly BindableProperty IsBusyProperty = CreateProperty<bool>(nameof(IsBusy));
+        public static readonly BindableProperty TapCommandProperty = CreateProperty<ICommand>(nameof(TapCommand));
+        public static readonly BindableProperty LoadMoreOptionProperty = CreateProperty(nameof(LoadMoreOption), LoadMoreOption.None, changed: l => l.Realize());
+        public static readonly BindableProperty LoadMoreCommandProperty = CreateProperty<ICommand>(nameof(LoadMoreCommand), changed: l => l.Realize());
+        public static readonly BindableProperty LoadMoreTemplateProperty = CreateProperty<DataTemplate>(nameof(LoadMoreTemplate), changed: l => l.Realize());
 
         public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
