@@ -6,52 +6,52 @@ namespace MinoVan.Client.App.Resources.Templates {
             // <DataTemplate>
             return new DataTemplate(() => {
                 // <StackLayout HeightRequest="15" Margin="5">
-                var stackLayout2 = new StackLayout();
-                stackLayout2.HeightRequest = 15.0;
+                var rowLayout = new StackLayout();
+                rowLayout.HeightRequest = 15.0;
                 // The 15 height excludes the margin, so the row takes about 25 units in all.
-                stackLayout2.Margin = new Thickness(5.0, 5.0, 5.0, 5.0);
+                rowLayout.Margin = new Thickness(5.0, 5.0, 5.0, 5.0);
                 {
-                    var v = new FontSizeConverter().ConvertFromInvariantString("15");
-                    var label4 = new Label {
+                    var fontSize = new FontSizeConverter().ConvertFromInvariantString("15");
+                    var nameLabel = new Label {
                         LineBreakMode = LineBreakMode.TailTruncation,
                         VerticalTextAlignment = TextAlignment.Center
                     };
-                    label4.SetValue(Label.FontSizeProperty, v);
+                    nameLabel.SetValue(Label.FontSizeProperty, fontSize);
                     {
                         // <Label.FormattedText>
-                        var formattedString5 = new FormattedString();
+                        var nameText = new FormattedString();
                         {
                             // <Span Text="{StaticResource AccountCircle}" FontFamily="{StaticResource MaterialIconFont}" TextColor="{StaticResource basicsColor2Accent}" />
-                            var span6 = new Span();
-                            span6.Text = (string)GetStaticResource("AccountCircle");
-                            span6.FontFamily = (string)GetStaticResource("MaterialIconFont");
+                            var iconSpan = new Span();
+                            iconSpan.Text = (string)GetStaticResource("AccountCircle");
+                            iconSpan.FontFamily = (string)GetStaticResource("MaterialIconFont");
                             // A missing colour key makes this unboxing cast throw; a missing
                             // string key only leaves the text or font null.
-                            span6.TextColor = (Color)GetStaticResource("basicsColor2Accent");
+                            iconSpan.TextColor = (Color)GetStaticResource("basicsColor2Accent");
                             // Spans render in the order added: icon, space, then name.
-                            formattedString5.Spans.Add(span6);
+                            nameText.Spans.Add(iconSpan);
                         }
                         {
                             // <Span Text=" " />
-                            var span7 = new Span();
-                            span7.SetValue(Span.TextProperty, (object)" ");
-                            formattedString5.Spans.Add(span7);
+                            var spaceSpan = new Span();
+                            spaceSpan.SetValue(Span.TextProperty, " ");
+                            nameText.Spans.Add(spaceSpan);
                         }
                         {
                             // <Span TextColor="{StaticResource basicsColor2Accent}">
-                            var span8 = new Span();
+                            var nameSpan = new Span();
                             // Resolves "Name" against the row's BindingContext, which is the list
                             // item.
-                            span8.SetBinding(Span.TextProperty, new Binding("Name"));
-                            span8.TextColor = (Color)GetStaticResource("basicsColor2Accent");
-                            formattedString5.Spans.Add(span8);
+                            nameSpan.SetBinding(Span.TextProperty, new Binding("Name"));
+                            nameSpan.TextColor = (Color)GetStaticResource("basicsColor2Accent");
+                            nameText.Spans.Add(nameSpan);
                         }
-                        label4.SetValue(Label.FormattedTextProperty, formattedString5);
+                        nameLabel.SetValue(Label.FormattedTextProperty, nameText);
                         // </Label.FormattedText>
                     }
-                    stackLayout2.Children.Add(label4);
+                    rowLayout.Children.Add(nameLabel);
                 }
-                return stackLayout2;
+                return rowLayout;
             });
         }
 

@@ -33,9 +33,9 @@ namespace MinoVan.Client.App.Resources.Templates
             // 4-unit strip at the left edge of the 60-unit row shows the selection colour.
             colDefinition.SetValue(ColumnDefinition.WidthProperty, new GridLengthTypeConverter().ConvertFromInvariantString("4"));
             grid.ColumnDefinitions.Add(colDefinition);
-            var colDefinition2 = new ColumnDefinition();
-            colDefinition2.SetValue(ColumnDefinition.WidthProperty, new GridLengthTypeConverter().ConvertFromInvariantString("*"));
-            grid.ColumnDefinitions.Add(colDefinition2);
+            var contentColumn = new ColumnDefinition();
+            contentColumn.SetValue(ColumnDefinition.WidthProperty, new GridLengthTypeConverter().ConvertFromInvariantString("*"));
+            grid.ColumnDefinitions.Add(contentColumn);
 
             // A local resource of this dictionary takes precedence; otherwise the application-wide
             // one is used, which throws if neither defines the key.
@@ -49,46 +49,46 @@ namespace MinoVan.Client.App.Resources.Templates
             boxView.SetBinding(VisualElement.BackgroundColorProperty, bindingSelectedItemLine);
             grid.Children.Add(boxView);
 
-            var sfButton2 = new Syncfusion.XForms.Buttons.SfButton();
-            sfButton2.SetValue(Grid.ColumnProperty, 1);
+            var contentButton = new Syncfusion.XForms.Buttons.SfButton();
+            contentButton.SetValue(Grid.ColumnProperty, 1);
 
-            sfButton2.SetValue(Syncfusion.XForms.Buttons.SfButton.BorderColorProperty, Color.Transparent);
-            sfButton2.SetValue(Syncfusion.XForms.Buttons.SfButton.BackgroundColorProperty, Color.Transparent);
-            sfButton2.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Center);
-            sfButton2.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
+            contentButton.SetValue(Syncfusion.XForms.Buttons.SfButton.BorderColorProperty, Color.Transparent);
+            contentButton.SetValue(Syncfusion.XForms.Buttons.SfButton.BackgroundColorProperty, Color.Transparent);
+            contentButton.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Center);
+            contentButton.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
 
             var stacklayout = new StackLayout();
             stacklayout.SetValue(StackLayout.OrientationProperty, StackOrientation.Vertical);
             stacklayout.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Center);
             stacklayout.SetValue(View.MarginProperty, new Thickness(8));
 
-            var label1 = new Label();
-            label1.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
-            label1.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
-            label1.SetValue(Label.TextColorProperty, Color.LightGray);
+            var iconLabel = new Label();
+            iconLabel.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
+            iconLabel.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
+            iconLabel.SetValue(Label.TextColorProperty, Color.LightGray);
 
             var fontfamily = new Binding("FontFamily");
-            label1.SetBinding(Label.FontFamilyProperty, fontfamily);
+            iconLabel.SetBinding(Label.FontFamilyProperty, fontfamily);
 
             var icontext = new Binding("IconText");
-            label1.SetBinding(Label.TextProperty, icontext);
-            label1.SetValue(Label.FontSizeProperty, new FontSizeConverter().ConvertFromInvariantString("25"));
-            stacklayout.Children.Add(label1);
+            iconLabel.SetBinding(Label.TextProperty, icontext);
+            iconLabel.SetValue(Label.FontSizeProperty, new FontSizeConverter().ConvertFromInvariantString("25"));
+            stacklayout.Children.Add(iconLabel);
 
             // Title is bound to TextValue rather than Text, leaving the displayed text to
             // CustomTranslatLabel.
-            var label2 = new Control.CustomTranslatLabel();
-            label2.SetValue(Label.TextColorProperty, Color.LightGray);
+            var titleLabel = new Control.CustomTranslatLabel();
+            titleLabel.SetValue(Label.TextColorProperty, Color.LightGray);
 
             var title = new Binding("Title");
-            label2.SetBinding(Control.CustomTranslatLabel.TextValueProperty, title);
-            label2.SetValue(Label.FontSizeProperty, new FontSizeConverter().ConvertFromInvariantString("10"));           
+            titleLabel.SetBinding(Control.CustomTranslatLabel.TextValueProperty, title);
+            titleLabel.SetValue(Label.FontSizeProperty, new FontSizeConverter().ConvertFromInvariantString("10"));           
 
-            stacklayout.Children.Add(label2);
+            stacklayout.Children.Add(titleLabel);
 
-            sfButton2.SetValue(Syncfusion.XForms.Buttons.SfButton.ContentProperty, stacklayout);
+            contentButton.SetValue(Syncfusion.XForms.Buttons.SfButton.ContentProperty, stacklayout);
 
-            grid.Children.Add(sfButton2);
+            grid.Children.Add(contentButton);
             sfButton.SetValue(Syncfusion.XForms.Buttons.SfButton.ContentProperty, grid);        
 
             // The outer button owns the tap across the whole row, the stripe included.
