@@ -18,14 +18,14 @@ namespace MinoVan.Client.App.Control
             // no state and nothing changes.
             _states = ("ReadLess", "ReadMore");
 
-            _currentState = _states.Item1;
+            _currentState = _states.ReadLess;
 
             // Applies the starting ReadLess state: three lines at most and the READMORE caption.
             ToggleState();
         }
 
         private string _currentState;
-        private (string Item1, string Item2) _states;
+        private (string ReadLess, string ReadMore) _states;
 
         public static BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(ReadMoreReadLessControl), default(string), propertyChanged: OnTextChanged);
 
@@ -116,7 +116,7 @@ namespace MinoVan.Client.App.Control
 
             // Switches between the two state names, and ToggleState applies the new one to both
             // labels.
-            _currentState = _currentState == _states.Item1 ? _states.Item2 : _states.Item1;
+            _currentState = _currentState == _states.ReadLess ? _states.ReadMore : _states.ReadLess;
             ToggleState();
         }
 

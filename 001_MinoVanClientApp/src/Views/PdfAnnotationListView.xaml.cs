@@ -120,9 +120,9 @@ namespace MinoVan.Client.App.Views
                 // look dragged 130 points left, which reveals the right swipe template with the
                 // share and delete buttons.
                 position.SetValue(itemInfo, 10);
-                var swipeController = AnnotationsListView.GetType().GetRuntimeProperties().FirstOrDefault(ptyname => ptyname.Name == "SwipeController").GetValue(AnnotationsListView);
-                var swipeStarted = swipeController.GetType().GetRuntimeMethods().FirstOrDefault(methd => methd.Name == "ProcessTouchMove");
-                swipeStarted.Invoke(swipeController, new object[] { itemInfo, new Point(-120, 10) });
+                var swipeController = AnnotationsListView.GetType().GetRuntimeProperties().FirstOrDefault(p => p.Name == "SwipeController").GetValue(AnnotationsListView);
+                var processTouchMove = swipeController.GetType().GetRuntimeMethods().FirstOrDefault(m => m.Name == "ProcessTouchMove");
+                processTouchMove.Invoke(swipeController, new object[] { itemInfo, new Point(-120, 10) });
 
                 // Kept so the next toggle or swipe can tell which row is open; SwipeEnded and
                 // resetSwipe also write it.
@@ -183,10 +183,10 @@ namespace MinoVan.Client.App.Views
             pdfViewModel.DeleteAnnotationCommand.Execute(annotationViewModel);
             // Refreshes the list after the delete command so the removed row and its swipe state
             // are redrawn.
-            deleteFix();
+            RefreshListAfterDelete();
         }
 
-        void deleteFix()
+        void RefreshListAfterDelete()
         {
             Device.BeginInvokeOnMainThread(() =>
             {
