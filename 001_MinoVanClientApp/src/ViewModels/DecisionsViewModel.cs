@@ -527,7 +527,6 @@ namespace MinoVan.Client.App.ViewModels
         {
             IsFilterDecisionVisible = false;
             MakeListItemSelected(FilterDecisionsViewByMeetingsType);
-            SetFilterHaveValue();
             IsAllDecisionsHaveValue = AllDecisions.Count == 0 ? false : true;
             IsFilterSortByAscending = false;
             SetDefaultSortByValue();
