@@ -40,7 +40,7 @@ namespace MinoVan.Client.App.Tests
             Filter();
             var screen = Do("tap Clear_filters");
             Assert.Contains("Label: No filters", screen);
-            Assert.Contains("[0] 14 Feb '27 | 11:00 - 12:30 | Project review Route planning", screen);
+            Assert.Contains($"[0] {DateTime.Today.AddDays(62).ToString("dd MMM \\'yy", System.Globalization.CultureInfo.InvariantCulture)} | 11:00 - 12:30 | Project review Route planning", screen);
             Assert.Contains("List MeetingList: 21 rows", Do("tap Show_more", "tap Show_more"));
 
             Filter();
