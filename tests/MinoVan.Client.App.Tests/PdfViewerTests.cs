@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using MinoVan.Client.App.ViewModels;
 using MinoVan.Client.App.Views;
+using MinoVan.Models.Shared.Annotation;
+using MinoVan.Models.Shared.Enums;
 using Xunit;
 using static MinoVan.Client.App.Tests.AppFixture;
 
@@ -131,6 +134,18 @@ namespace MinoVan.Client.App.Tests
         }
 
         [Fact]
+        public void InkStrokesKeepTheirStartingPointThroughXfdf()
+        {
+            _ = AppFixture.Host;
+            var segment = new PdfSegment(new PdfPoint(266, 266), new PdfPoint(399, 399), new PdfPoint(532, 532));
+            var ink = new PdfAnnotation { Type = AnnotationType.Pen, Page = 1, AuthorEmail = "anna@minovan.test", Stroke = "#ffff0000",
+                Clusters = new List<PdfCluster> { new PdfCluster { StartingPoint = new PdfPoint(133, 133), Segments = new List<PdfSegment> { segment } } } };
+            var converter = new Utilities.AnnotationConversionManager(Xamarin.Forms.DependencyService.Resolve<Interfaces.ILoggerService>(), 800, "anna@minovan.test");
+            var cluster = converter.FromXfdf(converter.ToXfdf(ink)).Clusters.Single();
+            Assert.Equal(new[] { 133d, 266, 532 }, new[] { cluster.StartingPoint.X, cluster.Segments.Single().P1.X, cluster.Segments.Single().P3.Y }.Select(v => Math.Round(v)));
+        }
+
+        [Fact]
         public void InOfflineModeANewAnnotationStaysLocalUntilTheNextSync()
         {
             try
@@ -142,6 +157,20 @@ namespace MinoVan.Client.App.Tests
                 try { Assert.True(Listed(NewNote(text), text)); }
                 finally { MinoVanContext.Instance.OfflineModeStatus = false; }
                 Assert.DoesNotContain(Store.AnnotationsOf(AttachmentId("Budget 2026.pdf")).Values, n => (string)n["text"] == text);
+                Do("tap SyncAnnotationsButton");
+                Assert.NotNull(Stored(AttachmentId("Budget 2026.pdf"), text));
+                // A note that can't be converted (its page has no height) is not sent and stays unsynced.
+                var page = ViewModel.PageNumber;
+                var height = ViewModel.PageHeightList[page];
+                ViewModel.PageHeightList.Remove(page);
+                try
+                {
+                    text = "Unsent note " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                    Assert.True(Listed(NewNote(text), text));
+                    Assert.True(Listed(Do("tap SyncAnnotationsButton"), text));
+                    Assert.DoesNotContain(Store.AnnotationsOf(AttachmentId("Budget 2026.pdf")).Values, n => (string)n["text"] == text);
+                }
+                finally { ViewModel.PageHeightList[page] = height; }
                 Do("tap SyncAnnotationsButton");
                 Assert.NotNull(Stored(AttachmentId("Budget 2026.pdf"), text));
             }
@@ -165,6 +194,10 @@ namespace MinoVan.Client.App.Tests
                 var stored = Stored(AttachmentId("Budget 2026.pdf"), text);
                 Assert.Equal(2, (int)stored["shareType"]);
                 Assert.Equal(new[] { "bob@minovan.test" }, stored["sharedList"].AsArray().Select(e => (string)e));
+                // Still shared, now with Anna instead of Bob.
+                screen = Do("tap AnnotationsListView[" + Row(Do("show"), text) + "].OpenContextMenu", "tap AnnotationsListView.ShareAnnotationButton");
+                Do("tap " + HandleAfter(screen, "Label: Anna de Vries"), "tap " + HandleAfter(screen, "Label: Bob Jansen"), "tap submitButton", "tap SyncAnnotationsButton");
+                Assert.Equal(new[] { "anna@minovan.test" }, Stored(AttachmentId("Budget 2026.pdf"), text)["sharedList"].AsArray().Select(e => (string)e));
                 screen = Do("tap AnnotationsListView[" + Row(Do("show"), text) + "].OpenContextMenu", "tap AnnotationsListView.DeleteAnnotationButton");
                 Assert.Contains("[pdf] annotation", screen);
                 Assert.False(Listed(screen, text));

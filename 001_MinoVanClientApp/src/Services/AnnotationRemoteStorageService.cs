@@ -92,7 +92,7 @@ namespace MinoVan.Client.App.Services
                 Annotations = serverAnnotations,
             };
             // The return value depends only on whether the request succeeded; annotations skipped
-            // during conversion do not make it fail.
+            // during conversion do not make it fail, and are no longer in localAnnotations.
             var resultData = await PostRequest<AnnotationsReturn>(new PostRequestValues(setAnnotationsUrl, data, false, false, false, failSilently));
             if (resultData.IsSuccessful)
                 return true;
@@ -156,12 +156,13 @@ namespace MinoVan.Client.App.Services
 
         /// <summary>
         /// Mirrors the remote-to-XFDF conversion: pages without a height and annotations that fail
-        /// to convert are left out of the push.
+        /// to convert are left out of the push, and removed from the given list, so the caller marks
+        /// only the annotations sent as synced.
         /// </summary>
         private List<PdfAnnotation> convertToServerAnnotations(List<XfdfPdfAnnotation> annotations)
         {
             var serverAnnotations = new List<PdfAnnotation>();
-            foreach (var annotation in annotations)
+            foreach (var annotation in annotations.ToList())
             {
                 try
                 {
@@ -169,16 +170,19 @@ namespace MinoVan.Client.App.Services
                     var pageHeight = _pageHeightList.ContainsKey(annotation.Page) ?
                         _pageHeightList.FirstOrDefault(p => p.Key == annotation.Page).Value : -1;
                     // if there is no page height record: we skip this annotations
-                    if (pageHeight == -1) continue;
+                    if (pageHeight == -1) { annotations.Remove(annotation); continue; }
                     // Create Converter
                     var converter = new AnnotationConversionManager(_loggerService, pageHeight, _currentSignedInUserEmail);
                     var serverAnnotation = converter.FromXfdf(annotation);
                     if (serverAnnotation != null)
                         serverAnnotations.Add(serverAnnotation);
+                    else
+                        annotations.Remove(annotation);
                 }
                 catch(Exception exc)
                 {
                     _loggerService.LogError($"Error converting annotation to server format: UniqueId '{annotation?.UniqueIdentifier}' / LocalId '{annotation?.LocalIdentifier}'", exc);
+                    annotations.Remove(annotation);
                     continue;
                 }
 

@@ -51,12 +51,12 @@ namespace MinoVan.Client.App.Views
             bool changed = shareType != viewModel.ShareType;
             foreach (var switchItem in viewModel.Switches.Skip(1))
             {
+                var wasSelected = switchItem.BaseObject.Selected;
                 // Selections are only kept for Shared; for Public and Private every person is stored as
                 // unselected.
                 switchItem.BaseObject.Selected = shareType == ShareType.Shared ? switchItem.On : false;
-                // Flags a change when the stored selection now differs from the switch, as for
-                // each switch that is on under Public.
-                if (switchItem.On != switchItem.BaseObject.Selected)
+                // Flags a change when the stored selection now differs from what it was.
+                if (switchItem.BaseObject.Selected != wasSelected)
                 {
                     changed = true;
                 }

@@ -63,7 +63,7 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
             if (annotation.Clusters != null)
             {
                 foreach (PdfCluster c in annotation.Clusters)
-                    addSegmentsAsGesture(inkList, c.Segments);
+                    addSegmentsAsGesture(inkList, c.Segments, c.StartingPoint);
             }
 
             if (annotation.Segments != null)
@@ -166,11 +166,13 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
         }
 
         /// <summary>
-        /// Adds the given segments to the xml as 'gestures' which are the points of each segment.
+        /// Adds the given segments to the xml as 'gestures' which are the points of each segment,
+        /// after the starting point when there is one, as addGestureAsCluster reads it back.
         /// </summary>
         /// <param name="inkList"></param>
         /// <param name="segments"></param>
-        private void addSegmentsAsGesture(XElement inkList, List<PdfSegment> segments)
+        /// <param name="startingPoint"></param>
+        private void addSegmentsAsGesture(XElement inkList, List<PdfSegment> segments, PdfPoint startingPoint = null)
         {
             // A null segment list adds no gesture at all, so no empty gesture element is ever
             // written.
@@ -178,6 +180,14 @@ namespace MinoVan.Client.App.Utilities.AnnotationConverters
 
             if (segments == null)
                 return;
+
+            if (startingPoint != null)
+            {
+                var startX = GetCoordinate(startingPoint.X);
+                var startY = PageHeight - GetCoordinate(startingPoint.Y);
+                currentGestureCoords.Add($"{GetStringifiedFloat(startX)},{GetStringifiedFloat(startY)}");
+                updateMaxBounds(startX, startY);
+            }
 
             foreach (PdfSegment segment in segments)
                 addSegmentToGestureList(currentGestureCoords, segment);
