@@ -199,10 +199,17 @@ namespace MinoVan.Client.App.UWP.PdfViewer
             _pdfViewerUI.ResetTools();
             var doc = _pdfViewerUI.PdfViewCtrl.GetDoc();
             int pageNumber = annotationViewModel.Page;
+            IAnnot annot;
             _pdfViewerUI.PdfViewCtrl.DocLock(true);
-            var annot = UtilityFunctions.FindAnnotationByUniqueId(doc, annotationViewModel.Page, annotationViewModel.StringId);
-            UtilityFunctions.RemoveAnnotation(doc, annotationViewModel.Page, annot);
-            _pdfViewerUI.PdfViewCtrl.DocUnlock();
+            try
+            {
+                annot = UtilityFunctions.FindAnnotationByUniqueId(doc, annotationViewModel.Page, annotationViewModel.StringId);
+                UtilityFunctions.RemoveAnnotation(doc, annotationViewModel.Page, annot);
+            }
+            finally
+            {
+                _pdfViewerUI.PdfViewCtrl.DocUnlock();
+            }
             // When no annotation has the id, the PDF is not redrawn, but the id is still removed
             // from the list below.
             if (annot != null)
@@ -214,12 +221,14 @@ namespace MinoVan.Client.App.UWP.PdfViewer
 
         private void merge(List<AnnotationViewModel> annotations)
         {
+            var locked = false;
             try
             {
                 PDFDoc doc = _pdfViewerUI.PdfViewCtrl.GetDoc();
-                // This waits up to 10 seconds for the lock. The result is not checked, and an
-                // exception skips the unlock below.
-                _pdfViewerUI.PdfViewCtrl.DocTryLock(10 * 1000);
+                // This waits up to 10 seconds for the lock; without it nothing is merged. After an
+                // exception the lock is released in finally.
+                locked = _pdfViewerUI.PdfViewCtrl.DocTryLock(10 * 1000);
+                if (!locked) return;
                 var hasAnnotationsUpdated = false;
                 using (FDFDoc fdfDoc = doc.FDFExtract(PDFDocExtractFlag.e_annots_only))
                 {
@@ -238,6 +247,7 @@ namespace MinoVan.Client.App.UWP.PdfViewer
                         UtilityFunctions.RemoveAnnotationByUniqueId(doc, annotation.Page, annotation.StringId);
                     }
                 }
+                locked = false;
                 _pdfViewerUI.PdfViewCtrl.DocUnlock();
                 if (hasAnnotationsUpdated)
                 {
@@ -248,6 +258,10 @@ namespace MinoVan.Client.App.UWP.PdfViewer
             catch (Exception e)
             {
                 _loggerService.LogError("Error merging annotations", e);
+            }
+            finally
+            {
+                if (locked) _pdfViewerUI.PdfViewCtrl.DocUnlock();
             }
         }
     }
