@@ -83,6 +83,13 @@ namespace MinoVan.Client.App.Tests
                 DependencyService.Resolve<ISecureStorageService>().Set("accessTokenExpiresUtc_bob@minovan.test", DateTime.UtcNow.AddMinutes(-1).ToString("o")).Wait();
                 Assert.Contains("== TaskPage", Do("tap listView[1].Tasks"));
                 Assert.False(Context.CheckTokenIsExpired().Result);
+                // A refused token whose silent refresh fails: the refresh is tried once, the resends end in the offline question.
+                System.IO.File.Delete(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "msal-account.txt"));
+                DependencyService.Resolve<ISecureStorageService>().Set("accessToken_bob@minovan.test", "refused").Wait();
+                Assert.Contains("Your token needs to be refreshed", Do("tap listView[2].Decisions"));
+                Assert.Contains("answer: Work offline | Try again", Do("ok"));
+                Do("Work offline");
+                Run(() => Context.OfflineModeStatus = false);
                 SignOut();
                 Assert.Null(Secure("accessToken_bob@minovan.test"));
                 // The sign-out cleared the Microsoft cache: without an account the sign-in is cancelled.
@@ -190,7 +197,21 @@ namespace MinoVan.Client.App.Tests
                 Assert.Contains("ShowChangePasswrodOption", Do("tap listView[3].More"));
                 var screen = Do("tap ShowChangePasswrodOption", "type Old_password wrong", "type New_password Welcome22!", "type Repeat_password Welcome22!", "tap Save");
                 Assert.Contains("The current password is incorrect.", screen);
-                Do("ok", "type Old_password Welcome2!");
+                // A digit counts as well as punctuation.
+                Do("ok", "type Old_password Welcome2!", "type New_password Welcome222", "type Repeat_password Welcome222");
+                Assert.True(DependencyService.Resolve<ViewModels.ContainerViewModel>().IsPasswordMatch);
+                // No server answers: the failure is reported, nothing breaks.
+                var errors = AppFixture.Host.Loop.Errors.Count;
+                System.Environment.SetEnvironmentVariable("MINOVAN_LOCALHOST_URL", "http://127.0.0.1:9/");
+                Context.SetContextVariables();
+                try { Assert.Contains("The server did not respond.", Do("tap Save")); }
+                finally
+                {
+                    System.Environment.SetEnvironmentVariable("MINOVAN_LOCALHOST_URL", Url);
+                    Context.SetContextVariables();
+                }
+                Assert.Equal(errors, AppFixture.Host.Loop.Errors.Count);
+                Do("ok", "type New_password Welcome22!", "type Repeat_password Welcome22!");
                 Assert.Contains("== Alert: Success", Do("tap Save"));
                 Do("ok");
                 Assert.Equal("Welcome22!", Context.GetLoginUserPassword().Result);
@@ -220,7 +241,9 @@ namespace MinoVan.Client.App.Tests
 
             SignIn();
             token = Secure("accessToken_anna@minovan.test");
+            Do("tap SfButtonExt#3", "type Search_for budget");
             Assert.Contains("== LoginPage", Do("tap listView[3].More", "item List 0"));
+            Assert.Null(DependencyService.Resolve<ViewModels.SearchListViewModel>().SearchTextOnAllItems);
             Assert.Null(Secure("accessToken_anna@minovan.test"));
             Assert.False(ServerKnows(token));
             Assert.Equal("", Context.GetLoginUserEmail);

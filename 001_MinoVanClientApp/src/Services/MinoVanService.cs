@@ -267,12 +267,12 @@ namespace MinoVan.Client.App.Services
                 if (changePassword)
                 {
 
-                    // An empty body on the change-password path is reported as a connection
-                    // timeout instead of being parsed.
+                    // An empty body on the change-password path, or no response at all, is
+                    // reported as a connection timeout instead of being parsed.
                     if (string.IsNullOrEmpty(contentString))
                     {
-                        ApiResult.StatusCode = httpResponse.StatusCode;
-                        ApiResult.ResponseCategory = VerifyResponse(httpResponse);
+                        ApiResult.StatusCode = httpResponse?.StatusCode ?? default;
+                        ApiResult.ResponseCategory = httpResponse == null ? ResponseCategory.Unknown : VerifyResponse(httpResponse);
                         ApiResult.ChangePasswordMessage = Localization.Localize("CONNECTION_TIMEOUT");
                     }
                     else
@@ -297,15 +297,15 @@ namespace MinoVan.Client.App.Services
                     // call can be resent up to five times after the first failure. It resets to 0
                     // on any 200 response and at the start of each PostRequest or GetRequest.
                     var repeatWebRequest = !badRequest && requestsNumber <= 4;
-                    // triedRefreshingToken is set only when a refresh succeeds, so each top-level
-                    // call refreshes the token and resends at most once. A second 401 or 403 then
-                    // moves on to the retry count.
+                    // triedRefreshingToken is set on the first refresh, whether it succeeds or
+                    // not, so each top-level call refreshes the token and resends at most once. A
+                    // second 401 or 403 then moves on to the retry count.
                     if (unauthorized && !triedRefreshingToken)
                     {
                         var tokenRefreshed = await RefreshToken();
+                        triedRefreshingToken = true;
                         if (tokenRefreshed)
                         {
-                            triedRefreshingToken = true;
                             var newToken = await getToken();
                             // Remove is needed before Add, because Dictionary.Add throws on a
                             // duplicate key. The same dictionary is reused by every recursive
@@ -323,10 +323,7 @@ namespace MinoVan.Client.App.Services
                                 await Application.Current.MainPage.DisplayAlert(Localization.Localize("ALERTS_HEADER"), Localization.Localize("REFRESHTOKEN_MESSAGE"), Localization.Localize("BUTTON_OK"));
                             }
                             // When the refresh fails, the request is still resent with the old
-                            // Authorization header, and triedRefreshingToken stays false. The next
-                            // 401 will therefore try the refresh again, and each of those resends
-                            // goes through unauthorized before repeatWebRequest, so requestsNumber
-                            // never grows on this path.
+                            // Authorization header; a further 401 goes to the retry count.
                             ApiResult = await PerformRequest<T>(httpMethod, uri,
                                                               headers, stringContent, nativeLogin, resetPassword, changePassword,
                                                               failSilently, keyValuePairs);

@@ -631,9 +631,9 @@ namespace MinoVan.Client.App.ViewModels
                 LetterlowerCaseColor = Color.Red;
             }
 
-            // This turns green only when the password has both an upper-case letter and a
-            // punctuation character. Digits are not tested here, so "Abcdefgh1" stays red.
-            if (newPassword.Any(char.IsUpper) && newPassword.Any(char.IsPunctuation))
+            // This turns green when the password has a digit or a punctuation character, so
+            // "Abcdefgh1" turns it green.
+            if (newPassword.Any(char.IsDigit) || newPassword.Any(char.IsPunctuation))
             {
                 Digit_PunctuationColor = Color.Green;
             }
@@ -681,6 +681,7 @@ namespace MinoVan.Client.App.ViewModels
                     if (MinoVanContext.Instance.CheckConnection)
                     {
                         _viewNavigationService.CloseAllViews();
+                        MessagingCenter.Send(this, "DisposeAllMeetingViews");
                         await _navigationService.PushAsync(new LoginPage(),false);
                         if (MinoVanContext.Instance.CheckLoginBy == LoginType.Microsoft)
                         {
@@ -693,11 +694,12 @@ namespace MinoVan.Client.App.ViewModels
                             await _loginService.SignOutUser();
                         }
                         RemovePreviousPages();
+                        MakeAllSideBarUnSelected();
+                        MakeMeetingPageSelected();
 
                         #region Clear UI Data
                         // Here RemoveAccessToken runs before ClearLoginUser, so it receives the
-                        // current user's email. This path also leaves the search results and the
-                        // side-bar selection as they are.
+                        // current user's email.
                         MinoVanContext.Instance.RemoveAccessToken(MinoVanContext.Instance.GetLoginUserEmail);
                         MinoVanContext.Instance.ClearLoginUser();
                         if (TaskViewModel.AllTasks != null)
@@ -737,6 +739,14 @@ namespace MinoVan.Client.App.ViewModels
                         {
                             MeetingDetailsViewModel.SelectedTopic = null;
                         } 
+                        if (SearchListViewModel.ResultSearchMeetingList != null)
+                        {
+                            SearchListViewModel.ResultSearchMeetingList = null;
+                        }
+                        if (!string.IsNullOrEmpty(SearchListViewModel.SearchTextOnAllItems))
+                        {
+                            SearchListViewModel.SearchTextOnAllItems = null;
+                        }
                         #endregion
                     }
                     else
@@ -943,6 +953,8 @@ namespace MinoVan.Client.App.ViewModels
             MessagingCenter.Unsubscribe<MeetingListViewModel>(this, "SwitchView");
             MessagingCenter.Unsubscribe<SearchListViewModel>(this, "SwitchView");
             MessagingCenter.Unsubscribe<MinoVanService>(this, "ScrollToMeetingListView");
+            MessagingCenter.Unsubscribe<MinoVanService>(this, "SignOut");
+            MessagingCenter.Unsubscribe<App, bool>(this, "IsAppHaveInternet");
         }
         public void Dispose()
         {
