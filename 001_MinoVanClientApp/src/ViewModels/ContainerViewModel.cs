@@ -18,9 +18,8 @@ namespace MinoVan.Client.App.ViewModels
 {
     /// <summary>
     /// Screen-level view model that holds the child view models for meetings, tasks, decisions and
-    /// the account page, and switches the layout between portrait and landscape. Dispose only
-    /// unsubscribes the "SwitchView" messages, so it has to be called before a replacement instance
-    /// is made.
+    /// the account page, and switches the layout between portrait and landscape. Dispose
+    /// unsubscribes its messages, so it has to be called before a replacement instance is made.
     /// </summary>
     public class ContainerViewModel : BasePropertyChanged, IDisposable
     {
